@@ -1,0 +1,26 @@
+using System;
+using Microsoft.FSharp.Control;
+
+namespace PELVALIN.FlashService
+{
+    [Serializable]
+    public class UsingEvent<T> : IDisposable
+    {
+        internal IEvent<EventHandler<T>, T> SourceEvent;
+        internal EventHandler<T> SubscribedHandler;
+
+        /// <summary>
+        /// Forwards to the explicit implementation, so both call paths remove the handler.
+        /// </summary>
+        public void Dispose()
+        {
+            ((IDisposable)this).Dispose();
+        }
+
+        void IDisposable.Dispose()
+        {
+            // Throws if SourceEvent was never assigned.
+            SourceEvent.RemoveHandler(SubscribedHandler);
+        }
+    }
+}

@@ -1,0 +1,33 @@
+namespace PELVALIN.GM.PID
+{
+	public class GM_ENGINE_INJ : GM_ENGINE_PID
+	{
+		protected override void OnGetGMEnginePIDConfigInfo(out string friendlyName, out string gmenginepidIdentifier, out ushort pidNum, out byte pidLength, out string englishUnits, out string metricUnits, out bool isString, out bool isMetricEnglishSame)
+		{
+			friendlyName = "Injector Pulsewidth";
+			gmenginepidIdentifier = "INJ";
+			// Two-byte raw value with 65.535 counts per millisecond, so raw 65535 equals 1000 ms.
+			pidNum = 4499;
+			pidLength = 2;
+			englishUnits = "ms";
+			metricUnits = "ms";
+			isString = false;
+			isMetricEnglishSame = true;
+		}
+
+		protected override bool OnConvertFromValue(float universalvalue, out long value)
+		{
+			// For example, 2 ms becomes 131, since 131.07 is truncated.
+			value = (long)(((float)universalvalue) * 65.535f);
+			return true;
+		}
+
+		protected override bool OnConvertToValue(uint value, out float singlevalue)
+		{
+			float dvalue = (float)value;
+			// Raw 655 gives about 9.99 ms.
+			singlevalue = (float)(((float)dvalue) / 65.535f);
+			return true;
+		}
+	}
+}

@@ -1,0 +1,33 @@
+namespace PELVALIN.GM.PID
+{
+	public class GM_ENGINE_WO2S11_B_LAMBDA : GM_ENGINE_PID
+	{
+		protected override void OnGetGMEnginePIDConfigInfo(out string friendlyName, out string gmenginepidIdentifier, out ushort pidNum, out byte pidLength, out string englishUnits, out string metricUnits, out bool isString, out bool isMetricEnglishSame)
+		{
+			friendlyName = "Wideband (Lambda) Bank 1";
+			gmenginepidIdentifier = "WO2S11_B_LAMBDA";
+			// One-byte raw value with 1/128 lambda per count, so raw 128 equals lambda 1.0.
+			pidNum = 5267;
+			pidLength = 1;
+			englishUnits = "Lambda";
+			metricUnits = "Lambda";
+			isString = false;
+			isMetricEnglishSame = true;
+		}
+
+		protected override bool OnConvertFromValue(float universalvalue, out long value)
+		{
+			// For example, lambda 0.85 gives 108, since 108.8 is truncated.
+			value = (long)(((float)universalvalue) / 0.0078125f);
+			return true;
+		}
+
+		protected override bool OnConvertToValue(uint value, out float singlevalue)
+		{
+			float dvalue = (float)value;
+			// Raw 255 gives about 1.99.
+			singlevalue = (float)(((float)dvalue) * 0.0078125f);
+			return true;
+		}
+	}
+}

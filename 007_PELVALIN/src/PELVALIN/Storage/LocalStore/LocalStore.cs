@@ -1,0 +1,176 @@
+using System;
+using System.Linq;
+using System.Text.Json;
+using SQLite;
+using System.Text;
+using System.Security.Cryptography;
+using PELVALIN.Utility.Extensions;
+using LocalStoreHelpers;
+
+namespace PELVALIN.Storage.LocalStore;
+
+[Serializable]
+[Table("localstoretableentry")]
+public partial class LocalStoreTableEntry
+{
+    internal int entryId;
+    internal string? entryKey;
+    internal Guid entryTableId;
+    internal bool entryDeleted;
+    internal DateTime entryTimestamp;
+    internal string? entryData;
+
+    [PrimaryKey]
+    [AutoIncrement]
+    [Column("id")]
+    public int Id { get => entryId; set => entryId = value; }
+
+    [Column("key")]
+    public string? Key { get => entryKey; set => entryKey = value; }
+
+    [Column("tableid")]
+    public Guid TableId { get => entryTableId; set => entryTableId = value; }
+
+    [Column("deleted")]
+    public bool IsDeleted { get => entryDeleted; set => entryDeleted = value; }
+
+    [Column("timestamp")]
+    public DateTime Timestamp { get => entryTimestamp; }
+
+    [Column("data")]
+    public string? Data { get => entryData; set => entryData = value; }
+
+}
+
+[Serializable]
+public partial class SQLiteLocalStore : ILocalStore
+{
+    internal Action? purgeDbFileAction;
+    internal string? databaseString;
+    internal Guid defaulttableid;
+    internal Aes? aesProvider;
+
+    ILocalStoreTable ILocalStore.GetTable(Guid tableId)
+    {
+        this.getOrCreateTableId(tableId);
+
+        return new StoreDelegates.SQLiteLocalStoreTable { store = this, tableId = tableId };
+    }
+
+    ILocalStoreTable ILocalStore.GetDefaultTable() => ((ILocalStore)this).GetTable(defaulttableid);
+
+    void ILocalStore.PurgeDatabaseFile()
+    {
+        this.purgeDbFileAction?.Invoke();
+    }
+    /// <summary>
+    /// Counting rows forces the file to be opened and the entry table read, so a corrupt or
+    /// unreadable database fails here.
+    /// </summary>
+    void ILocalStore.TestDatabaseAccess(bool isAutoPurge) {
+        try
+        {
+            this.openAndAct(
+                db =>
+                {
+                    var count = db.Table<LocalStoreTableEntry>().Count();
+                });
+        }
+        catch (Exception exc)
+        {
+            // With auto-purge the failure is swallowed after purging; otherwise it is rethrown.
+            if (isAutoPurge)
+            {
+                ((ILocalStore)this).PurgeDatabaseFile();
+            }
+            else
+            {
+                throw exc;
+            }
+        }
+           
+    }
+}
+
+public static class SQLiteFunctions
+{
+
+    public static T getValue<T>(SQLiteConnection db, Aes? csp, Guid tableId, string key)
+    {
+        // Scans the whole table in memory and picks the highest id among live entries for this
+        // key, so the most recent put wins over older rows.
+        LocalStoreTableEntry? probe = db.Table<LocalStoreTableEntry>().AsEnumerable()
+                .Where(entry => entry.TableId.Equals(tableId))
+                .Where(entry => entry.IsDeleted != true)
+                .Where(entry => string.Equals(entry.Key, key))
+                .OrderByDescending(entry => entry.Id)
+                .FirstOrDefault();
+
+        string? json;
+        if (probe==null)            
+        {
+            // A missing or deleted key throws rather than returning a default value.
+            throw new InvalidOperationException("The value could not be found.");
+        }
+        else
+            json = probe.Data;
+
+        // With a provider set, the stored text is Base64 of the encrypted UTF-8 JSON, the reverse
+        // of putValue.
+        if (csp != null)
+        {
+            var aes = csp;
+            byte[]? enc = Convert.FromBase64String(json);
+            var bytesDec = enc.AesDecrypt(aes);
+
+            json = Encoding.UTF8.GetString(bytesDec,0,bytesDec.Length);
+        }
+
+        var item = JsonSerializer.Deserialize<T>(json);
+
+        return item;
+    }
+
+    /// <summary>
+    /// Every put inserts a new row instead of updating, so older versions stay in the table and
+    /// reads rely on id ordering.
+    /// </summary>
+    public static void putValue<T>(SQLiteConnection db, Aes? csp, Guid tableId, string key, T item)
+    {
+        var data = "";
+        if (csp == null)
+        {
+            data = JsonSerializer.Serialize(item);
+        }
+        else
+        {
+            var aes = csp;
+            var bytes = JsonSerializer.SerializeToUtf8Bytes(item);
+            var bytesEnc = bytes.AesEncrypt(aes);
+
+
+            data = Convert.ToBase64String(bytesEnc);
+        }
+
+        var entry = LocalStoreTableEntry.Create(key, tableId, false, data);
+        var nid = db.Insert(entry);
+    }
+
+    /// <summary>
+    /// Soft delete: matching live rows are flagged, not removed, so a later put for the same key
+    /// becomes visible again.
+    /// </summary>
+    public static void deleteValue(SQLiteConnection db, Guid tableId, string key)
+    {
+        var tquery = db.Table<LocalStoreTableEntry>().AsEnumerable();
+
+        var entries = tquery.Where(entry => string.Equals(entry.Key, key))
+            .Where(entry => entry.IsDeleted != true)
+            .Where(entry => entry.TableId.Equals(tableId))
+            .Select(entry => { entry.IsDeleted = true; return entry; });
+
+        // The query is lazy, so the flags are set only while UpdateAll enumerates it.
+        var count = db.UpdateAll(entries);
+    }
+
+}
