@@ -13,7 +13,7 @@ namespace PELVALIN.Utility.Extensions
             var sArray = span.ToArray();
             var otherArray = otherSpan.ToArray();
 
-            return new Span<T>(sArray.Concat(otherArray).ToArray());
+            return new Span<T>(Enumerable.Concat(sArray, otherArray).ToArray());
         }
 
         public static ReadOnlySpan<T> Concat<T>(this ReadOnlySpan<T> span, ReadOnlySpan<T> otherSpan)
@@ -21,7 +21,7 @@ namespace PELVALIN.Utility.Extensions
             var sArray = span.ToArray();
             var otherArray = otherSpan.ToArray();
 
-            return new ReadOnlySpan<T>(sArray.Concat(otherArray).ToArray());
+            return new ReadOnlySpan<T>(Enumerable.Concat(sArray, otherArray).ToArray());
         }
 
         /// <summary>

@@ -97,6 +97,10 @@ namespace FUtilLib {
                 this.f = f;
                 this.g = g;
             }
+
+            public override FSharpAsync<FSharpResult<d, c>> Invoke(a x) {
+                return bind<b, d, c>(g, f.Invoke(x));
+            }
         }
     }
 }

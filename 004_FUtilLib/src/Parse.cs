@@ -25,6 +25,13 @@ namespace FUtilLib {
         }
 
         /// <summary>
+        /// Some v when the parse succeeded, else None.
+        /// </summary>
+        internal static FSharpOption<T> tryParseHexTo<T>(bool ok, T v) {
+            return ok ? FSharpOption<T>.Some(v) : null;
+        }
+
+        /// <summary>
         /// Each byte is formatted on its own with fmt and appended to the text so far, so an empty
         /// sequence gives "".
         /// </summary>

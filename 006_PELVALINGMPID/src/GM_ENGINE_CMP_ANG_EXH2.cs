@@ -3,12 +3,12 @@ namespace PELVALIN.GM.PID
 	public class GM_ENGINE_CMP_ANG_EXH2 : GM_ENGINE_CMP_ANG
 	{
 		/// <summary>
-		/// Identifier is CMP_ANG_EXH with no bank suffix even though the display name says Bank 2.
+		/// Bank 2 exhaust cam angle; conversion and one-byte length come from the shared cam angle base.
 		/// </summary>
 		protected override void OnGetGMEnginePIDConfigInfo(out string friendlyName, out string gmenginepidIdentifier, out ushort pidNum, out byte pidLength, out string englishUnits, out string metricUnits, out bool isString, out bool isMetricEnglishSame)
 		{
 			friendlyName = "Exhaust Cam Angle Position Bank 2";
-			gmenginepidIdentifier = "CMP_ANG_EXH";
+			gmenginepidIdentifier = "CMP_ANG_EXH2";
 			pidNum = 5775;
 			pidLength = 1;
 			englishUnits = "°";

@@ -4,7 +4,7 @@ namespace PELVALIN.GM.PID
 	{
 		protected override void OnGetGMEnginePIDConfigInfo(out string friendlyName, out string gmenginepidIdentifier, out ushort pidNum, out byte pidLength, out string englishUnits, out string metricUnits, out bool isString, out bool isMetricEnglishSame)
 		{
-			friendlyName = "Wideband (Lambda) Bank 1";
+			friendlyName = "Wideband (Lambda) Bank 2";
 			gmenginepidIdentifier = "WO2S21_B_LAMBDA";
 			// Same scaling as the WO2S11 reading: 1/128 lambda per count.
 			pidNum = 5268;

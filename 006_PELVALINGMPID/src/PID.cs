@@ -716,7 +716,7 @@ namespace PELVALIN.GM.PID
             out bool isMetricEnglishSame)   // are units same for both metric/english?
         {
             friendlyName = "Oxygen Sensor Voltage Bank 2 - Sensor 1";
-            pidIdentifier = "SAE.O2S11.O2SVWR";
+            pidIdentifier = "SAE.O2S21.O2SVWR";
             pidNum = 24;
             pidLength = 2;
             englishUnits = "Volts";

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using PELVALIN.FORD.PID;
 
 namespace PELVALIN.GM.PID
 {

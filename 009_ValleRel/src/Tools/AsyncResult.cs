@@ -134,6 +134,11 @@ namespace Tools
                 this.Left = f;
                 this.Right = g;
             }
+
+            public override FSharpAsync<FSharpResult<d, c>> Invoke(a x)
+            {
+                return Bind<b, d, c>(Right, Left.Invoke(x));
+            }
         }
     }
 }

@@ -108,6 +108,14 @@ public static partial class Array {
     }
 
     /// <summary>
+    /// The bytes are taken as big-endian: on a little-endian platform a reversed copy is returned,
+    /// otherwise the array itself.
+    /// </summary>
+    internal static byte[] revIfSmallEndianPlatform(byte[] arr) {
+        return System.BitConverter.IsLittleEndian ? ArrayModule.Reverse<byte>(arr) : arr;
+    }
+
+    /// <summary>
     /// Chunks read from the stream are appended to dataRead, so its existing content stays first.
     /// </summary>
     internal static byte[] ReadStreamToEnd(CryptoStream csDecrypt, byte[] dataRead) {

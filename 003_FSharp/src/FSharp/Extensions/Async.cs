@@ -21,6 +21,8 @@ namespace FSharp.Extensions
             {
                 this.Value = v;
             }
+
+            public override AsyncReturn Invoke(AsyncActivation<a> ctxt) => AsyncActivation<a>.Success(ctxt, this.Value);
         }
 
         [global::System.Serializable]
@@ -42,6 +44,8 @@ namespace FSharp.Extensions
                 this.Binder = f;
                 this.Input = vA;
             }
+
+            public override AsyncReturn Invoke(AsyncActivation<b> ctxt) => AsyncPrimitives.Bind<b, a>(ctxt, this.Input, this.Binder);
         }
 
         [global::System.Serializable]
@@ -106,6 +110,8 @@ namespace FSharp.Extensions
                 this.First = f;
                 this.func2 = func2;
             }
+
+            public override FSharpAsync<b> Invoke(a x) => this.func2.Invoke(this.First.Invoke(x));
         }
 
         [global::System.Serializable]
@@ -144,6 +150,8 @@ namespace FSharp.Extensions
             {
                 this.Mapper = f;
             }
+
+            public override FSharpAsync<b> Invoke(FSharpAsync<a> vA) => AsyncPrimitives.MakeAsync<b>(new BindContinuation<a, b>(this.Mapper, vA));
         }
 
         [global::System.Serializable]
@@ -206,6 +214,8 @@ namespace FSharp.Extensions
                 this.First = f;
                 this.func2 = func2;
             }
+
+            public override FSharpAsync<Unit> Invoke(a x) => this.func2.Invoke(this.First.Invoke(x));
         }
 
         [global::System.Serializable]
@@ -244,6 +254,8 @@ namespace FSharp.Extensions
             {
                 this.Mapper = f;
             }
+
+            public override FSharpAsync<Unit> Invoke(FSharpAsync<a> vA) => AsyncPrimitives.MakeAsync<Unit>(new BindUnitContinuation<a>(this.Mapper, vA));
         }
 
         [global::System.Serializable]
@@ -285,6 +297,8 @@ namespace FSharp.Extensions
                 this.func1 = func1;
                 this.func2 = func2;
             }
+
+            public override Unit Invoke(FSharpAsync<a> x) => this.func2.Invoke(this.func1.Invoke(x));
         }
 
         [global::System.Serializable]

@@ -64,6 +64,29 @@ return AsyncPrimitives.MakeAsync<Unit>(new UnitValueReturn(v));
   return BindResultAsync<a, b, c>(new MapBinder<a, b, c>(f), m);
  }
 
+ public static FSharpAsync<FSharpResult<a, b>> rtn<a, b>(a v) {
+  return AsyncPrimitives.MakeAsync<FSharpResult<a, b>>(new ResultValue<a, b>(FSharpResult<a, b>.NewOk(v)));
+ }
+
+ /// <summary>
+ /// The same bind as BindResultAsync, under the name callers use.
+ /// </summary>
+ public static FSharpAsync<FSharpResult<b, c>> bind<a, b, c>(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> fRA, FSharpAsync<FSharpResult<a, c>> vRA) {
+  return BindResultAsync<a, b, c>(fRA, vRA);
+ }
+
+ public static FSharpAsync<FSharpResult<c, b>> mapError<a, b, c>(FSharpFunc<a, b> fE, FSharpAsync<FSharpResult<c, a>> vRA) {
+  return AsyncPrimitives.MakeAsync<FSharpResult<c, b>>(new ResultBinder<a, b, c>(vRA, new MapperClosure<a, b, c>(fE)));
+ }
+
+ /// <summary>
+ /// f runs on the elements in order; the first Error stops the rest, else Ok of all the values.
+ /// </summary>
+ public static FSharpAsync<FSharpResult<IEnumerable<b>, c>> traverseSeq<a, b, c>(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f, IEnumerable<a> sq) {
+  FSharpAsync<FSharpResult<FSharpList<b>, c>> list = SeqModule.FoldBack<a, FSharpAsync<FSharpResult<FSharpList<b>, c>>>(new CurriedBinder<a, b, c>(f), sq, rtn<FSharpList<b>, c>(FSharpList<b>.Empty));
+  return BindResultAsync<FSharpList<b>, IEnumerable<b>, c>(ListToSeq<b, c>.Instance, list);
+ }
+
  public static FSharpAsync<FSharpResult<IEnumerable<a>, b>> sequenceSeq<a, b>(IEnumerable<FSharpAsync<FSharpResult<a, b>>> sq) {
 // The identity function makes traverseSeq use each element exactly as given, with no per-element
 // transformation.
@@ -109,6 +132,11 @@ internal ResultReturn(FSharpResult<c, b> v)
 {
 this.Result = v;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<c, b>> ctxt)
+{
+return AsyncActivation<FSharpResult<c, b>>.Success(ctxt, Result);
+}
 }
 
 [Serializable]
@@ -118,6 +146,12 @@ public FSharpFunc<a, b> Mapper;
 internal MapperClosure(FSharpFunc<a, b> fE)
 {
 this.Mapper = fE;
+}
+
+public override FSharpAsync<FSharpResult<c, b>> Invoke(FSharpResult<c, a> vR)
+{
+// Only the error is mapped; an Ok value is rewrapped as it is, because the error type changes.
+return ResultToAsync<b, c>(vR.IsOk ? FSharpResult<c, b>.NewOk(vR.ResultValue) : FSharpResult<c, b>.NewError(Mapper.Invoke(vR.ErrorValue)));
 }
 }
 
@@ -132,6 +166,11 @@ internal ResultBinder(FSharpAsync<FSharpResult<c, a>> v, FSharpFunc<FSharpResult
 this.Source = v;
 this.Binder = f;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<c, b>> ctxt)
+{
+return AsyncPrimitives.Bind<FSharpResult<c, b>, FSharpResult<c, a>>(ctxt, Source, Binder);
+}
 }
 
 [Serializable]
@@ -141,6 +180,11 @@ public FSharpResult<a, b> value;
 internal ResultValue(FSharpResult<a, b> value)
 {
 this.value = value;
+}
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<a, b>> ctxt)
+{
+return AsyncActivation<FSharpResult<a, b>>.Success(ctxt, value);
 }
 }
 
@@ -152,6 +196,11 @@ internal SwappedResultValue(FSharpResult<b, a> value)
 {
 this.value = value;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<b, a>> ctxt)
+{
+return AsyncActivation<FSharpResult<b, a>>.Success(ctxt, value);
+}
 }
 
 [Serializable]
@@ -162,6 +211,11 @@ internal ValueReturn(a vR)
 {
 this.Value = vR;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<a> ctxt)
+{
+return AsyncActivation<a>.Success(ctxt, Value);
+}
 }
 
 [Serializable]
@@ -171,6 +225,11 @@ public Unit Input;
 internal UnitReturn(Unit v)
 {
 this.Input = v;
+}
+
+public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
+{
+return AsyncActivation<Unit>.Success(ctxt, Input);
 }
 }
 
@@ -291,6 +350,11 @@ public Unit Input;
 internal UnitValueReturn(Unit v)
 {
 this.Input = v;
+}
+
+public override AsyncReturn Invoke(AsyncActivation<Unit> ctxt)
+{
+return AsyncActivation<Unit>.Success(ctxt, Input);
 }
 }
 
@@ -491,6 +555,11 @@ internal MapBinder(FSharpFunc<a, b> f)
 {
 this.Mapper = f;
 }
+
+public override FSharpAsync<FSharpResult<b, c>> Invoke(a x)
+{
+return rtn<b, c>(Mapper.Invoke(x));
+}
 }
 
 [Serializable]
@@ -503,6 +572,12 @@ internal ConditionalLoop(FSharpFunc<Unit, bool> cond, FSharpFunc<Unit, FSharpAsy
 {
 this.cond = cond;
 this.Body = fRA;
+}
+
+public override FSharpAsync<FSharpResult<Unit, a>> Invoke(Unit unitVar)
+{
+// Body runs while cond holds; the first Error ends the loop, as BindResultAsync skips this binder.
+return cond.Invoke(null) ? BindResultAsync<Unit, Unit, a>(this, Body.Invoke(null)) : rtn<Unit, a>(null);
 }
 }
 
@@ -549,6 +624,11 @@ public FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> Binder;
 internal CurriedBinder(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f)
 {
 this.Binder = f;
+}
+
+public override FSharpAsync<FSharpResult<FSharpList<b>, c>> Invoke(a x, FSharpAsync<FSharpResult<FSharpList<b>, c>> tail)
+{
+return BindResultAsync<b, FSharpList<b>, c>(new ConsTail<b, c>(tail), Binder.Invoke(x));
 }
 }
 
@@ -687,6 +767,11 @@ internal ResultFlattenFunc(FSharpFunc<FSharpResult<a, b>, FSharpResult<a, b>> bi
 {
 this.binder = binder;
 }
+
+public override FSharpResult<a, b> Invoke(FSharpResult<FSharpResult<a, b>, b> vRR)
+{
+return vRR.IsOk ? binder.Invoke(vRR.ResultValue) : FSharpResult<a, b>.NewError(vRR.ErrorValue);
+}
 }
 
 [Serializable]
@@ -697,6 +782,11 @@ internal ResultActivation(FSharpResult<a, b> v)
 {
 this.Result = v;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<a, b>> ctxt)
+{
+return AsyncActivation<FSharpResult<a, b>>.Success(ctxt, Result);
+}
 }
 
 [Serializable]
@@ -706,6 +796,11 @@ public FSharpFunc<FSharpResult<FSharpResult<a, b>, b>, FSharpResult<a, b>> Binde
 internal ResultFlatten(FSharpFunc<FSharpResult<FSharpResult<a, b>, b>, FSharpResult<a, b>> f)
 {
 this.Binder = f;
+}
+
+public override FSharpAsync<FSharpResult<a, b>> Invoke(FSharpResult<FSharpResult<a, b>, b> vRR)
+{
+return ResultAsync<a, b>(Binder.Invoke(vRR));
 }
 }
 
@@ -720,6 +815,11 @@ internal ResultFlattenActivation(FSharpAsync<FSharpResult<FSharpResult<a, b>, b>
 this.Source = vRRA;
 this.Binder = f;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<a, b>> ctxt)
+{
+return AsyncPrimitives.Bind<FSharpResult<a, b>, FSharpResult<FSharpResult<a, b>, b>>(ctxt, Source, Binder);
+}
 }
 
 [Serializable]
@@ -730,6 +830,11 @@ internal SwapActivation(FSharpResult<b, a> v)
 {
 this.Result = v;
 }
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<b, a>> ctxt)
+{
+return AsyncActivation<FSharpResult<b, a>>.Success(ctxt, Result);
+}
 }
 
 [Serializable]
@@ -739,6 +844,12 @@ public FSharpFunc<Unit, a> Producer;
 internal ErrorProducer(FSharpFunc<Unit, a> f)
 {
 this.Producer = f;
+}
+
+public override FSharpAsync<FSharpResult<b, a>> Invoke(FSharpResult<FSharpOption<b>, a> vOR)
+{
+// Ok None becomes the Error that Producer makes; an Error passes through as it is.
+return SwapResultAsync<a, b>(Result.absorbO<a, b>(Producer, vOR));
 }
 }
 
@@ -752,6 +863,11 @@ internal OptionResultActivation(FSharpAsync<FSharpResult<FSharpOption<b>, a>> vO
 {
 this.Source = vORA;
 this.Binder = f;
+}
+
+public override AsyncReturn Invoke(AsyncActivation<FSharpResult<b, a>> ctxt)
+{
+return AsyncPrimitives.Bind<FSharpResult<b, a>, FSharpResult<FSharpOption<b>, a>>(ctxt, Source, Binder);
 }
 }
 }

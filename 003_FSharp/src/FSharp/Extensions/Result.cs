@@ -153,6 +153,27 @@ public static partial class Result
         f));
     }
 
+    /// <summary>
+    /// fE runs on an Error value and f on an Ok value; exactly one of them runs.
+    /// </summary>
+    public static void iter<a, b>(FSharpFunc<a, Unit> fE, FSharpFunc<b, Unit> f, FSharpResult<b, a> r)
+    {
+        if (r.Tag == FSharpResult<b, a>.Tags.Ok)
+        {
+            f.Invoke(r.ResultValue);
+        }
+        else
+        {
+            fE.Invoke(r.ErrorValue);
+        }
+    }
+
+    public static FSharpAsync<FSharpResult<a, Exception>> errorAsync<a>(Exception exn)
+    {
+        return AsyncPrimitives.MakeAsync(new Result.AsyncResultValue<a>(
+        FSharpResult<a, Exception>.NewError(exn)));
+    }
+
     [Serializable]
     internal sealed class ErrorThrower<a,b>: FSharpFunc<b,a>
     {
@@ -255,6 +276,10 @@ public static partial class Result
     [Serializable]
     internal sealed partial class OptionMapper<a,b>: FSharpFunc<FSharpResult<a,b>,FSharpResult<FSharpOption<a>,b>>
     {
+        public override FSharpResult<FSharpOption<a>, b> Invoke(FSharpResult<a, b> r) {
+            return ResultModule.Map<a, FSharpOption<a>, b>(mapping, r);
+        }
+
         [DebuggerNonUserCode()]
         internal OptionMapper(FSharpFunc<a,FSharpOption<a>> mapping) {
             this.mapping = mapping;
@@ -267,6 +292,17 @@ public static partial class Result
     [Serializable]
     internal sealed partial class OptionBinder<a,b>: FSharpFunc<FSharpOption<b>,FSharpResult<b,a>>
     {
+        /// <summary>
+        /// Some v gives Ok v; None gives Error with the producer's value, made once per Invoke.
+        /// </summary>
+        public override FSharpResult<b, a> Invoke(FSharpOption<b> vO) {
+            if (vO != null)
+            {
+                return FSharpResult<b, a>.NewOk(vO.Value);
+            }
+            return FSharpResult<b, a>.NewError(Producer.Invoke(null));
+        }
+
         [DebuggerNonUserCode()]
         internal OptionBinder(FSharpFunc<Unit,a> f) {
             this.Producer = f;
@@ -401,6 +437,10 @@ public static partial class Result
     [Serializable]
     internal sealed partial class AsyncResultValue<a>: FSharpFunc<AsyncActivation<FSharpResult<a,Exception>>,AsyncReturn>
     {
+        public override AsyncReturn Invoke(AsyncActivation<FSharpResult<a, Exception>> ctxt) {
+            return AsyncActivation<FSharpResult<a, Exception>>.Success(ctxt, value);
+        }
+
         [DebuggerNonUserCode()]
         internal AsyncResultValue(FSharpResult<a,Exception> value) {
             this.value = value;

@@ -45,6 +45,18 @@ public static partial class TryAsResult
                     gs<TResult, TContext>(context, exn)))));
     }
 
+    /// <summary>
+    /// The handler of tryAsResult: the exception becomes Error with the caller's context.
+    /// </summary>
+    internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> gr<TResult, TContext>(TContext context, Exception exn) =>
+        ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<TResult, ErrorInfo<TContext>>.NewError(new ErrorInfo<TContext>(context, exn)));
+
+    /// <summary>
+    /// The handler of tryAsAsyncResult, as gr.
+    /// </summary>
+    internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> gs<TResult, TContext>(TContext context, Exception exn) =>
+        ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<TResult, ErrorInfo<TContext>>.NewError(new ErrorInfo<TContext>(context, exn)));
+
 
     /// <summary>
     /// An immutable record. Both fields are set once in the constructor and never change, so
