@@ -35,11 +35,13 @@ public partial class LocalStoreTableEntry
     public bool IsDeleted { get => entryDeleted; set => entryDeleted = value; }
 
     [Column("timestamp")]
-    public DateTime Timestamp { get => entryTimestamp; }
+    public DateTime Timestamp { get => entryTimestamp; set => entryTimestamp = value; }
 
     [Column("data")]
     public string? Data { get => entryData; set => entryData = value; }
 
+    public static LocalStoreTableEntry Create(string key, Guid tableId, bool deleted, string data) =>
+        new LocalStoreTableEntry { Key = key, TableId = tableId, IsDeleted = deleted, Timestamp = DateTime.UtcNow, Data = data };
 }
 
 [Serializable]
@@ -49,6 +51,36 @@ public partial class SQLiteLocalStore : ILocalStore
     internal string? databaseString;
     internal Guid defaulttableid;
     internal Aes? aesProvider;
+
+    /// <summary>
+    /// Without an AES provider values are stored as plain JSON; purging deletes the database file.
+    /// </summary>
+    public SQLiteLocalStore(string databasePath, Guid defaultTableId, Aes aesProvider = null)
+    {
+        this.databaseString = databasePath;
+        this.defaulttableid = defaultTableId;
+        this.aesProvider = aesProvider;
+        this.purgeDbFileAction = () => System.IO.File.Delete(databasePath);
+    }
+
+    /// <summary>
+    /// Each call opens its own connection, makes sure the entry table exists, runs the action and
+    /// closes the connection.
+    /// </summary>
+    internal T openAndAct<T>(Func<SQLiteConnection, T> action)
+    {
+        using var db = new SQLiteConnection(databaseString);
+        db.CreateTable<LocalStoreTableEntry>();
+        return action(db);
+    }
+
+    internal void openAndAct(Action<SQLiteConnection> action) => openAndAct(db => { action(db); return true; });
+
+    /// <summary>
+    /// Tables share the one entry table and differ by their id column, so a table exists once the
+    /// entry table does.
+    /// </summary>
+    internal Guid getOrCreateTableId(Guid tableId) => openAndAct(db => tableId);
 
     ILocalStoreTable ILocalStore.GetTable(Guid tableId)
     {
