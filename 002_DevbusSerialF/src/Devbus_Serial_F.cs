@@ -6,7 +6,7 @@ using System.Threading;
 using Closures;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
-using PortPair = StreamPortPair<System.IO.Stream, System.IO.Ports.SerialPort>;
+using PortPair = Devbus_Serial_F.StreamPortPair<System.IO.Stream, System.IO.Ports.SerialPort>;
 using ReadCharFunc = Microsoft.FSharp.Core.FSharpFunc<System.Threading.CancellationToken, Microsoft.FSharp.Control.FSharpAsync<char>>;
 using WriteLineFunc = Microsoft.FSharp.Core.FSharpFunc<System.Threading.CancellationToken, Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>>;
 
@@ -23,6 +23,10 @@ namespace Devbus_Serial_F
     internal IDevbusPortState port;
     internal bool isDisposed;
 
+    public DeviceIOBus(IDevbusPortState port)
+    {
+      this.port = port;
+    }
 
     FSharpAsync<char> IDeviceIOBus.ReadChar(CancellationToken cancellationToken)
     {
@@ -57,6 +61,12 @@ namespace Devbus_Serial_F
   public partial class Devbus
   {
     internal PortPair m_port;
+
+    public Devbus(string portname)
+    {
+      this.m_port = Init.portopen(portname);
+    }
+
     public PortPair port
     {
         get { return this.m_port; }
@@ -99,6 +109,12 @@ namespace Devbus_Serial_F
       public SerialPort port;
       public Stream stream;
 
+      internal SerialPortState(SerialPort port, Stream stream)
+      {
+        this.port = port;
+        this.stream = stream;
+      }
+
       SerialPort IDevbusPortState.SerialPort
       {
         get { return this.port; }
@@ -116,6 +132,12 @@ namespace Devbus_Serial_F
       SerialPort sp = new SerialPort(portName);
       Stream str = Init.portinit(sp);
       return new SerialPortState(sp, str);
+    }
+
+    public static Stream portinit(SerialPort port)
+    {
+      port.Open();
+      return port.BaseStream;
     }
   }
 
@@ -267,12 +289,69 @@ namespace Devbus_Serial_F
         this.data = data;
       }
 
+      public override FSharpAsync<Unit> Invoke(Unit unitVar)
+      {
+        // The line goes out with the "\r" that ends a command for the adapter.
+        byte[] bytes = System.Text.Encoding.ASCII.GetBytes(this.data + "\r");
+        return FSharpAsync.AwaitTask(this.str.WriteAsync(bytes, 0, bytes.Length, this.token));
+      }
+
       public Stream str;
 
       public CancellationToken token;
 
       public string data;
     }
+  }
+
+  [Serializable]
+  [CompilationMapping(SourceConstructFlags.RecordType)]
+  public sealed class StreamPortPair<TStream, TPort>
+  {
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    internal readonly TStream ioStreamValue;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    internal readonly TPort portValue;
+
+    public StreamPortPair(TStream stream, TPort port)
+    {
+      this.ioStreamValue = stream;
+      this.portValue = port;
+    }
+
+    [CompilationMapping(SourceConstructFlags.Field, 0)]
+    public TStream IOStream => this.ioStreamValue;
+
+    [CompilationMapping(SourceConstructFlags.Field, 1)]
+    public TPort Port => this.portValue;
+  }
+
+  [Serializable]
+  [CompilationMapping(SourceConstructFlags.RecordType)]
+  public sealed class DevbusIOFunctions<TDev, TRead, TWrite>
+  {
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    internal readonly TDev devValue;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    internal readonly TRead readValue;
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    internal readonly TWrite writeValue;
+
+    public DevbusIOFunctions(TDev dev, TRead read, TWrite write)
+    {
+      this.devValue = dev;
+      this.readValue = read;
+      this.writeValue = write;
+    }
+
+    [CompilationMapping(SourceConstructFlags.Field, 0)]
+    public TDev Dev => this.devValue;
+
+    [CompilationMapping(SourceConstructFlags.Field, 1)]
+    public TRead Read => this.readValue;
+
+    [CompilationMapping(SourceConstructFlags.Field, 2)]
+    public TWrite Write => this.writeValue;
   }
 }
 

@@ -131,7 +131,7 @@ namespace CanStatusHelpers
                     lines = response.ResultValue;
                     // Only an Ok reply reaches the frame conversion. Whatever convertSTPXResponse
                     // returns is wrapped in Ok without further checks.
-                    result = Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>.NewOk(CanFrameFormatter.convertSTPXResponse(lines));
+                    result = Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>.NewOk(ValleRel.ELM.CAN.CanFrameFormatter.convertSTPXResponse(lines));
                     return Microsoft.FSharp.Control.AsyncPrimitives.MakeAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>>(new global::CanStatusHelpers.AsyncCommands.ReturnSuccess(result));
                 }
                 // The same exception object goes into a fresh Error of the same type, so its

@@ -165,6 +165,15 @@ namespace CanStatusHelpers
 
             public global::System.Threading.CancellationTokenSource Cancellation;
 
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal ReadUntilReadyAbortable(ValleRel.DevInterface @this, Microsoft.FSharp.Core.FSharpFunc<string, bool> predicate, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> callback, global::System.Threading.CancellationTokenSource cancellation)
+            {
+                this.@this = @this;
+                this.Predicate = predicate;
+                this.Callback = callback;
+                this.Cancellation = cancellation;
+            }
+
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>> Invoke(Microsoft.FSharp.Core.Unit unit)
             {
                 // Reading starts from an empty accumulated list; the last three arguments are the
@@ -183,6 +192,15 @@ namespace CanStatusHelpers
             public Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> Callback;
 
             public string cmd;
+
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal WriteAndReadWithCancel(ValleRel.DevInterface @this, Microsoft.FSharp.Core.FSharpFunc<string, bool> predicate, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> callback, string cmd)
+            {
+                this.@this = @this;
+                this.Predicate = predicate;
+                this.Callback = callback;
+                this.cmd = cmd;
+            }
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>> Invoke(global::System.Threading.CancellationTokenSource t)
             {
@@ -209,6 +227,16 @@ namespace CanStatusHelpers
 
             public string cmd;
 
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal TimedCommand(ValleRel.DevInterface @this, int timeout, Microsoft.FSharp.Core.FSharpFunc<string, bool> predicate, Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Core.Unit> callback, string cmd)
+            {
+                this.@this = @this;
+                this.timeout = timeout;
+                this.Predicate = predicate;
+                this.Callback = callback;
+                this.cmd = cmd;
+            }
+
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>> Invoke(Microsoft.FSharp.Core.Unit unit)
             {
                 // The CancellationTokenSource(int) timer starts when this async runs, not when the
@@ -227,6 +255,12 @@ namespace CanStatusHelpers
         internal sealed class AwaitReceiveToken : Microsoft.FSharp.Core.FSharpFunc<global::System.Threading.CancellationToken, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
         {
             public ValleRel.DevInterface @this;
+
+            [global::System.Diagnostics.DebuggerNonUserCode]
+            internal AwaitReceiveToken(ValleRel.DevInterface @this)
+            {
+                this.@this = @this;
+            }
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(global::System.Threading.CancellationToken token)
             {

@@ -89,13 +89,13 @@ namespace ValleRel.ELM.CAN
             }
             /// <summary>
             /// The first byte is a length prefix. Example: [3, A, B, C, D] yields [A, B, C]. A
-            /// prefix of 7 or more, or 0, yields an empty payload, which mapResponseEntry reads as
+            /// prefix of 8 or more, or 0, yields an empty payload, which mapResponseEntry reads as
             /// NoResponse. Head throws on an empty frame.
             /// </summary>
             public override IEnumerable<byte> Invoke(IEnumerable<byte> frame)
             {
                 byte num = FSharpCollectionsModule.Head(frame);
-                if (num < 7)
+                if (num <= 7)
                 {
                     return FSharpCollectionsModule.Take((int)num, FSharpCollectionsModule.Skip(1, frame));
                 }

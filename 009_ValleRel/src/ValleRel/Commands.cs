@@ -177,8 +177,7 @@ namespace ValleRel
           return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<ELMStatus, ELMStatus>>(Commands.InvalidMaskError.Instance);
         FSharpOption<CAN.CANID> fsharpOption = mask;
         CAN.CANID canid = (CAN.CANID) fsharpOption.Value;
-        // A CANID that exists but is not a Mask is rejected here. The error sent is
-        // InvalidAeError, so its text reads "Invalid AE object" rather than the mask error's text.
+        // A CANID that exists but is not a Mask is rejected here with the mask error.
         if (canid.IsMask)
         {
           uint num = ((CAN.CANID.Mask) canid).Item;
@@ -187,7 +186,7 @@ namespace ValleRel
           return Commands.isCommandOk<string>(cf, "atcm" + string.Format("{0:X8}", (object) num));
         }
         else
-          return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<ELMStatus, ELMStatus>>(Commands.InvalidAeError.Instance);
+          return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<ELMStatus, ELMStatus>>(Commands.InvalidMaskError.Instance);
       }
 
       /// @brief
@@ -245,6 +244,36 @@ namespace ValleRel
           default:
             return Commands.isCommandOk<string>(cf, "atfcsm2");
         }
+      }
+
+      /// @brief
+      /// Select the protocol the ELM talks on the bus.
+      /// @param cf
+      /// Command function. Can be any IO device.
+      /// @param protocol
+      /// CAN_ISO15765_11bit is ELM protocol 6 (ISO 15765-4 CAN, 11-bit ids, 500 kbaud).
+      /// @return
+      /// ELMResult.OK, or the error status.
+      public static FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> setProtocol(
+        FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
+        OBDProtocol protocol)
+      {
+        return Commands.isCommandOk<string>(cf, "atsp6");
+      }
+
+      /// @brief
+      /// Set the longest frame the ELM sends and accepts.
+      /// @param cf
+      /// Command function. Can be any IO device.
+      /// @param length
+      /// Long allows frames of more than 7 data bytes ("atal").
+      /// @return
+      /// ELMResult.OK, or the error status.
+      public static FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> setMessageLength(
+        FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
+        MessageLength length)
+      {
+        return Commands.isCommandOk<string>(cf, "atal");
       }
 
       /// @brief
@@ -499,7 +528,7 @@ namespace ValleRel
         public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(Unit unitVar) => 
               AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(
                         new BindSendResult(
-                            ELMStatus.ToELMStatus(
+                            PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive2(
                                 this.cf.Invoke(this.cmd)),
                             Commands.ExpectOkStatus.Instance));
       }
@@ -611,7 +640,7 @@ namespace ValleRel
         {
           // A reset reply is not expected to be OK. It is checked for the banner on its last line
           // instead, so hardReset uses ExpectElmResponse rather than ExpectOkStatus.
-          return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new BindResponseResult(ELMStatus.ToELMStatus(this.cf.Invoke("atz")), Commands.ExpectElmResponse.Instance));
+          return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new BindResponseResult(PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive2(this.cf.Invoke("atz")), Commands.ExpectElmResponse.Instance));
         }
       }
 
@@ -698,9 +727,8 @@ namespace ValleRel
         public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(
           Unit unitVar)
         {
-          // InvalidAeError and InvalidAeErrorAlt produce the same message. The first is used by
-          // setCANMask for a CANID that is not a Mask, and the second by setCANAEAddress for a
-          // CANID that is not an AE.
+          // InvalidAeError and InvalidAeErrorAlt produce the same message. setCANAEAddress uses
+          // the second for a CANID that is not an AE.
           return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnInvalidAeResult(FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.NewCommandError("Invalid AE object"))));
         }
 
@@ -758,6 +786,8 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal HeaderFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setIdCommand(this.cf, id, "atsh");
       }
 
       [Serializable]
@@ -778,6 +808,8 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal FCHeaderFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setIdCommand(this.cf, id, "atfcsh");
       }
 
       [Serializable]
@@ -798,6 +830,8 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal CANFilterFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setIdCommand(this.cf, id, "atcf");
       }
 
       [Serializable]
@@ -818,6 +852,8 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal CANMaskFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setCANMask(this.cf, id);
       }
 
       [Serializable]
@@ -838,6 +874,12 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal CANResponseIdFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          /// <summary>
+          /// With no id, the bare "atcra" is sent, which sets the ELM back to receiving by filter
+          /// and mask; Config.ELM sends it this way.
+          /// </summary>
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => id == null ? Commands.isCommandOk<string>(this.cf, "atcra") : Commands.setIdCommand(this.cf, id, "atcra");
       }
 
       [Serializable]
@@ -858,6 +900,8 @@ namespace ValleRel
 
         [DebuggerNonUserCode]
         internal CANAEAddressFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+        public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setCANAEAddress(this.cf, id);
       }
 
       /// <summary>
@@ -881,6 +925,8 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal DisplayToggleSender(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(Toggle isenabled) => Commands.isCommandOkToggle(this.cf, "ath", isenabled);
       }
 
       /// <summary>
@@ -904,6 +950,8 @@ namespace ValleRel
 
           [DebuggerNonUserCode]
           internal AutoFormatToggleSender(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+
+          public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(Toggle isenabled) => Commands.isCommandOkToggle(this.cf, "atcaf", isenabled);
       }
     }
   }

@@ -9,6 +9,19 @@ namespace ValleRel
     public static partial class IO
     {
         /// <summary>
+        /// The handlers of writeLn, readToReadyiabortable and ReadUntilPrompt: the exception comes
+        /// back as Error, unchanged, so a time-out stays an OperationCanceledException.
+        /// </summary>
+        internal static FSharpAsync<FSharpResult<Unit, Exception>> WriteErrorResult(Exception exn) =>
+            ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<Unit, Exception>.NewError(exn));
+
+        internal static FSharpAsync<FSharpResult<FSharpList<string>, Exception>> ReadErrorResult(Exception exn) =>
+            ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<FSharpList<string>, Exception>.NewError(exn));
+
+        internal static FSharpAsync<FSharpResult<Unit, Exception>> PromptErrorResult(Exception exn) =>
+            ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<Unit, Exception>.NewError(exn));
+
+        /// <summary>
         /// Exceptions from sendFunction, including cancellation through token, are returned via
         /// WriteErrorResult rather than thrown.
         /// </summary>

@@ -26,6 +26,21 @@ namespace ValleRel
 
             internal FSharpFunc<a, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>> CommandFunction;
 
+            /// <summary>
+            /// A new property starts unsent, so its first Send sends it.
+            /// </summary>
+            public CacheableProp(FSharpFunc<Unit, a> propGetterFunction, FSharpFunc<a, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>> commandFunction)
+                : this(false, propGetterFunction, commandFunction)
+            {
+            }
+
+            public CacheableProp(bool isSent, FSharpFunc<Unit, a> propGetterFunction, FSharpFunc<a, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>> commandFunction)
+            {
+                this.IsSentInternal = isSent;
+                this.PropGetterFunction = propGetterFunction;
+                this.CommandFunction = commandFunction;
+            }
+
             public bool IsSent
             {
 

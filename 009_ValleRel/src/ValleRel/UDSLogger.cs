@@ -24,21 +24,18 @@ namespace ValleRel
             // never reported. Every later response becomes a frame.
             if (isReportingFrame.Value == true)
             {
-                // Get rid of command echo response and request response
-                const int numberOfLeadingBytesToIgnore = 4;
+                // Get rid of the frame's header: its CAN id, 3 hex digits for an 11-bit id, which
+                // no byte decoding takes
+                const int numberOfLeadingBytesToIgnore = 1;
 
-                // Each space-separated token is decoded on its own. A token with an odd number of
-                // characters or a non-hex character makes Convert.FromHexString throw, and nothing
-                // here catches that.
-                byte[][] responseBytes = Array.ConvertAll(responses.Split(' '), Convert.FromHexString);
+                // The header token is skipped before decoding; every other space-separated token is
+                // decoded on its own. A token with an odd number of characters or a non-hex
+                // character makes Convert.FromHexString throw, and nothing here catches that.
+                byte[][] responseBytes = System.Array.ConvertAll(ArrayModule.Skip(numberOfLeadingBytesToIgnore, responses.Split(' ')), Convert.FromHexString);
 
-                // The skip counts tokens, not bytes, and a token can hold more than one byte. If a
-                // response has fewer than 4 tokens, ArrayModule.Skip throws rather than giving an
-                // empty frame.
                 FSharpList<byte> frame =
                     ListModule.OfArray(
-                        ArrayModule.Concat<byte>(
-                            ArrayModule.Skip(numberOfLeadingBytesToIgnore, responseBytes)));
+                        ArrayModule.Concat<byte>(responseBytes));
 
                 frameReporter.Invoke(new UDSLoggerFrame(frame));
             }
@@ -243,6 +240,12 @@ namespace ValleRel
         {
             public FSharpFunc<Unit, FSharpAsync<FSharpResult<Unit, UDSLoggerResult>>> startLogger;
             public FSharpAsync<Unit> concludeLogger;
+
+            internal LoggerEngine(FSharpFunc<Unit, FSharpAsync<FSharpResult<Unit, UDSLoggerResult>>> startLogger, FSharpAsync<Unit> concludeLogger)
+            {
+                this.startLogger = startLogger;
+                this.concludeLogger = concludeLogger;
+            }
 
             FSharpFunc<Unit, FSharpAsync<FSharpResult<Unit, UDSLoggerResult>>> IUDSLoggerEngine.Start => startLogger;
 

@@ -3,7 +3,7 @@ using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
-namespace PELVALIN.Communications
+namespace PELVALIN.Communications.CYREZA
 {
     internal static partial class CYREZA
     {

@@ -34,6 +34,35 @@ namespace ValleRel.ELM.CAN
         }
 
         /// <summary>
+        /// An ST adapter hands back a reassembled multi-frame answer as one line of bytes. A line
+        /// longer than one frame (7 bytes) is put back into ELM's multi-frame form: the length in
+        /// hex ("014"), then the frame lines, six bytes in the first and seven in each later one.
+        /// Shorter lines, and lines that are not bytes at all ("NO DATA"), stay as they are.
+        /// </summary>
+        public static FSharpList<string> convertSTPXResponse0(string item)
+        {
+            string[] bytes = item.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            int n = bytes.Length;
+            if (n <= 7)
+            {
+                return FSharpList<string>.Cons(item, FSharpList<string>.Empty);
+            }
+            System.Collections.Generic.List<byte[]> frames = new System.Collections.Generic.List<byte[]> { new byte[6] };
+            for (int left = n - 6; left > 0; left -= 7)
+            {
+                frames.Add(new byte[Math.Min(7, left)]);
+            }
+            FSharpList<byte[]> na = ListModule.OfSeq(frames);
+            FSharpRef<int> x = new FSharpRef<int>(0);
+            FSharpRef<int> y = new FSharpRef<int>(0);
+            foreach (string b in bytes)
+            {
+                WriteHexByte(na, x, y, b);
+            }
+            return FSharpList<string>.Cons(n.ToString("X3"), ListModule.Map(HexLineFormatter.Formatter, na));
+        }
+
+        /// <summary>
         /// Each reply line may expand to several output lines, so the results are concatenated in
         /// input order.
         /// </summary>

@@ -30,6 +30,12 @@ public static partial class Sender {
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> testEmptyResponse(CANStatus res) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new TestEmptyResponseStep(res));
 
   // FUNCTION
+  public static FSharpResult<CANStatus, CANStatus> checkNoDataError(IEnumerable<string> inp) => SeqModule.Exists(new IsLine("NO DATA"), inp) ? FSharpResult<CANStatus, CANStatus>.NewError(CANStatus.CAN_NoData) : FSharpResult<CANStatus, CANStatus>.NewOk(CANStatus.NewCAN_ResponseRAWOK(inp));
+
+  // FUNCTION
+  public static FSharpResult<CANStatus, CANStatus> checkCANError(IEnumerable<string> inp) => SeqModule.Exists(new IsLine("CAN ERROR"), inp) ? FSharpResult<CANStatus, CANStatus>.NewError(CANStatus.CAN_Error) : FSharpResult<CANStatus, CANStatus>.NewOk(CANStatus.NewCAN_ResponseRAWOK(inp));
+
+  // FUNCTION
   public static FSharpResult<CANStatus, CANStatus> processResponses(FSharpList<IEnumerable<byte>> resp, CANStatus res) {
     // Each pass takes one transfer off the front of res and appends its bytes to resp, so payloads
     // stay in reply order. The loop ends only through one of the returns below.
@@ -299,6 +305,20 @@ public static partial class Sender {
   }
 
   [Serializable]
+  internal sealed class IsLine : FSharpFunc<string, bool>
+  {
+    public string Line;
+
+    [System.Diagnostics.DebuggerNonUserCode]
+    internal IsLine(string line) => this.Line = line;
+
+    /// <summary>
+    /// An exact match, as IsDataLine does for the status lines.
+    /// </summary>
+    public override bool Invoke(string s) => string.Equals(s, Line);
+  }
+
+  [Serializable]
   internal sealed class ReturnGenericResult<TError> : FSharpFunc<AsyncActivation<FSharpResult<CANStatus, TError>>, AsyncReturn>
   {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -335,7 +355,7 @@ public static partial class Sender {
 
     public override FSharpAsync<FSharpResult<CANStatus, TError>> Invoke(CANStatus cs) => cs is CANStatus.CAN_ResponseRAWOK
       ? DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, TError>>(new FilterDataLines<TError>(((CANStatus.CAN_ResponseRAWOK)cs).item))
-      : rawres;
+      : AsyncPrimitives.MakeAsync<FSharpResult<CANStatus, TError>>(new ReturnGenericResult<TError>(FSharpResult<CANStatus, TError>.NewOk(cs)));
   }
 
   [Serializable]

@@ -6,9 +6,8 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Collections;
 using Tools;
-using Types;
+using static ValleRel.Types;
 using PELVALIN.Communications.CYREZA;
-using static PELVALIN.Communications.CYREZA.ELMStatus;
 using static ValleRel.ELM.Commands;
 
 namespace ValleRel.ELM.CYREZA
@@ -52,6 +51,18 @@ namespace ValleRel.ELM.CYREZA
                     )
                 ))
             );
+
+        /// <summary>
+        /// Sets the adapter's protocol time-out, in milliseconds ("stpto250").
+        /// </summary>
+        public static FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> SetCommandTimeOut(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, int timeout) =>
+            isCommandOk(cf, "stpto" + timeout.ToString());
+
+        /// <summary>
+        /// Switches the adapter's automatic timing on or off ("stat1" / "stat0").
+        /// </summary>
+        public static FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> setAutoTiming(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, Toggle tg) =>
+            isCommandOkToggle(cf, "stat", tg);
 
         /// <summary>
         /// The first function returns the timeout given here as the starting value. Writes go
@@ -107,7 +118,7 @@ namespace ValleRel.ELM.CYREZA
             ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(
                 FuncConvert.FromFunc(new Func<Unit, FSharpAsync<FSharpOption<StringPair<string, string>>>>(u =>
                     ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(
-                        ELMStatus.ToELMStatus(cf.Invoke(getVersionCmdString)),
+                        PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive2(cf.Invoke(getVersionCmdString)),
                         FuncConvert.FromFunc(new Func<FSharpResult<ELMStatus, ELMStatus>, FSharpAsync<FSharpOption<StringPair<string, string>>>>(result =>
                             ExtraTopLevelOperators.DefaultAsyncBuilder.Return(toSTIStatus(result))
                         ))

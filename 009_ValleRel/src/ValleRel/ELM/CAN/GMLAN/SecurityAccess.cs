@@ -19,12 +19,91 @@ namespace ValleRel.ELM.CAN.GMLAN
         [CompilationMapping(SourceConstructFlags.SumType)]
         public partial class SecInfo : IEquatable<SecInfo>, IComparable<SecInfo>, System.IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
         {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly int _tag;
+
+            [DebuggerNonUserCode]
+            internal SecInfo(int _tag)
+            {
+                this._tag = _tag;
+            }
+
+            public int Tag => _tag;
+
+            internal BigInteger SeedValue => this is Sec_2Byte s2 ? s2.item : ((Sec_5Byte)this).item;
+
+            [SpecialName]
+            internal object __DebugDisplay() => ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<SecInfo, string>>(new PrintfFormat<FSharpFunc<SecInfo, string>, Unit, string, string, string>("%+0.8A")).Invoke(this);
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+            public static SecInfo NewSec_2Byte(BigInteger item) => new Sec_2Byte(item);
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+            public static SecInfo NewSec_5Byte(BigInteger item) => new Sec_5Byte(item);
+
+            /// <summary>
+            /// Cases order by tag, so every 2-byte seed sorts before every 5-byte seed; equal tags
+            /// order by the seed value.
+            /// </summary>
+            public int CompareTo(SecInfo obj) => CompareTo(obj, LanguagePrimitives.GenericComparer);
+
+            public int CompareTo(object obj) => CompareTo((SecInfo)obj);
+
+            public int CompareTo(object obj, System.Collections.IComparer comp)
+            {
+                SecInfo other = (SecInfo)obj;
+                if (other == null) return 1;
+                if (_tag != other._tag) return _tag < other._tag ? -1 : 1;
+                return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic(comp, SeedValue, other.SeedValue);
+            }
+
+            public int GetHashCode(System.Collections.IEqualityComparer comp) =>
+                -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, SeedValue) + ((_tag << 6) + (_tag >> 2)));
+
+            public sealed override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            public bool Equals(object obj, System.Collections.IEqualityComparer comp) =>
+                obj is SecInfo other && _tag == other._tag && LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, SeedValue, other.SeedValue);
+
+            public bool Equals(SecInfo obj) => obj != null && _tag == obj._tag && SeedValue.Equals(obj.SeedValue);
+
+            public sealed override bool Equals(object obj) => obj is SecInfo other && Equals(other);
+
+            [SpecialName]
+            internal class Sec2ByteDebugTypeProxy
+            {
+                [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal Sec_2Byte _obj;
+
+                [DebuggerNonUserCode]
+                public Sec2ByteDebugTypeProxy(Sec_2Byte obj) => _obj = obj;
+
+                [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+                public BigInteger Item => _obj.item;
+            }
+
+            [SpecialName]
+            internal class Sec5ByteDebugTypeProxy
+            {
+                [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal Sec_5Byte _obj;
+
+                [DebuggerNonUserCode]
+                public Sec5ByteDebugTypeProxy(Sec_5Byte obj) => _obj = obj;
+
+                [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+                public BigInteger Item => _obj.item;
+            }
+
             [Serializable]
             [SpecialName]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
             [DebuggerTypeProxy(typeof(Sec2ByteDebugTypeProxy))]
             public partial class Sec_2Byte : SecInfo
             {
+                [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal readonly BigInteger item;
+
                 /// <summary>
                 /// Tag 0 marks the two-byte seed case; comparison and equality follow the tag
                 /// order, so Sec_2Byte sorts before Sec_5Byte.
@@ -57,6 +136,9 @@ namespace ValleRel.ELM.CAN.GMLAN
             [DebuggerTypeProxy(typeof(Sec5ByteDebugTypeProxy))]
             public partial class Sec_5Byte : SecInfo
             {
+                [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+                internal readonly BigInteger item;
+
                 /// <summary>
                 /// Tag 1 marks the five-byte seed case.
                 /// </summary>

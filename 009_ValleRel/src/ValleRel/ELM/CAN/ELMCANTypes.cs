@@ -1,0 +1,178 @@
+namespace ValleRel.ELM.CAN
+{
+    using System;
+    using System.Diagnostics;
+    using Microsoft.FSharp.Control;
+    using Microsoft.FSharp.Core;
+    using PELVALIN.Communications.CYREZA;
+
+    /// <summary>
+    /// A CAN id as the ELM commands take it: an 11-bit id (atsh, atfcsh, atcf, atcra), a mask
+    /// (atcm) or an address extension (atcea). Equal when case and value are equal, so
+    /// CacheableProp.WithProp sees an unchanged id as unchanged.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.SumType)]
+    public abstract class CANID : IEquatable<CANID>
+    {
+        internal CANID() { }
+        public bool IsMask => this is Mask;
+        public bool IsAE => this is AE;
+        public int Tag => this switch { Mask _ => 1, AE _ => 2, _ => 0, };
+
+        /// <summary>
+        /// The id as the ELM takes it after a command, 3 upper-case hex digits ("7E0"). None when
+        /// there is no id, or when it is a mask or an AE, which are no ids.
+        /// </summary>
+        public static FSharpOption<string> IdToStr(FSharpOption<CANID> id) =>
+            id != null && id.Value is ID11bit canid ? FSharpOption<string>.Some(string.Format("{0:X3}", canid.item)) : null;
+
+        /// <summary>
+        /// None for a value that does not fit in 11 bits (above 0x7FF).
+        /// </summary>
+        public static FSharpOption<CANID> Make11bitID(int id) =>
+            id >= 0 && id <= 0x7FF ? FSharpOption<CANID>.Some(new ID11bit((uint)id)) : null;
+
+        /// <summary>
+        /// Keeps the low 11 bits, the ones an 11-bit id has: 0xFF0 gives the mask 0x7F0.
+        /// </summary>
+        public static FSharpOption<CANID> Make11bitMask(int mask) => FSharpOption<CANID>.Some(new Mask((uint)mask & 0x7FF));
+
+        public bool Equals(CANID obj) => obj != null && Tag == obj.Tag && Value == obj.Value;
+        public sealed override bool Equals(object obj) => obj is CANID other && Equals(other);
+        public sealed override int GetHashCode() => -1640531527 + ((int)Value + ((Tag << 6) + (Tag >> 2)));
+        internal uint Value => this switch { Mask m => m.item, AE a => a.item, _ => ((ID11bit)this).item, };
+
+        [Serializable] [System.Runtime.CompilerServices.SpecialName]
+        public class ID11bit : CANID
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly uint item;
+            internal ID11bit(uint item) { this.item = item; }
+        }
+        [Serializable] [System.Runtime.CompilerServices.SpecialName]
+        public class Mask : CANID
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly uint item;
+            internal Mask(uint item) { this.item = item; }
+            [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+            public uint Item => item;
+        }
+        [Serializable] [System.Runtime.CompilerServices.SpecialName]
+        public class AE : CANID
+        {
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal readonly byte item;
+            internal AE(byte item) { this.item = item; }
+            [CompilationMapping(SourceConstructFlags.Field, 2, 0)]
+            public byte Item => item;
+        }
+    }
+
+    /// <summary>
+    /// The ECU a request goes to, by its 11-bit request id.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class ECUTarget
+    {
+        internal readonly CANID id;
+        public ECUTarget(CANID id) { this.id = id; }
+    }
+
+    /// <summary>
+    /// The ELM's CAN settings as last sent: header (xe), flow-control header (xf), filter (xg),
+    /// mask (xh), AE (xi), receive id (xj), header display (xk), auto format (xl), and the two
+    /// state changes Sender.sendCANTarget runs before a request: to one ECU (xm) and to the GM
+    /// broadcast (xn).
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class ELMCANState
+    {
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> xe;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> xf;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> xg;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> xh;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> xi;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> xj;
+        internal readonly Types.CacheableProp<Toggle> xk;
+        internal readonly Types.CacheableProp<Toggle> xl;
+        internal readonly FSharpFunc<ELMCANState, FSharpFunc<ECUTarget, FSharpAsync<ELMCANState>>> xm;
+        internal readonly FSharpFunc<ELMCANState, FSharpAsync<ELMCANState>> xn;
+
+        public ELMCANState(Types.CacheableProp<FSharpOption<CANID>> xe, Types.CacheableProp<FSharpOption<CANID>> xf, Types.CacheableProp<FSharpOption<CANID>> xg, Types.CacheableProp<FSharpOption<CANID>> xh, Types.CacheableProp<FSharpOption<CANID>> xi, Types.CacheableProp<FSharpOption<CANID>> xj, Types.CacheableProp<Toggle> xk, Types.CacheableProp<Toggle> xl, FSharpFunc<ELMCANState, FSharpFunc<ECUTarget, FSharpAsync<ELMCANState>>> xm, FSharpFunc<ELMCANState, FSharpAsync<ELMCANState>> xn)
+        {
+            this.xe = xe;
+            this.xf = xf;
+            this.xg = xg;
+            this.xh = xh;
+            this.xi = xi;
+            this.xj = xj;
+            this.xk = xk;
+            this.xl = xl;
+            this.xm = xm;
+            this.xn = xn;
+        }
+    }
+
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static class F
+    {
+        /// <summary>
+        /// Points the ELM at one ECU: header, flow-control header and filter take the ECU's id (as
+        /// Config.ELM sets all three alike), and auto format goes back on. A setting whose value is
+        /// unchanged and already sent is not sent again.
+        /// </summary>
+        public static FSharpAsync<ELMCANState> directState(ELMCANState state, ECUTarget ecu)
+        {
+            var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
+            var id = FSharpOption<CANID>.Some(ecu.id);
+            return builder.Delay(FuncConvert.FromFunc((Unit unitVar) =>
+                builder.Bind(state.xe.WithProp(new Commands.CanIdGetterHeader(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> hdr) =>
+                    builder.Bind(state.xf.WithProp(new Commands.CanIdGetterFCHeader(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> fchdr) =>
+                        builder.Bind(state.xg.WithProp(new Commands.CanIdGetterCANFilter(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> filt) =>
+                            builder.Bind(state.xl.WithProp(new Commands.ToggleGetterAutoFormat(Toggle.On)).Send, FuncConvert.FromFunc((Types.CacheableProp<Toggle> autocf) =>
+                                builder.Return(new ELMCANState(hdr, fchdr, filt, state.xh, state.xi, state.xj, state.xk, autocf, state.xm, state.xn))))))))))));
+        }
+
+        /// <summary>
+        /// Readies the ELM for a GM broadcast: header 0x101 and auto format off, since
+        /// Sender.treatAsRAWCAN writes the extended address and length into the data itself.
+        /// </summary>
+        public static FSharpAsync<ELMCANState> gmBroadcastState(ELMCANState state)
+        {
+            var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
+            return builder.Delay(FuncConvert.FromFunc((Unit unitVar) =>
+                builder.Bind(state.xe.WithProp(new Commands.CanIdGetterHeader(CANID.Make11bitID(0x101))).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> hdr) =>
+                    builder.Bind(state.xl.WithProp(new Commands.ToggleGetterAutoFormat(Toggle.Off)).Send, FuncConvert.FromFunc((Types.CacheableProp<Toggle> autocf) =>
+                        builder.Return(new ELMCANState(hdr, state.xf, state.xg, state.xh, state.xi, state.xj, state.xk, autocf, state.xm, state.xn))))))));
+        }
+    }
+}
+
+namespace ValleRel.ELM.CAN.CYREZA
+{
+    using System;
+    using Microsoft.FSharp.Core;
+    using PELVALIN.Communications.CYREZA;
+
+    /// <summary>
+    /// The CYREZA adapter's settings as last sent by Config.CYREZA: automatic timing and the
+    /// protocol time-out.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class STNCANState
+    {
+        internal readonly Types.CacheableProp<Toggle> autottp;
+        internal readonly Types.CacheableProp<int> pto;
+
+        public STNCANState(Types.CacheableProp<Toggle> autottp, Types.CacheableProp<int> pto)
+        {
+            this.autottp = autottp;
+            this.pto = pto;
+        }
+    }
+}
