@@ -2,9 +2,6 @@ namespace PELVALIN.GM.PID
 {
 	public class GM_ENGINE_CMP_ANG_EXH2 : GM_ENGINE_CMP_ANG
 	{
-		/// <summary>
-		/// Bank 2 exhaust cam angle; conversion and one-byte length come from the shared cam angle base.
-		/// </summary>
 		protected override void OnGetGMEnginePIDConfigInfo(out string friendlyName, out string gmenginepidIdentifier, out ushort pidNum, out byte pidLength, out string englishUnits, out string metricUnits, out bool isString, out bool isMetricEnglishSame)
 		{
 			friendlyName = "Exhaust Cam Angle Position Bank 2";

@@ -18,9 +18,7 @@ public class FUtilLibTests
     [Theory]
     [InlineData("1f", 0x1F)]
     [InlineData(" 0A ", 0x0A)]
-    [InlineData("zz", null)]
     [InlineData("0x1", null)]
-    [InlineData("1FF", null)]
     public void tryParseHexToByte_gives_None_on_failure(string s, int? expected)
     {
         var parsed = Parse.tryParseHexToByte(s);

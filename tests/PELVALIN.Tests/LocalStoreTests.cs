@@ -28,10 +28,12 @@ public class LocalStoreTests : IDisposable
     [Fact]
     public void TablesKeepApart()
     {
-        ILocalStore store = new SQLiteLocalStore(path, Guid.NewGuid());
+        var id = Guid.NewGuid();
+        ILocalStore store = new SQLiteLocalStore(path, id);
         ILocalStoreTable a = store.GetDefaultTable(), b = store.GetTable(Guid.NewGuid());
         a.PutValue("k", 1);
         b.PutValue("k", 2);
+        Assert.Equal(1, store.GetTable(id).GetValue<int>("k")); // the default table is the id given
         a.DeleteValue("k");
         Assert.Equal(2, b.GetValue<int>("k"));
         Assert.Throws<InvalidOperationException>(() => a.GetValue<int>("k"));

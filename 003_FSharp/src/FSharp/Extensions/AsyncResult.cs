@@ -80,7 +80,7 @@ return AsyncPrimitives.MakeAsync<Unit>(new UnitValueReturn(v));
  }
 
  /// <summary>
- /// f runs on the elements in order; the first Error stops the rest, else Ok of all the values.
+ /// The asyncs f returns run in order; the first Error stops the rest, else Ok of all the values.
  /// </summary>
  public static FSharpAsync<FSharpResult<IEnumerable<b>, c>> traverseSeq<a, b, c>(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f, IEnumerable<a> sq) {
   FSharpAsync<FSharpResult<FSharpList<b>, c>> list = SeqModule.FoldBack<a, FSharpAsync<FSharpResult<FSharpList<b>, c>>>(new CurriedBinder<a, b, c>(f), sq, rtn<FSharpList<b>, c>(FSharpList<b>.Empty));

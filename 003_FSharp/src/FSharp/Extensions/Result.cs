@@ -292,16 +292,7 @@ public static partial class Result
     [Serializable]
     internal sealed partial class OptionBinder<a,b>: FSharpFunc<FSharpOption<b>,FSharpResult<b,a>>
     {
-        /// <summary>
-        /// Some v gives Ok v; None gives Error with the producer's value, made once per Invoke.
-        /// </summary>
-        public override FSharpResult<b, a> Invoke(FSharpOption<b> vO) {
-            if (vO != null)
-            {
-                return FSharpResult<b, a>.NewOk(vO.Value);
-            }
-            return FSharpResult<b, a>.NewError(Producer.Invoke(null));
-        }
+        public override FSharpResult<b, a> Invoke(FSharpOption<b> vO) => ofOption<a, b>(Producer, vO);
 
         [DebuggerNonUserCode()]
         internal OptionBinder(FSharpFunc<Unit,a> f) {

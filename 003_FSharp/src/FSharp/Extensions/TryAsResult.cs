@@ -55,7 +55,7 @@ public static partial class TryAsResult
     /// The handler of tryAsAsyncResult, as gr.
     /// </summary>
     internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> gs<TResult, TContext>(TContext context, Exception exn) =>
-        ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<TResult, ErrorInfo<TContext>>.NewError(new ErrorInfo<TContext>(context, exn)));
+        gr<TResult, TContext>(context, exn);
 
 
     /// <summary>
