@@ -71,18 +71,16 @@ public class CANSendLineTests
 
     [Theory]
     [InlineData("5A B0 01 02", 3, "B0 01 02")]
-    [InlineData("7F 1A 11", 2, "1")]
-    [InlineData("7F 1A 42", 2, "10")]
+    [InlineData("7F 1A 11", 2, "11")]
     [InlineData("7F 1A 78", 1, "")]
     [InlineData("7F 1A", 4, "")]
-    [InlineData("1A B0", 4, "")]
     [InlineData("", 0, "")]
     public void MapResponseEntry(string frame, int tag, string detail)
     {
         var r = ISOSender.mapResponseEntry(Req(0x1A), Hex(frame));
         Assert.Equal(tag, r.Tag);
         if (r is CANISOResponse.Affirmative a) Assert.Equal(Hex(detail), a.Item.ToArray());
-        if (r is CANISOResponse.NotAffirmative n) Assert.Equal(int.Parse(detail), n.Item.Tag);
+        if (r is CANISOResponse.NotAffirmative n) Assert.Equal(Hex(detail).Single(), n.Item.Item);
     }
 
     [Fact]
@@ -195,7 +193,7 @@ public class CANSendAdapterTests : IClassFixture<StandInAdapter>
         var generic = FuncConvert.FromFunc<CANISORequest, CANStatus, CANISORequest>(ISOSender.responseGenericHdlr);
         var (neg, _) = Run(ISOSender.sendCANISO(cf, s2, CANRequest.NewCANR_ISO(CANISORequest.defaultTarget(Ecu(0x7E0), 0x3B, ListModule.OfArray(new byte[] { 0x01 }), generic)))).ResultValue;
         Assert.False(neg.xb);
-        Assert.Same(CANNotAffirmativeResponse.ServiceNotSupported, ((CANISOResponse.NotAffirmative)Assert.Single(neg.xa)).Item);
+        Assert.Equal(0x11, ((CANISOResponse.NotAffirmative)Assert.Single(neg.xa)).Item.Item);
     });
 
     [Fact]

@@ -177,9 +177,12 @@ namespace ValleRel
             FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             var cf = FuncConvert.FromFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>>(cmd =>
                 busConfiguration.BaseInterface.WriteCommandAbortable(CommandHelpers.NeverMatches.Instance, CommandHelpers.NoOp.Instance, cmd));
+            // The version query itself, so that an adapter that cannot be reached gives Error.
             return builder.Delay(FuncConvert.FromFunc<Unit, FSharpAsync<FSharpResult<ICANBusDependencies, Exception>>>(unit =>
-                builder.Bind(ELM.CYREZA.Commands.getCYREZAVersion(cf), FuncConvert.FromFunc<FSharpOption<ELM.CYREZA.StringPair<string, string>>, FSharpAsync<FSharpResult<ICANBusDependencies, Exception>>>(version =>
-                    builder.Return(FSharpResult<ICANBusDependencies, Exception>.NewOk(new BusDependencies(new AdapterInterfaceConfiguration(cf, version != null), busConfiguration)))))));
+                builder.Bind(cf.Invoke("sti"), FuncConvert.FromFunc<FSharpResult<FSharpList<string>, Exception>, FSharpAsync<FSharpResult<ICANBusDependencies, Exception>>>(version =>
+                    builder.Return(version.IsError
+                        ? FSharpResult<ICANBusDependencies, Exception>.NewError(version.ErrorValue)
+                        : FSharpResult<ICANBusDependencies, Exception>.NewOk(new BusDependencies(new AdapterInterfaceConfiguration(cf, ELM.CYREZA.Commands.parseSTIResponse(version.ResultValue) != null), busConfiguration)))))));
         }
 
         /// <summary>The factory: the dependencies for busConfiguration, then the interface over them.</summary>

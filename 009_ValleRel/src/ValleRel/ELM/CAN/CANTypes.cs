@@ -275,70 +275,24 @@ public abstract class CANISOResponse {
 }
 
 /// <summary>
-/// The code of a negative response (7F, service, code). Codes without a case of their own are kept
-/// as OtherCode.
+/// The code of a negative response (7F, service, code).
 /// </summary>
 [Serializable]
 [CompilationMapping(SourceConstructFlags.SumType)]
 public class CANNotAffirmativeResponse {
   [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-  internal readonly int _tag;
+  internal readonly byte item;
 
-  internal static readonly CANNotAffirmativeResponse _unique_GeneralReject = new(0);
-  internal static readonly CANNotAffirmativeResponse _unique_ServiceNotSupported = new(1);
-  internal static readonly CANNotAffirmativeResponse _unique_SubFunctionNotSupported = new(2);
-  internal static readonly CANNotAffirmativeResponse _unique_BusyRepeatRequest = new(3);
-  internal static readonly CANNotAffirmativeResponse _unique_ConditionsNotCorrect = new(4);
-  internal static readonly CANNotAffirmativeResponse _unique_RequestOutOfRange = new(5);
-  internal static readonly CANNotAffirmativeResponse _unique_SecurityAccessDenied = new(6);
-  internal static readonly CANNotAffirmativeResponse _unique_InvalidKey = new(7);
-  internal static readonly CANNotAffirmativeResponse _unique_ExceedNumberOfAttempts = new(8);
-  internal static readonly CANNotAffirmativeResponse _unique_RequiredTimeDelayNotExpired = new(9);
+  internal CANNotAffirmativeResponse(byte item) => this.item = item;
 
-  internal CANNotAffirmativeResponse(int _tag) => this._tag = _tag;
-
-  public int Tag => _tag;
-
-  public static CANNotAffirmativeResponse GeneralReject { [CompilationMapping(SourceConstructFlags.UnionCase, 0)] get => _unique_GeneralReject; }
-  public static CANNotAffirmativeResponse ServiceNotSupported { [CompilationMapping(SourceConstructFlags.UnionCase, 1)] get => _unique_ServiceNotSupported; }
-  public static CANNotAffirmativeResponse SubFunctionNotSupported { [CompilationMapping(SourceConstructFlags.UnionCase, 2)] get => _unique_SubFunctionNotSupported; }
-  public static CANNotAffirmativeResponse BusyRepeatRequest { [CompilationMapping(SourceConstructFlags.UnionCase, 3)] get => _unique_BusyRepeatRequest; }
-  public static CANNotAffirmativeResponse ConditionsNotCorrect { [CompilationMapping(SourceConstructFlags.UnionCase, 4)] get => _unique_ConditionsNotCorrect; }
-  public static CANNotAffirmativeResponse RequestOutOfRange { [CompilationMapping(SourceConstructFlags.UnionCase, 5)] get => _unique_RequestOutOfRange; }
-  public static CANNotAffirmativeResponse SecurityAccessDenied { [CompilationMapping(SourceConstructFlags.UnionCase, 6)] get => _unique_SecurityAccessDenied; }
-  public static CANNotAffirmativeResponse InvalidKey { [CompilationMapping(SourceConstructFlags.UnionCase, 7)] get => _unique_InvalidKey; }
-  public static CANNotAffirmativeResponse ExceedNumberOfAttempts { [CompilationMapping(SourceConstructFlags.UnionCase, 8)] get => _unique_ExceedNumberOfAttempts; }
-  public static CANNotAffirmativeResponse RequiredTimeDelayNotExpired { [CompilationMapping(SourceConstructFlags.UnionCase, 9)] get => _unique_RequiredTimeDelayNotExpired; }
-  [CompilationMapping(SourceConstructFlags.UnionCase, 10)]
-  public static CANNotAffirmativeResponse NewOtherCode(byte item) => new OtherCode(item);
+  [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+  public byte Item => item;
 
   /// <summary>
   /// The third byte of a negative response. 0x78 (pending) never gets here: mapResponseEntry
   /// reads it as InProgress.
   /// </summary>
-  public static CANNotAffirmativeResponse FromByte(byte code) => code switch {
-    0x10 => GeneralReject,
-    0x11 => ServiceNotSupported,
-    0x12 => SubFunctionNotSupported,
-    0x21 => BusyRepeatRequest,
-    0x22 => ConditionsNotCorrect,
-    0x31 => RequestOutOfRange,
-    0x33 => SecurityAccessDenied,
-    0x35 => InvalidKey,
-    0x36 => ExceedNumberOfAttempts,
-    0x37 => RequiredTimeDelayNotExpired,
-    _ => NewOtherCode(code),
-  };
-
-  [Serializable]
-  [SpecialName]
-  public class OtherCode : CANNotAffirmativeResponse {
-    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    internal readonly byte item;
-    internal OtherCode(byte item) : base(10) => this.item = item;
-    [CompilationMapping(SourceConstructFlags.Field, 10, 0)]
-    public byte Item => item;
-  }
+  public static CANNotAffirmativeResponse FromByte(byte code) => new(code);
 }
 
 /// <summary>
