@@ -29,8 +29,8 @@ foreach (var (pid, request) in new (PID, string)[] { (new SAE_RPM(), "010C"), (n
 // The VIN comes in several frames: 49 02 01, then 17 characters.
 Console.WriteLine($"VIN: {System.Text.Encoding.ASCII.GetString(Reply("0902").Skip(3).ToArray())}");
 
-// Logging: the engine controller's frames come on 5E8, which the filter Config.ELM set keeps out.
-Run(cf.Invoke("atcra"));
+// Logging: data PID FE is defined as engine speed (PID 000C) and vehicle speed (000D), then the
+// controller streams it until the engine concludes.
 var frames = new List<UDSLoggerFrame>();
 var engine = Run(UDSLogger.makeEngine(new DevBusInterface(dev, 3000),
     UDSLoggerConfigRequests<Unit>.NewUDSLoggerConfigRequests(ListModule.OfArray(new[] { Request("2CFE000C000D") })),

@@ -12,14 +12,19 @@ using ECUIDInfo = PELVALIN.GM.GlobalB.ECUIDInfo;
 
 namespace PELVALIN.Tests;
 
-public class AdapterCommandsTests
+public class AdapterCommandsTests : IDisposable
 {
+    readonly List<Devbus_Serial_F.Devbus> opened = new();
+
+    public void Dispose() { foreach (var d in opened) _ = d.Close; }
+
     static T Run<T>(FSharpAsync<T> a) => FSharpAsync.RunSynchronously(a, null, null);
 
     // The command function over the stand-in, recording every command it is given.
-    static CF Open(StandInAdapter adapter, List<string> sent)
+    CF Open(StandInAdapter adapter, List<string> sent)
     {
         var io = Devbus_Serial_F.Devbus.Create(adapter.PortName);
+        opened.Add(io.Dev);
         var cf = new CommandFunction(new DevInterface(io.Read, io.Write)).Std(3000);
         return FuncConvert.FromFunc((string c) => { sent.Add(c); return cf.Invoke(c); });
     }
@@ -104,7 +109,7 @@ public class AdapterCommandsTests
         Assert.All(((ELMStatus.Response)Read(cf.Invoke("0100")).ResultValue).Item, l => Assert.StartsWith("41 00", l));
         Assert.Same(ELMStatus.EmptyResponse, Read(Give(FSharpResult<FSharpList<string>, Exception>.NewOk(FSharpList<string>.Empty))).ResultValue);
         Assert.Same(ELMStatus.Timeout, Read(Give(FSharpResult<FSharpList<string>, Exception>.NewError(new OperationCanceledException()))).ErrorValue);
-        Assert.IsType<ELMStatus.Exception>(Read(Give(FSharpResult<FSharpList<string>, Exception>.NewError(new IOException()))).ErrorValue);
+        Assert.IsType<ELMStatus._Exception>(Read(Give(FSharpResult<FSharpList<string>, Exception>.NewError(new IOException()))).ErrorValue);
     }
 
     [Fact]

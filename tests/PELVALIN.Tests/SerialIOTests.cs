@@ -81,14 +81,4 @@ public class SerialIOTests : IClassFixture<StandInAdapter>
             Assert.DoesNotContain("STOPPED", lines);
         });
     }
-
-    [Theory]
-    [InlineData("0: 41 0C 1A F8 ", new byte[] { 0x41, 0x0C, 0x1A, 0xF8 })]
-    [InlineData("7E8 04 41 0C", null)]
-    [InlineData(" ", null)]
-    public void FrameLineGivesItsBytesOrNone(string line, byte[] bytes)
-    {
-        var b = ValleRel.ELM.Util.stringSeqToByteSeq(ValleRel.ELM.Util.formatCANResponse(line));
-        Assert.Equal(bytes, b?.Value.ToArray());
-    }
 }

@@ -458,7 +458,7 @@ namespace ValleRel
           {
             return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnResultValue(r));
           }
-          // Only the Ok branch reaches here. The IO error from ToELMStatus has already been passed
+          // Only the Ok branch reaches here. The IO error from SendAndReceive2 has already been passed
           // through unchanged above, so transport failures keep their own message instead of "No
           // OK received".
           ELMStatus resp = r.ResultValue;
@@ -876,8 +876,8 @@ namespace ValleRel
           internal CANResponseIdFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
           /// <summary>
-          /// With no id, the bare "atcra" is sent, which sets the ELM back to receiving by filter
-          /// and mask; Config.ELM sends it this way.
+          /// With no id, the bare "atcra" is sent, which resets the ELM's receive address so that
+          /// every id is received again; Config.ELM sends it this way, after the filter and mask.
           /// </summary>
           public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => id == null ? Commands.isCommandOk<string>(this.cf, "atcra") : Commands.setIdCommand(this.cf, id, "atcra");
       }

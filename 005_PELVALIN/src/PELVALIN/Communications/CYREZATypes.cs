@@ -34,7 +34,7 @@ namespace PELVALIN.Communications.CYREZA
         [CompilationMapping(SourceConstructFlags.UnionCase, 5)]
         public static ELMStatus NewCommandError(string item) => new CommandError(item);
         [CompilationMapping(SourceConstructFlags.UnionCase, 6)]
-        public static ELMStatus NewException(System.Exception item) => new Exception(item);
+        public static ELMStatus NewException(System.Exception item) => new _Exception(item);
         [Serializable] [System.Runtime.CompilerServices.SpecialName]
         internal class _OK : ELMStatus { internal _OK() { } }
         [Serializable] [System.Runtime.CompilerServices.SpecialName]
@@ -60,11 +60,11 @@ namespace PELVALIN.Communications.CYREZA
             internal CommandError(string item) { this.item = item; }
         }
         [Serializable] [System.Runtime.CompilerServices.SpecialName]
-        public class Exception : ELMStatus
+        public class _Exception : ELMStatus
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             internal readonly System.Exception item;
-            internal Exception(System.Exception item) { this.item = item; }
+            internal _Exception(System.Exception item) { this.item = item; }
         }
     }
 

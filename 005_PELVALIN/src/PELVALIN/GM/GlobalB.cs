@@ -13,7 +13,7 @@ namespace PELVALIN.GM
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.RecordType)]
-        public sealed class ECUIDInfo : IComparable<ECUIDInfo>, IComparable, IStructuralComparable
+        public sealed class ECUIDInfo : IComparable<ECUIDInfo>, IStructuralComparable
         {
             internal readonly uint bj;
             internal readonly uint[] bk;
@@ -31,8 +31,6 @@ namespace PELVALIN.GM
             }
 
             public int CompareTo(ECUIDInfo obj) => obj == null ? 1 : global::GlobalTypes.GM.GlobalB.CompareEcuIdInfo(this, obj, null);
-
-            public int CompareTo(object obj) => CompareTo((ECUIDInfo)obj);
 
             public int CompareTo(object obj, IComparer comp) => obj == null ? 1 : global::GlobalTypes.GM.GlobalB.CompareEcuIdInfoWith(comp, this, (ECUIDInfo)obj, null);
         }

@@ -8,6 +8,7 @@ using Microsoft.FSharp.Collections;
 using Tools;
 using static ValleRel.Types;
 using PELVALIN.Communications.CYREZA;
+using static PELVALIN.Communications.CYREZA.ELMStatus;
 using static ValleRel.ELM.Commands;
 
 namespace ValleRel.ELM.CYREZA
