@@ -32,35 +32,26 @@ static class Program
 sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
 {
     const string Banner = "ELM327 v1.5";
-    static readonly string[] ProtocolNames =
-    {
-        "AUTO", "SAE J1850 PWM", "SAE J1850 VPW", "ISO 9141-2", "ISO 14230-4 (KWP 5BAUD)",
-        "ISO 14230-4 (KWP FAST)", "ISO 15765-4 (CAN 11/500)", "ISO 15765-4 (CAN 29/500)",
-        "ISO 15765-4 (CAN 11/250)", "ISO 15765-4 (CAN 29/250)", "SAE J1939 (CAN 29/250)",
-        "USER1 (CAN 11/125)", "USER2 (CAN 11/50)",
-    };
     readonly BlockingCollection<char> input = new();
     readonly Vehicle vehicle = new();
 
     // The settings, as ATZ leaves them.
-    bool echo, linefeeds, headers, spaces, autoFormat, responses, flowControl;
+    bool echo, linefeeds, headers, autoFormat, responses, flowControl;
     uint header;                 // ATSH
     uint? fcHeader;              // ATFCSH
     byte[] fcData;               // ATFCSD
     int fcMode;                  // ATFCSM
     uint filter, mask;           // ATCRA, ATCF, ATCM: an id passes when (id & mask) == (filter & mask)
     byte? extAddress;            // ATCEA
-    int protocol;                // ATSP (0 auto, 1..C) or STP (31..34)
-    bool autoProtocol;
-    (int, bool) savedProtocol = (6, false);   // ATSP keeps it over ATZ (ATTP does not)
+    int protocol;                // ATSP6 or STP31/STP33
     int timeoutMs;               // ATST (x 4 ms) or STPTO
     int adaptive;                // ATAT
 
     void Reset()
     {
-        (echo, linefeeds, headers, spaces, autoFormat, responses, flowControl) = (true, false, false, true, true, true, true);
+        (echo, linefeeds, headers, autoFormat, responses, flowControl) = (true, false, false, true, true, true);
         (header, fcHeader, fcData, fcMode, filter, mask, extAddress) = (0x7DF, null, null, 0, 0, 0, null);
-        ((protocol, autoProtocol), timeoutMs, adaptive) = (savedProtocol, 200, 1);
+        (protocol, timeoutMs, adaptive) = (6, 200, 1);
     }
 
     public void Run()
@@ -140,23 +131,17 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
     /// <summary>An AT command (without "AT"); null for one it does not know.</summary>
     string[] At(string a)
     {
-        const string Id = "([0-9A-F]{3}|[0-9A-F]{6}|[0-9A-F]{8})";
+        const string Id = "([0-9A-F]{3})";
         string[] ok = ["OK"];
         string[] m;
-        if (a is "Z" or "WS")
+        if (a == "Z")
         {
             Reset();
             return noBanner ? [] : [Banner];
         }
-        if (a == "D") { Reset(); return ok; }
         if (a == "I") return [Banner];
-        if (a == "@1") return ["OBDII to RS232 Interpreter"];
-        if (a == "RV") return [$"{12.4 + 0.3 * Math.Sin(Environment.TickCount64 / 5000.0):0.0}V"];
-        if (a == "DP") return [(autoProtocol ? "AUTO, " : "") + (protocol < ProtocolNames.Length ? ProtocolNames[protocol] : $"STP {protocol}")];
-        if (a == "DPN") return [(autoProtocol ? "A" : "") + protocol.ToString("X")];
-        if (a is "PC" or "AL" or "NL") return ok;
-        if (a == "MA") { Monitor(); return []; }
-        if (Match(a, "(E|L|H|S|R|CAF|CFC|M|V|CSM)([01])", out m))
+        if (a == "AL") return ok;
+        if (Match(a, "(E|L|H|R|CAF|CFC)([01])", out m))
         {
             bool on = m[2] == "1";
             switch (m[1])
@@ -164,7 +149,6 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
                 case "E": echo = on; break;
                 case "L": linefeeds = on; break;
                 case "H": headers = on; break;
-                case "S": spaces = on; break;
                 case "R": responses = on; break;
                 case "CAF": autoFormat = on; break;
                 case "CFC": flowControl = on; break;
@@ -172,26 +156,14 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
             return ok;
         }
         if (Match(a, "AT([012])", out m)) { adaptive = int.Parse(m[1]); return ok; }
-        if (Match(a, "(SP|TP)(A?)([0-9A-C])", out m))
-        {
-            protocol = (int)Hex(m[3]);
-            autoProtocol = protocol == 0 || m[2] == "A";
-            if (m[1] == "SP") savedProtocol = (protocol, autoProtocol);
-            return ok;
-        }
+        if (a == "SP6") { protocol = 6; return ok; }
         if (Match(a, "SH" + Id, out m)) { header = Hex(m[1]); return ok; }
         if (Match(a, "FCSH" + Id, out m)) { fcHeader = Hex(m[1]); return ok; }
         if (Match(a, "FCSD((?:[0-9A-F]{2}){1,5})", out m)) { fcData = Convert.FromHexString(m[1]); return ok; }
         if (Match(a, "FCSM([012])", out m)) { fcMode = int.Parse(m[1]); return ok; }
-        if (Match(a, "CRA([0-9A-FX]{3}|[0-9A-FX]{8})?", out m))
-        {
-            string f = m[1];
-            (filter, mask) = f == "" ? (0u, 0u)
-                : (Hex(f.Replace('X', '0')), Hex(new string(f.Select(ch => ch == 'X' ? '0' : 'F').ToArray())) & (f.Length == 3 ? 0x7FFu : 0x1FFFFFFFu));
-            return ok;
-        }
+        if (Match(a, "CRA" + Id + "?", out m)) { (filter, mask) = m[1] == "" ? (0u, 0u) : (Hex(m[1]), 0x7FFu); return ok; }
         if (Match(a, "CF" + Id, out m)) { filter = Hex(m[1]); return ok; }
-        if (Match(a, "CM" + Id, out m)) { mask = Hex(m[1]); return ok; }
+        if (Match(a, "CM([0-9A-F]{8})", out m)) { mask = Hex(m[1]); return ok; }
         if (Match(a, "CEA([0-9A-F]{2})?", out m)) { extAddress = m[1] == "" ? null : (byte)Hex(m[1]); return ok; }
         if (Match(a, "ST([0-9A-F]{2})", out m)) { timeoutMs = Hex(m[1]) == 0 ? 200 : (int)Hex(m[1]) * 4; return ok; }
         return null;
@@ -202,9 +174,8 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
     {
         string[] ok = ["OK"];
         string[] m;
-        if (a == "I") return ["STN1110 v4.2.1"];
-        if (a is "PC" or "PO") return ok;
-        if (Match(a, "P(3[1-4])", out m)) { protocol = int.Parse(m[1]); autoProtocol = false; return ok; }
+        if (a == "I") return ["STANDIN v1.0"];
+        if (Match(a, "P(3[13])", out m)) { protocol = int.Parse(m[1]); return ok; }
         if (Match(a, "PTO(\\d+)", out m))                  // milliseconds, at most 65535
         {
             string d = m[1].TrimStart('0');
@@ -212,7 +183,6 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
             return ok;
         }
         if (Match(a, "AT([01])", out m)) { adaptive = int.Parse(m[1]); return ok; }
-        if (Match(a, "(CSEGT|CSEGR|CMM)([0-2])", out _)) return ok;
         return null;
     }
 
@@ -233,62 +203,34 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
         if (echo) Line(received.ToString());
         string hex = received.ToString().Replace(" ", "");
         if (hex.Length != 2 * n || n == 0 || !hex.All(Uri.IsHexDigit)) { Line("?"); return; }
-        Send(Convert.FromHexString(hex), 0, true);
+        Send(Convert.FromHexString(hex), true);
     }
 
-    /// <summary>A hex request line; an odd last digit is the number of replies to wait for.</summary>
+    /// <summary>A hex request line.</summary>
     void Request(string c)
     {
-        int expect = 0;
-        if (c.Length % 2 == 1) { expect = Uri.IsHexDigit(c[^1]) ? Convert.ToInt32(c[^1..], 16) : -1; c = c[..^1]; }
-        if (expect < 0 || c.Length == 0 || !c.All(Uri.IsHexDigit)) { Line("?"); return; }
-        Send(Convert.FromHexString(c), expect, false);
+        if (c.Length % 2 == 1 || !c.All(Uri.IsHexDigit)) { Line("?"); return; }
+        Send(Convert.FromHexString(c), false);
     }
 
-    string BusError(int p) => p switch
+    void Send(byte[] data, bool stpx)
     {
-        6 or 31 or 33 => null,                                  // the vehicle's bus: 11 bit, 500 kbit/s
-        8 or 9 or 0xB or 0xC => "CAN ERROR",                     // another bit rate
-        3 or 4 or 5 => "BUS INIT: ...ERROR",
-        _ => "NO DATA",                                          // nobody answers there
-    };
-
-    void Send(byte[] data, int expect, bool stpx)
-    {
-        if (autoProtocol && BusError(protocol) != null)
-        {
-            Line("SEARCHING...");
-            protocol = 6;
-        }
-        string error = BusError(protocol);
-        if (error != null)
-        {
-            if (error == "NO DATA" && WaitStopped(timeoutMs)) return;
-            Line(error);
-            return;
-        }
         bool raw = !autoFormat || protocol == 31;
         vehicle.Due();                                           // what went by before is not shown
-        List<Reply> replies;
-        if (stpx && !raw && data.Length > 7) replies = vehicle.ReceiveMessage(header, data);
-        else
-        {
-            byte[] frame = raw ? data : [(byte)data.Length, .. data];
-            if (extAddress != null) frame = [extAddress.Value, .. frame];
-            if (frame.Length > 8 || data.Length == 0) { Line("?"); return; }
-            replies = vehicle.Receive(header, frame);
-        }
+        byte[] frame = raw ? data : [(byte)data.Length, .. data];
+        if (extAddress != null) frame = [extAddress.Value, .. frame];
+        if (frame.Length > 8 || data.Length == 0) { Line("?"); return; }
+        var replies = vehicle.Receive(header, frame);
         if (!responses) return;
         int shown = 0;
         foreach (var r in replies.Where(r => Passes(r.Id)))
         {
-            if (r.DelayMs > 0 && WaitStopped(r.DelayMs)) return;
             foreach (var l in Format(r, raw, stpx))
             {
                 if (Stopped()) return;
                 Line(l);
             }
-            if (++shown == expect) return;
+            shown++;
         }
         // Frames that come later (periodic packets) are shown until none has come for the time-out.
         var sw = Stopwatch.StartNew();
@@ -300,41 +242,18 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
             {
                 foreach (var l in Format(r, raw, stpx)) Line(l);
                 last = sw.ElapsedMilliseconds;
-                if (++shown == expect) return;
+                shown++;
             }
             Thread.Sleep(2);
         }
         if (shown == 0) Line("NO DATA");
     }
 
-    bool WaitStopped(int ms)
-    {
-        var sw = Stopwatch.StartNew();
-        while (sw.ElapsedMilliseconds < ms)
-        {
-            if (Stopped()) return true;
-            Thread.Sleep(2);
-        }
-        return false;
-    }
-
-    /// <summary>ATMA: every frame that passes the filter, until a character arrives.</summary>
-    void Monitor()
-    {
-        vehicle.Due();
-        while (!Stopped())
-        {
-            foreach (var r in vehicle.Due().Where(r => Passes(r.Id))) Line(WithId(r.Id, r.Data));
-            Thread.Sleep(2);
-        }
-    }
-
     bool Passes(uint id) => (id & mask) == (filter & mask);
 
-    string Bytes(IEnumerable<byte> b) => string.Join(spaces ? " " : "", b.Select(x => x.ToString("X2")));
+    string Bytes(IEnumerable<byte> b) => string.Join(" ", b.Select(x => x.ToString("X2")));
 
-    string WithId(uint id, byte[] frame) =>
-        headers ? (id > 0x7FF ? id.ToString("X8") : id.ToString("X3")) + (spaces ? " " : "") + Bytes(frame) : Bytes(frame);
+    string WithId(uint id, byte[] frame) => headers ? id.ToString("X3") + " " + Bytes(frame) : Bytes(frame);
 
     /// <summary>The lines ELM shows for one reply: raw frames (ATCAF0, headers, UUDT), the data
     /// of a single frame, or a long message as its length and numbered frames.</summary>
@@ -346,7 +265,7 @@ sealed class Adapter(Stream pty, bool noBanner, bool plainElm)
         if (frames.Count > 1 && !FlowControlReaches(r)) frames = frames.Take(1).ToList();
         if (raw || headers) return frames.Select(f => WithId(r.Id, f));
         if (frames.Count == 1) return [Bytes(frames[0][1..])];
-        return frames.Select((f, i) => $"{i & 0xF:X}:{(spaces ? " " : "")}" + Bytes(i == 0 ? f[2..] : f[1..]))
+        return frames.Select((f, i) => $"{i & 0xF:X}: " + Bytes(i == 0 ? f[2..] : f[1..]))
             .Prepend(r.Data.Length.ToString("X3"));
     }
 

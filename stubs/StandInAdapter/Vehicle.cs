@@ -7,8 +7,8 @@ using System.Text;
 namespace StandInAdapter;
 
 /// <summary>A message a controller puts on the bus: a USDT reply (ISO-TP, segmented when long)
-/// or, when Raw, one UUDT frame as it is; it comes DelayMs after the one before.</summary>
-sealed record Reply(Ecu From, uint Id, byte[] Data, bool Raw, int DelayMs = 0);
+/// or, when Raw, one UUDT frame as it is.</summary>
+sealed record Reply(Ecu From, uint Id, byte[] Data, bool Raw);
 
 sealed class Vehicle
 {
@@ -32,15 +32,10 @@ sealed class Vehicle
             byte[] payload = SingleFramePayload(f);
             // To a functional request a controller keeps "not supported / out of range" to itself.
             if (payload != null)
-                replies.AddRange(ecu.Handle(payload, functional).Where(r => !(functional && r.Data is [0x7F, _, 0x11 or 0x12 or 0x31])));
+                replies.AddRange(ecu.Handle(payload).Where(r => !(functional && r.Data is [0x7F, _, 0x11 or 0x12 or 0x31])));
         }
         return replies;
     }
-
-    /// <summary>A whole request message (an ST transfer may be longer than one frame).</summary>
-    public List<Reply> ReceiveMessage(uint id, byte[] payload) =>
-        payload.Length <= 7 ? Receive(id, [(byte)payload.Length, .. payload])
-            : Ecus.Where(e => e.RequestId == id).SelectMany(e => e.Handle(payload, false)).ToList();
 
     /// <summary>The periodic frames that have fallen due since the last call.</summary>
     public List<Reply> Due() => Ecus.SelectMany(e => e.Due()).ToList();
@@ -73,7 +68,7 @@ sealed class Ecu
     Dictionary<ushort, Func<byte[]>> pids;
     /// <summary>Dynamic packets ($2C): DPID to the PIDs it carries.</summary>
     readonly Dictionary<byte, ushort[]> dpids = new();
-    /// <summary>Periodic packets ($AA 02..04): DPID to its interval and next due time.</summary>
+    /// <summary>Periodic packets ($AA 03, 04): DPID to its interval and next due time.</summary>
     readonly Dictionary<byte, (long Every, long Next)> schedule = new();
     static readonly Stopwatch Clock = Stopwatch.StartNew();
 
@@ -110,7 +105,7 @@ sealed class Ecu
     Reply Negative(byte sid, byte code) => Usdt(0x7F, sid, code);
 
     /// <summary>A request payload; no reply for what a controller stays silent on.</summary>
-    public IEnumerable<Reply> Handle(byte[] p, bool functional)
+    public IEnumerable<Reply> Handle(byte[] p)
     {
         byte sid = p[0];
         switch (sid)
@@ -125,10 +120,7 @@ sealed class Ecu
                 return [Negative(sid, 0x12)];
             case 0x1A when p.Length == 2:                                   // read data by identifier
                 if (p[1] == 0xB0) return [Usdt(0x5A, 0xB0, DiagAddress)];
-                if (p[1] == 0x90 && vin != null) return [Usdt([0x5A, 0x90, .. Encoding.ASCII.GetBytes(vin)])];
                 return [Negative(sid, 0x31)];
-            case 0x22 when p.Length == 3:                                   // read data by PID
-                return pids.TryGetValue((ushort)(p[1] << 8 | p[2]), out var pid) ? [Usdt([0x62, p[1], p[2], .. pid()])] : [Negative(sid, 0x31)];
             case 0x2C when p.Length >= 4 && p.Length % 2 == 0:              // define a dynamic packet
             {
                 var list = Enumerable.Range(0, (p.Length - 2) / 2).Select(i => (ushort)(p[2 + 2 * i] << 8 | p[3 + 2 * i])).ToArray();
@@ -139,11 +131,8 @@ sealed class Ecu
             }
             case 0xAA when p.Length >= 2:                                   // read data by packet
                 return ReadPackets(p[1], p[2..]);
-            case 0x04:                                                      // clear trouble codes: takes a while
-                return functional ? [Usdt(0x44)] : [Negative(sid, 0x78), Usdt(0x44) with { DelayMs = 300 }];
-            case 0x1A or 0x22 or 0x2C or 0xAA:                              // any of those, malformed
+            case 0x1A or 0x2C or 0xAA:                                      // any of those, malformed
                 return [Negative(sid, 0x12)];
-            case 0x10: return [Usdt(0x50)];
             case 0x20: schedule.Clear(); return [Usdt(0x60)];
             case 0x28: return [Usdt(0x68)];
             case 0x3E: return [Usdt(0x7E)];
@@ -153,16 +142,9 @@ sealed class Ecu
 
     IEnumerable<Reply> ReadPackets(byte rate, byte[] ids)
     {
-        if (rate == 0x00)                                                  // stop sending
-        {
-            if (ids.Length == 0) schedule.Clear();
-            foreach (var id in ids) schedule.Remove(id);
-            return [];
-        }
-        if (rate > 0x04 || ids.Length == 0) return [Negative(0xAA, 0x12)];
+        if (rate is not (0x03 or 0x04) || ids.Length == 0) return [Negative(0xAA, 0x12)];
         if (!ids.All(dpids.ContainsKey)) return [Negative(0xAA, 0x31)];
-        if (rate == 0x01) return ids.Select(Packet).ToList();
-        long every = rate switch { 0x02 => 500, 0x03 => 100, _ => 25 };
+        long every = rate == 0x03 ? 100 : 25;
         foreach (var id in ids) schedule[id] = (every, Clock.ElapsedMilliseconds);
         return [];
     }

@@ -94,7 +94,7 @@ public class AdapterCommandsTests : IDisposable
         var r = Run(Config.CYREZA<ELMStatus>(cf));
         Assert.True(r.IsOk && r.ResultValue.pto.IsSent && r.ResultValue.autottp.IsSent);
         var v = Run(ValleRel.ELM.CYREZA.Commands.getCYREZAVersion(cf)).Value;
-        Assert.Equal(("STN1110", "v4.2.1"), (v.item1, v.item2));
+        Assert.Equal(("STANDIN", "v1.0"), (v.item1, v.item2));
     }
 
     [Fact]

@@ -16,23 +16,28 @@ public class UDSLoggerTests
     static ICANRequest<Unit> R(string message, CANTarget target = null, CANRequestType type = null) =>
         new Req(new CANRequest(target ?? CANTarget.NewDirect(0x7E0), type ?? CANRequestType.Settings, message, FSharpList<string>.Empty, CANRequestStatus.NotSent));
 
-    // The adapter side over the stand-in; every command written is recorded.
-    sealed class Recording(DevBusInterface bus, List<string> sent) : IBaseInterface, ICANBusConfiguration
+    // The adapter side over the stand-in; every command written, and each abort, is recorded.
+    // Writing the command failing fails at once, as a port that breaks does.
+    sealed class Recording(DevBusInterface bus, List<string> sent, string failing = null) : IBaseInterface, ICANBusConfiguration
     {
         IBaseInterface Base => bus;
-        public FSharpAsync<FSharpResult<FSharpList<string>, Exception>> WriteCommandAbortable(FSharpFunc<string, bool> p, FSharpFunc<Unit, Unit> a, string c) { lock (sent) sent.Add(c); return Base.WriteCommandAbortable(p, a, c); }
+        public FSharpAsync<FSharpResult<FSharpList<string>, Exception>> WriteCommandAbortable(FSharpFunc<string, bool> p, FSharpFunc<Unit, Unit> a, string c)
+        {
+            lock (sent) sent.Add(c);
+            return c == failing ? ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<FSharpList<string>, Exception>.NewError(new IOException(c))) : Base.WriteCommandAbortable(p, a, c);
+        }
         public FSharpAsync<FSharpResult<FSharpList<string>, Exception>> WriteCommandAbortableNoTimeout(FSharpFunc<string, bool> p, FSharpFunc<Unit, Unit> a, string c) { lock (sent) sent.Add(c); return Base.WriteCommandAbortableNoTimeout(p, a, c); }
-        public FSharpAsync<FSharpResult<Unit, Exception>> AbortCommand() => Base.AbortCommand();
+        public FSharpAsync<FSharpResult<Unit, Exception>> AbortCommand() { lock (sent) sent.Add("abort"); return Base.AbortCommand(); }
         public IBaseInterface BaseInterface => this;
         public void AbortBusCommand() => ((ICANBusConfiguration)bus).AbortBusCommand();
     }
 
-    static Recording Open(StandInAdapter adapter, List<string> sent, bool header7E0 = false)
+    static Recording Open(StandInAdapter adapter, List<string> sent, bool header7E0 = false, string failing = null)
     {
         var io = Devbus_Serial_F.Devbus.Create(adapter.PortName);
         var dev = new DevInterface(io.Read, io.Write);
         if (header7E0) Assert.True(Run(new CommandFunction(dev).Std(3000).Invoke("atsh7e0")).IsOk);
-        return new Recording(new DevBusInterface(dev, 3000), sent);
+        return new Recording(new DevBusInterface(dev, 3000), sent, failing);
     }
 
     static FSharpAsync<FSharpResult<IUDSLoggerEngine, UDSLoggerResult>> Engine(ICANBusConfiguration bus, string config, List<UDSLoggerFrame> frames, List<int> failures) =>
@@ -113,5 +118,18 @@ public class UDSLoggerTests
         var unsupported = Run(bus.sendRequest<Unit, Unit>(R("010D", CANTarget.NewDirect(0x7E0), CANRequestType.Transfer)));
         Assert.Same(CANRequestStatus.RequestTypeNotSupported, unsupported.ErrorValue.Request.Status);
         Assert.Equal(count, sent.Count);
+    }
+
+    [Fact]
+    public void BusCommandWhoseTriesFailIsGeneralFailureAfterAnAbortEach()
+    {
+        using var adapter = new StandInAdapter();
+        var sent = new List<string>();
+        var bus = Run(CANBusInterfaceInternal.makeCANBusInterface(Open(adapter, sent, failing: "010D"))).ResultValue;
+        Assert.Same(BusCommandResult.GeneralFailure, Run(bus.sendBusCommand("010D")));
+        // Each of the three tries (maxRetries 2) announces the command, fails and interrupts the adapter.
+        Assert.Equal(new[] { "sti", "stpxl:2", "010D", "abort", "stpxl:2", "010D", "abort", "stpxl:2", "010D", "abort" }, sent);
+        // The adapter is at its prompt again: the next command is answered.
+        Assert.IsType<BusCommandResult.Response>(Run(bus.sendBusCommand("010C")));
     }
 }
