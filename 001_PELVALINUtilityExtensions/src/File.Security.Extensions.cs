@@ -55,9 +55,7 @@ namespace PELVALIN.Utility.Extensions
             using (DeflateStream deflateStreamCompress = new DeflateStream(memoryStreamOut, CompressionMode.Compress))
             {
                 memoryStreamToCompress.CopyTo(deflateStreamCompress);
-                // Flush does not end the Deflate stream, so the returned array can lack the final
-                // block until the DeflateStream is disposed.
-                deflateStreamCompress.Flush();
+                deflateStreamCompress.Close();
                 memoryStreamOut.Flush();
                 return memoryStreamOut.ToArray();
             }

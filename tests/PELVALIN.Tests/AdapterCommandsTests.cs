@@ -74,6 +74,18 @@ public class AdapterCommandsTests : IDisposable
     }
 
     [Fact]
+    public void AddressExtensionSendsItsByteAndRejectsOtherIds()
+    {
+        using var adapter = new StandInAdapter();
+        var sent = new List<string>();
+        var cf = Open(adapter, sent);
+        Assert.True(Run(Commands.setCANAEAddress(cf, CANID.NewAE(0xF1))).ResultValue.IsOK);
+        var e = Run(Commands.setCANAEAddress(cf, CANID.Make11bitID(0x7E0))).ErrorValue;
+        Assert.Equal("Invalid AE object", ((ELMStatus.CommandError)e).item);
+        Assert.Equal(new[] { "atceaF1" }, sent);
+    }
+
+    [Fact]
     public void TargetStatesSendOnlyWhatChanges()
     {
         using var adapter = new StandInAdapter();

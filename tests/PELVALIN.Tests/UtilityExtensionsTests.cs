@@ -16,6 +16,8 @@ public class UtilityExtensionsTests
         var packed = Text.Compress();
         Assert.True(packed.Length < Text.Length / 4);
         Assert.Equal(Text, packed.Decompress());
+        // A finished stream ends at its final block; an unfinished one reads on into what follows.
+        Assert.Equal(Text, packed.Concat(new byte[] { 0x4B, 0x04, 0x00 }).ToArray().Decompress());
     }
 
     [Fact]

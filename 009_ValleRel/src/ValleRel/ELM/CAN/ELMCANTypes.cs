@@ -38,6 +38,9 @@ namespace ValleRel.ELM.CAN
         /// </summary>
         public static FSharpOption<CANID> Make11bitMask(int mask) => FSharpOption<CANID>.Some(new Mask((uint)mask & 0x7FF));
 
+        [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
+        public static CANID NewAE(byte item) => new AE(item);
+
         public bool Equals(CANID obj) => obj != null && Tag == obj.Tag && Value == obj.Value;
         public sealed override bool Equals(object obj) => obj is CANID other && Equals(other);
         public sealed override int GetHashCode() => -1640531527 + ((int)Value + ((Tag << 6) + (Tag >> 2)));
