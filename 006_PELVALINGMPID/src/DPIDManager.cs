@@ -89,16 +89,16 @@ namespace PELVALIN.GM.PID
                 }
             }
 
-            //anything remaining, we'll load up as single byte PIDs
+            //anything remaining, we'll load up one PID per slot, each with its own length
             foreach (PID p in lNonDMAPIDs.ConvertAll(new Converter<PID, PID>(pidtopid)))
             {
                 // dpid carries over from the 2-byte pass, so leftover PIDs continue from where
                 // that pass stopped rather than from slot 0.
                 if (m[dpid] == null)
                     m[dpid] = new List<(PID, byte)>();
-                // Leftovers are recorded with length 1 whatever their declared Length, so a 4-byte
-                // non-DMA PID is counted as a single byte here.
-                m[dpid].Add((p, 1));
+                // Leftovers are recorded with their declared Length, so a 4-byte non-DMA PID
+                // counts four bytes toward the 7-byte check.
+                m[dpid].Add((p, p.Length));
                 lNonDMAPIDs.Remove(p);
                 dpid++;
                 if (dpid == MAX_DPID_ALLOWED)

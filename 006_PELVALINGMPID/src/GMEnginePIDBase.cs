@@ -162,12 +162,12 @@ namespace PELVALIN.GM.PID
             // Metric input is first turned back into ft-lb, because the raw scale is 51.2 counts
             // per ft-lb. For example, 100 Nm is about 73.76 ft-lb, which gives a raw value of
             // 3776.
-            value = (long)((metricvalue / 1.3558179f) * 51.2f);
+            value = (ushort)(short)((metricvalue / 1.3558179f) * 51.2f);
             return true;
         }
         protected override bool OnConvertFromEnglishValue(float englishvalue, out long value)
         {
-            value = (long)(englishvalue * 51.2f);
+            value = (ushort)(short)(englishvalue * 51.2f);
             return true;
         }
         /// <summary>
@@ -199,12 +199,12 @@ namespace PELVALIN.GM.PID
         }
         protected override bool OnConvertFromMetricValue(float metricvalue, out long value)
         {
-            value = (long)((metricvalue / 1.3558179f) * 51.2f);
+            value = (ushort)(short)((metricvalue / 1.3558179f) * 51.2f);
             return true;
         }
         protected override bool OnConvertFromEnglishValue(float englishvalue, out long value)
         {
-            value = (long)(englishvalue * 51.2f);
+            value = (ushort)(short)(englishvalue * 51.2f);
             return true;
         }
         protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
@@ -453,13 +453,13 @@ namespace PELVALIN.GM.PID
             return ((value & 0x80) != 0) ? -((255 - f) / scalar) : f / scalar;
         }
         /// <summary>
-        /// Encodes a signed value into one byte. Negatives take (value * scalar) - 1 before the
-        /// byte cast, zero maps to 0 and positives to value * scalar, truncated. With scalar 1.27,
-        /// 100 gives 127.
+        /// Encodes a signed value into one byte. Negatives take (value * scalar) - 1, truncated to
+        /// an int and wrapped into the byte, so -100 with scalar 1.27 gives 0x80; zero maps to 0
+        /// and positives to value * scalar, truncated. With scalar 1.27, 100 gives 127.
         /// </summary>
         public static byte ToSignedByteValue(float value, float scalar)
         {
-            return (value < 0) ? ((byte)((value * scalar) - 1)) : ((value > 0) ? ((byte)(value * scalar)) : (byte)0);
+            return (value < 0) ? ((byte)(int)((value * scalar) - 1)) : ((value > 0) ? ((byte)(value * scalar)) : (byte)0);
         }
     }
     public class GM_ENGINE_BOOST_ELEC_WG_POS_DES : GM_ENGINE_PID
@@ -840,9 +840,8 @@ namespace PELVALIN.GM.PID
         protected override bool OnConvertFromValue(float universalvalue, out long value)
         {
             // The result is cast to sbyte, so out-of-range inputs wrap instead of saturating. An
-            // angle of -10 gives -25.6, which truncates to -25. The returned long is
-            // sign-extended, so it is negative for negative angles.
-            value = (sbyte)(universalvalue * 2.56f);
+            // angle of -10 gives -25.6, which truncates to -25, handed over as its byte 0xE7.
+            value = (byte)(sbyte)(universalvalue * 2.56f);
             return true;
         }
         protected override bool OnConvertToValue(uint value, out float singlevalue)

@@ -99,10 +99,12 @@ namespace PELVALIN.GM.PID
             }
             set
             {
+                uint oldval = rawval;
                 rawval = value;
                 // Setting runs the conversion immediately, so an unconvertible or out-of-range raw
-                // value throws here, after rawval has already been stored.
-                this.ConvertFromRawData();
+                // value throws here, and the earlier raw value is put back.
+                try { this.ConvertFromRawData(); }
+                catch { rawval = oldval; throw; }
             }
         }
 
@@ -155,7 +157,7 @@ namespace PELVALIN.GM.PID
         {
             //now we know we have a valid value, do the conversions, not concerned about overflow or anything
             if (pidLength == 1 && rawval > 0xFF)
-                rawval &= 0xFF;
+                throw new ArgumentOutOfRangeException("Supplied value is out of range of PID (too high)");
 
             if (pidLength == 2 && rawval > 0xFFFF)
                 throw new ArgumentOutOfRangeException("Supplied value is out of range of PID (too high)");
@@ -213,10 +215,11 @@ namespace PELVALIN.GM.PID
             if (pidLength == 2 && longval > 0xFFFF)
                 throw new ArgumentOutOfRangeException("Supplied value is out of range of PID (too high)");
 
-            // Negative results are not rejected; casting a negative long to uint below wraps it to
-            // a large raw value.
             if (pidLength == 4 && longval > 0xFFFFFFFF)
                 throw new ArgumentOutOfRangeException("Supplied value is out of range of PID (too high)");
+
+            if (longval < 0)
+                throw new ArgumentOutOfRangeException("Supplied value is out of range of PID (too low)");
 
             rawval = (uint)longval;
             // Reconverting replaces the user-supplied float with the value derived from the

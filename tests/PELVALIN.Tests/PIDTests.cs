@@ -17,13 +17,14 @@ public class PIDTests
     // r = RawData, e = EnglishValue, m = MetricValue is set; expected values from the SAE J1979 / GM scalings.
     [Theory]
     [InlineData(typeof(SAE_RPM), 'e', 800.25, 3201u, 800.25f, 800.25f)]           // rpm * 4
-    [InlineData(typeof(SAE_ECT), 'r', 0x182, 130u, 194f, 90f)]                    // 1-byte PID keeps the low byte; A - 40
     [InlineData(typeof(SAE_ECT), 'e', 212, 140u, 212f, 100f)]                     // (F - 32) * 5/9 + 40
     [InlineData(typeof(SAE_VSS), 'e', 60, 96u, 59.652f, 96f)]                     // 60 mph = 96.56 km/h, truncated
     [InlineData(typeof(SAE_CATEMP11), 'm', 400.9, 4400u, 752f, 400f)]             // (C + 40) * 10
     [InlineData(typeof(SAE_O2S11_O2SV), 'r', 0x5AFF, 0x5AFFu, 0.45f, 0.45f)]      // A * 0.005 V, B ignored
     [InlineData(typeof(GM_ENGINE_EOP), 'e', 5, 137u, 4.968f, 34.25f)]             // kPa * 4; 5 psi = 34.47 kPa
-    [InlineData(typeof(GM_ENGINE_TCS_TORQ_DEL), 'r', 0xFE00, 0xFE00u, -10f, -13.558f)] // signed, 51.2 per ft-lb
+    [InlineData(typeof(GM_ENGINE_TCS_TORQ_DEL), 'e', -10, 0xFE00u, -10f, -13.558f)] // signed, 51.2 per ft-lb
+    [InlineData(typeof(GM_ENGINE_CMP_ANG_INT_POSNEG), 'm', -10, 0xE7u, -9.766f, -9.766f)] // signed byte, 2.56 per degree
+    [InlineData(typeof(GM_ENGINE_BOOST_ELEC_WG_POS_DES), 'm', -50, 192u, -49.606f, -49.606f)] // -(255 - A) / 1.27
     [InlineData(typeof(GENERIC_DMA_FP1), 'e', 2.5, 0x40200000u, 2.5f, 2.5f)]      // IEEE 754 bit pattern
     public void ConvertsBetweenRawAndUnits(Type t, char how, double v, uint raw, float english, float metric)
     {
@@ -36,6 +37,8 @@ public class PIDTests
     [Theory]
     [InlineData(typeof(SAE_VSS), 'm', 256)]     // over one byte
     [InlineData(typeof(SAE_RPM), 'r', 0x10000)] // raw over two bytes
+    [InlineData(typeof(SAE_ECT), 'r', 0x182)]   // raw over one byte
+    [InlineData(typeof(SAE_ECT), 'm', -50)]     // below the -40 that raw 0 stands for
     public void RejectsValuesBeyondThePidLength(Type t, char how, double v) =>
         Assert.Throws<ArgumentOutOfRangeException>(() => Set(t, how, v));
 
@@ -55,7 +58,7 @@ public class PIDTests
     [Fact]
     public void StringPidAndBaseRules()
     {
-        var p = new HexPid { RawData = 0x1AB };
+        var p = new HexPid { RawData = 0xAB };
         Assert.Equal("AB", p.StringValue);
         Assert.Throws<InvalidOperationException>(() => p.EnglishValue = 1); // no converter from units
         Assert.Throws<InvalidOperationException>(() => new Len3Pid());     // only 1, 2 or 4 bytes
@@ -123,9 +126,9 @@ public class PIDTests
 
     [Fact]
     public void DpidsPutDmaInGroupSlotsAndRefuseOverflow()
-    {   // a 4-byte non-DMA PID is left over and goes in as one byte
+    {   // a 4-byte non-DMA PID is left over and goes in with its four bytes
         var m = DPIDManager.Create(new PID[] { new GENERIC_DMA_BYTE2(), new SAE_ECT(), new GENERIC_DMA_FP2(), new GENERIC_DMA_WORD1(), new SAE_WO2S11_B_LAMBDA() }, 10);
-        Assert.Equal("FE:5/1,52/1 FD:65040/2 FC:65057/1,65025/4", string.Join(" ", m.GetDPIDConfig().Select(c => $"{c.DPID:X2}:" + string.Join(",", c.PIDs.Select(e => $"{e.PID}/{e.PIDLength}")))));
+        Assert.Equal("FE:5/1,52/4 FD:65040/2 FC:65057/1,65025/4", string.Join(" ", m.GetDPIDConfig().Select(c => $"{c.DPID:X2}:" + string.Join(",", c.PIDs.Select(e => $"{e.PID}/{e.PIDLength}")))));
         Assert.Null(DPIDManager.Create(new PID[] { new SAE_RPM(), new SAE_MAF(), new SAE_LAMBDA(), new SAE_VPRW() }, 1)); // 8 bytes
         Assert.Null(DPIDManager.Create(new PID[0], 10));
     }
