@@ -397,7 +397,7 @@ namespace ValleRel
       {
         // The mask is built with Make11bitMask, not Make11bitID, so it is constructed as a mask,
         // unlike the IDs used for the header, the flow-control header and the filter.
-        FSharpAsync<Types.CacheableProp<FSharpOption<ValleRel.ELM.CAN.CANID>>> computation = ValleRel.ELM.Commands.getNewCANMaskCacheable(cf, ValleRel.ELM.CAN.CANID.Make11bitMask(4080)).Send;
+        FSharpAsync<Types.CacheableProp<FSharpOption<ValleRel.ELM.CAN.CANID>>> computation = ValleRel.ELM.Commands.getNewCANMaskCacheable(cf, ValleRel.ELM.CAN.CANID.Make11bitMask(2032)).Send;
         FSharpFunc<Types.CacheableProp<FSharpOption<ValleRel.ELM.CAN.CANID>>, FSharpAsync<ValleRel.ELM.CAN.ELMCANState>> binder = new CanAddressSender(cf, hdr, fchdr, filt);
         return AsyncPrimitives.MakeAsync<ValleRel.ELM.CAN.ELMCANState>(new CanAddressBindStep(computation, binder));
       }
