@@ -11,8 +11,7 @@ namespace PELVALIN.Utility.Extensions
         public static byte[] ComputeSHA256Hash(this byte[] buffer)
         {
             using SHA256 sha256ReferenceHash = SHA256.Create();
-            var hash = sha256ReferenceHash.ComputeHash(buffer);
-            return hash;
+            return sha256ReferenceHash.ComputeHash(buffer);
         }
 
         /// <summary>
@@ -44,8 +43,7 @@ namespace PELVALIN.Utility.Extensions
             using MemoryStream memoryStream = new MemoryStream(buffer);
             using CryptoStream cryptoStream = new CryptoStream(memoryStream, aes.CreateDecryptor(), CryptoStreamMode.Read);
             using BinaryReader cryptoReader = new BinaryReader(cryptoStream);
-            byte[] decryptedBytes = cryptoReader.ReadAllBytes();
-            return decryptedBytes;
+            return cryptoReader.ReadAllBytes();
         }
 
         public static byte[] Compress(this byte[] buffer)
