@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using System.Runtime.CompilerServices;
 
 namespace PELVALIN.Utility.Extensions
 {
@@ -62,7 +61,7 @@ namespace PELVALIN.Utility.Extensions
                 {
                     // Only the first bytesRead bytes are copied, since a short read leaves stale
                     // data in the rest of the buffer.
-                    memoryStream.Write(RuntimeHelpers.GetSubArray(readBuffer.ToArray(), 0..bytesRead));
+                    memoryStream.Write(readBuffer[..bytesRead]);
                 }
 
                 readBuffer.Clear();
@@ -113,7 +112,7 @@ namespace PELVALIN.Utility.Extensions
                 // Like ReadAllBytes, this stops only once ReadAsync returns 0.
                 while ((bytesRead = await reader.ReadAsync(readBuffer)) > 0)
                 {
-                    memoryStream.Write(RuntimeHelpers.GetSubArray(readBuffer.ToArray(), 0..bytesRead));
+                    memoryStream.Write(readBuffer.Span[..bytesRead]);
                 }
 
                 readBuffer.Span.Clear();
