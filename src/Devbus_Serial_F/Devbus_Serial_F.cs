@@ -209,9 +209,9 @@ namespace Devbus_Serial_F
       /// A count of 0 means the stream returned no data, so a fresh read is started. The async
       /// completes only once a byte arrives, the token cancels, or the read throws.
       /// </summary>
-      public override FSharpAsync<char> Invoke(int rdb)
+      public override FSharpAsync<char> Invoke(int bytesRead)
       {
-        switch (rdb)
+        switch (bytesRead)
         {
         case 0:
           return IO.readchasync(this.str, this.token);
