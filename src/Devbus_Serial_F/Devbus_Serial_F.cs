@@ -265,11 +265,11 @@ namespace Devbus_Serial_F
       {
         // A new one-byte buffer is made on every run. It is held in a ref cell shared with the
         // binder, so the binder sees the byte that ReadAsync wrote.
-        FSharpRef<byte[]> tmp = new FSharpRef<byte[]>(new byte[] { 0 });
+        FSharpRef<byte[]> buf = new FSharpRef<byte[]>(new byte[] { 0 });
         // The read starts inside Invoke, and Delay runs Invoke only when the async is started, so
         // each run of the same async issues its own read.
-        FSharpAsync<int> computation = FSharpAsync.AwaitTask<int>(this.str.ReadAsync(tmp.contents, 0, 1, this.token));
-        FSharpFunc<int, FSharpAsync<char>> binder = new ReadByteBinder(this.str, this.token, tmp);
+        FSharpAsync<int> computation = FSharpAsync.AwaitTask<int>(this.str.ReadAsync(buf.contents, 0, 1, this.token));
+        FSharpFunc<int, FSharpAsync<char>> binder = new ReadByteBinder(this.str, this.token, buf);
         return AsyncPrimitives.MakeAsync<char>(new BindReadCount(computation, binder));
       }
 
