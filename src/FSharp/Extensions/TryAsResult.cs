@@ -24,7 +24,7 @@ public static partial class TryAsResult
                     return builder.Return(FSharpResult<TResult, ErrorInfo<TContext>>.NewOk(result));
                 })),
                 FSharpFunc<Exception, FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>>>.FromConverter(exn =>
-                    gr<TResult, TContext>(context, exn)))));
+                    tryAsResultHandler<TResult, TContext>(context, exn)))));
     }
 
     [CompilationArgumentCounts(new[] { 1, 1 })]
@@ -42,20 +42,20 @@ public static partial class TryAsResult
                         FSharpFunc<TResult, FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>>>.FromConverter(result =>
                             builder.Return(FSharpResult<TResult, ErrorInfo<TContext>>.NewOk(result)))))),
                 FSharpFunc<Exception, FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>>>.FromConverter(exn =>
-                    gs<TResult, TContext>(context, exn)))));
+                    tryAsAsyncResultHandler<TResult, TContext>(context, exn)))));
     }
 
     /// <summary>
     /// The handler of tryAsResult: the exception becomes Error with the caller's context.
     /// </summary>
-    internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> gr<TResult, TContext>(TContext context, Exception exn) =>
+    internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> tryAsResultHandler<TResult, TContext>(TContext context, Exception exn) =>
         ExtraTopLevelOperators.DefaultAsyncBuilder.Return(FSharpResult<TResult, ErrorInfo<TContext>>.NewError(new ErrorInfo<TContext>(context, exn)));
 
     /// <summary>
-    /// The handler of tryAsAsyncResult, as gr.
+    /// The handler of tryAsAsyncResult, as tryAsResultHandler.
     /// </summary>
-    internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> gs<TResult, TContext>(TContext context, Exception exn) =>
-        gr<TResult, TContext>(context, exn);
+    internal static FSharpAsync<FSharpResult<TResult, ErrorInfo<TContext>>> tryAsAsyncResultHandler<TResult, TContext>(TContext context, Exception exn) =>
+        tryAsResultHandler<TResult, TContext>(context, exn);
 
 
     /// <summary>
