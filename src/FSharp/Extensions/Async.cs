@@ -267,13 +267,13 @@ namespace FSharp.Extensions
             {
             }
 
-            public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> arg00)
+            public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation)
             {
                 // RunSynchronously blocks the calling thread until the computation ends and
                 // rethrows any failure on that thread. The two nulls mean no timeout and the
                 // default cancellation token. Unlike StartAsyncFunc, a caller using this waits for
                 // completion.
-                return global::Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<global::Microsoft.FSharp.Core.Unit>(arg00, null, null);
+                return global::Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<global::Microsoft.FSharp.Core.Unit>(computation, null, null);
             }
 
             /// <summary>
@@ -427,11 +427,11 @@ namespace FSharp.Extensions
             {
             }
 
-            public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> arg00)
+            public override global::Microsoft.FSharp.Core.Unit Invoke(global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.Unit> computation)
             {
                 // A null cancellation token means the computation runs under the default token and
                 // cannot be cancelled through this call.
-                global::Microsoft.FSharp.Control.FSharpAsync.Start(arg00, null);
+                global::Microsoft.FSharp.Control.FSharpAsync.Start(computation, null);
                 // In FSharp.Core, unit values are represented as null, so this null is the
                 // ordinary unit result and not a missing value.
                 return null;
@@ -493,26 +493,26 @@ namespace FSharp.Extensions
 
         public static FSharpFunc<FSharpAsync<a>, Unit> iterA<a>(FSharpFunc<a, Unit> f)
         {
-            FSharpFunc<FSharpAsync<a>, FSharpAsync<Unit>> func1;
-            FSharpFunc<a, FSharpAsync<Unit>> func2;
+            FSharpFunc<FSharpAsync<a>, FSharpAsync<Unit>> bindF;
+            FSharpFunc<a, FSharpAsync<Unit>> fAsync;
             // The stateless shared instance is reused here, so iterA allocates only the two
             // composing objects and the pipeline.
-            FSharpFunc<Unit, FSharpAsync<Unit>> func3 = FSharp.Extensions.Async.UnitAsyncFactory.Instance;
+            FSharpFunc<Unit, FSharpAsync<Unit>> returnUnit = FSharp.Extensions.Async.UnitAsyncFactory.Instance;
             // f runs first and UnitAsyncFactory only wraps the unit it returns. This composition
             // only runs once the bind below has a value, so f never runs on the thread that called
             // the returned function.
-            func2 = new FSharp.Extensions.Async.ComposeSyncAsync<a>(f, func3);
+            fAsync = new FSharp.Extensions.Async.ComposeSyncAsync<a>(f, returnUnit);
             // AsyncUnitWrapper builds a new computation for each input it receives. Holding on to
             // the result of iterA therefore starts nothing until it is applied.
-            func1 = new FSharp.Extensions.Async.AsyncUnitWrapper<a>(func2);
+            bindF = new FSharp.Extensions.Async.AsyncUnitWrapper<a>(fAsync);
             // Start is fire-and-forget: the function returned by iterA comes back to its caller as
             // soon as the work is queued. The caller never waits for f and never sees an exception
             // that f or the input computation raises.
-            FSharpFunc<FSharpAsync<Unit>, Unit> func = FSharp.Extensions.Async.StartAsyncFunc.Instance;
+            FSharpFunc<FSharpAsync<Unit>, Unit> start = FSharp.Extensions.Async.StartAsyncFunc.Instance;
             // Applying the result runs the two steps in order: first build the bound computation
             // from the input, then start it. Swapping the order would start the input on its own,
             // and f would never receive its value.
-            return new FSharp.Extensions.Async.AsyncRunPipeline<a>(func1, func);
+            return new FSharp.Extensions.Async.AsyncRunPipeline<a>(bindF, start);
         }
     }
 }
