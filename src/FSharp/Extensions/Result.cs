@@ -104,11 +104,11 @@ public static partial class Result
             return r.ResultValue;
         }
         b failure = r.ErrorValue;
-        string str = Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen
+        string message = Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen
         (new PrintfFormat<FSharpFunc<b, string>, Unit, string, string, b>
         ("Result was not successful (%A)"))
         .Invoke(failure);
-        throw new InvalidOperationException(str);
+        throw new InvalidOperationException(message);
     }
 
     /// <summary>
@@ -130,17 +130,17 @@ public static partial class Result
     /// </summary>
     public static FSharpResult<a, Exception> tryFailWithExn<a>(a f)
     {
-        FSharpResult<a, Exception> b;
+        FSharpResult<a, Exception> result;
         try
         {
-            b = FSharpResult<a, Exception>.NewOk(f);
+            result = FSharpResult<a, Exception>.NewOk(f);
         }
         catch (Exception e_)
         {
             Exception c = e_;
-            b = FSharpResult<a, Exception>.NewError(c);
+            result = FSharpResult<a, Exception>.NewError(c);
         }
-        return b;
+        return result;
     }
 
     /// <summary>
@@ -183,19 +183,19 @@ public static partial class Result
         /// </summary>
         public override a Invoke(b x) {
             object obj = x;
-            System.IFormattable formattable1 = obj as System.IFormattable;
-            string str2;
-            if (formattable1 != null) {
-                str2 = formattable1.ToString(null, CultureInfo.InvariantCulture);
+            System.IFormattable formattable = obj as System.IFormattable;
+            string message;
+            if (formattable != null) {
+                message = formattable.ToString(null, CultureInfo.InvariantCulture);
             } else {
                 if (obj == null)
                 {
-                    str2 = "";
+                    message = "";
                 } else {
-                    str2 = x.ToString();
+                    message = x.ToString();
                 }
             }
-            string str = str2;
+            string str = message;
             throw new System.Exception(str);
         }
 
@@ -230,8 +230,8 @@ public static partial class Result
     [Serializable]
     internal sealed class OkWrapper<a,b>: FSharpFunc<b,FSharpResult<b,a>>
     {
-        public override FSharpResult<b, a> Invoke(b arg0) {
-            return FSharpResult<b, a>.NewOk(arg0);
+        public override FSharpResult<b, a> Invoke(b value) {
+            return FSharpResult<b, a>.NewOk(value);
         }
 
         [DebuggerNonUserCode()]
@@ -262,8 +262,8 @@ public static partial class Result
     [Serializable]
     internal sealed class SomeWrapper<a>: FSharpFunc<a,FSharpOption<a>>
     {
-        public override FSharpOption<a> Invoke(a arg0) {
-            return FSharpOption<a>.Some(arg0);
+        public override FSharpOption<a> Invoke(a value) {
+            return FSharpOption<a>.Some(value);
         }
 
         [DebuggerNonUserCode()]
@@ -309,7 +309,7 @@ public static partial class Result
     [Serializable]
     internal sealed class ConstantResult<a>: FSharpFunc<Unit,FSharpResult<Unit,a>>
     {
-        public override FSharpResult<Unit, a> Invoke(Unit _arg1) {
+        public override FSharpResult<Unit, a> Invoke(Unit unitVar) {
             return elem;
         }
 
@@ -366,9 +366,9 @@ public static partial class Result
         /// Every successful value of the source async is wrapped as Ok.
         /// </summary>
         public override FSharpAsync<FSharpResult<a, Exception>> Invoke(a r) {
-            FSharpResult<a, Exception> b = FSharpResult<a, Exception>.NewOk(r);
+            FSharpResult<a, Exception> ok = FSharpResult<a, Exception>.NewOk(r);
             return AsyncPrimitives.MakeAsync(new Result.ValueCompletion<a>(
-            b));
+            ok));
         }
 
         [DebuggerNonUserCode()]
@@ -411,10 +411,10 @@ public static partial class Result
     internal sealed class DelayedAsyncBind<a>: FSharpFunc<Unit,FSharpAsync<FSharpResult<a,Exception>>>
     {
         public override FSharpAsync<FSharpResult<a, Exception>> Invoke(Unit unitVar) {
-            FSharpFunc<a, FSharpAsync<FSharpResult<a, Exception>>> b = Result.AsyncResultWrapper<a>.Instance;
+            FSharpFunc<a, FSharpAsync<FSharpResult<a, Exception>>> binder = Result.AsyncResultWrapper<a>.Instance;
             return AsyncPrimitives.MakeAsync(new Result.AsyncBinder<a>(
             Source,
-            b));
+            binder));
         }
 
         [DebuggerNonUserCode()]
