@@ -40,8 +40,7 @@ public static partial class Array {
 
         // If fewer than two bytes reach BitConverter it throws, so callers need at least two
         // bytes.
-        var result = System.BitConverter.ToUInt16(revIfSmallEndianPlatform(uIn16Bytes), 0);
-        return result;
+        return System.BitConverter.ToUInt16(revIfSmallEndianPlatform(uIn16Bytes), 0);
     }
 
     /// <summary>
@@ -73,8 +72,7 @@ public static partial class Array {
         }
 
         // BitConverter reads four bytes from index 0 and throws on fewer.
-        var result = System.BitConverter.ToUInt32(revIfSmallEndianPlatform(uIn32Bytes), 0);
-        return result;
+        return System.BitConverter.ToUInt32(revIfSmallEndianPlatform(uIn32Bytes), 0);
     }
 
     /// <summary>
@@ -103,8 +101,7 @@ public static partial class Array {
             uIn64Bytes[i - startIndex] = arr[i];
         }
 
-        var result = System.BitConverter.ToUInt64(revIfSmallEndianPlatform(uIn64Bytes), 0);
-        return result;
+        return System.BitConverter.ToUInt64(revIfSmallEndianPlatform(uIn64Bytes), 0);
     }
 
     /// <summary>

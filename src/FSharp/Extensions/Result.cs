@@ -137,8 +137,7 @@ public static partial class Result
         }
         catch (Exception e_)
         {
-            Exception c = e_;
-            result = FSharpResult<a, Exception>.NewError(c);
+            result = FSharpResult<a, Exception>.NewError(e_);
         }
         return result;
     }
@@ -195,8 +194,7 @@ public static partial class Result
                     message = x.ToString();
                 }
             }
-            string str = message;
-            throw new System.Exception(str);
+            throw new System.Exception(message);
         }
 
         [DebuggerNonUserCode()]

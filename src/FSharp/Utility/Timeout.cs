@@ -22,8 +22,7 @@ public static class Timeout {
             result = FSharpResult<T, Timeout.TimeoutErrorResult>.NewError(Timeout.TimeoutErrorResult.Timeout);
             return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.ResultReturner<T>(result));
         }
-        Exception otherError = error;
-        result = FSharpResult<T, Timeout.TimeoutErrorResult>.NewError(Timeout.TimeoutErrorResult.NewOtherException(otherError));
+        result = FSharpResult<T, Timeout.TimeoutErrorResult>.NewError(Timeout.TimeoutErrorResult.NewOtherException(error));
         return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.ResultCopier<T>(result));
     }
 
@@ -86,11 +85,10 @@ public static class Timeout {
             get {
                 // Tag 0 is Timeout and 1 is OtherException, in the same order as the UnionCase
                 // indices on the case members.
-                int tag =
+                return
                     this is OtherException ?
                         1 :
                         0;
-                return tag;
             }
         }
 
