@@ -135,9 +135,9 @@ public static partial class Result
         {
             result = FSharpResult<a, Exception>.NewOk(f);
         }
-        catch (Exception e_)
+        catch (Exception exn)
         {
-            result = FSharpResult<a, Exception>.NewError(e_);
+            result = FSharpResult<a, Exception>.NewError(exn);
         }
         return result;
     }
