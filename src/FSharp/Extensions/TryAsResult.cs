@@ -119,11 +119,11 @@ public static partial class TryAsResult
                 // Each step folds the previous tmp, shifted, into the next field's hash. The
                 // exception is hashed first and the context second, and swapping them changes the
                 // result.
-                tmp = (-1640531527 + ((int)(Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Exception>(comp, this.exceptionValue)) + ((tmp <<
+                tmp = (-1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Exception>(comp, this.exceptionValue) + ((tmp <<
                                                                                                                                                                      6) +
                                                                                                                                                                      (tmp >>
                                                                                                                                                                           2))));
-                tmp = (-1640531527 + ((int)(Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<TContext>(comp, this.contextValue)) + ((tmp <<
+                tmp = (-1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<TContext>(comp, this.contextValue) + ((tmp <<
                    6) +
                   (tmp >>
                        2))));

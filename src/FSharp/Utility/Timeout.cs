@@ -13,12 +13,12 @@ public static class Timeout {
 
     [DebuggerNonUserCode]
     internal static FSharpAsync<FSharpResult<T, Timeout.TimeoutErrorResult>> ExceptionToAsyncResult<T>(Exception error) {
-        TimeoutException timeoutError = (object) error as TimeoutException;
+        TimeoutException timeoutError = error as TimeoutException;
         FSharpResult<T, Timeout.TimeoutErrorResult> result;
         // Any TimeoutException becomes the Timeout case, including one thrown by the worker
         // itself, so callers cannot tell a limit that ran out from a worker that raised
         // TimeoutException on its own.
-        if ((object) timeoutError != null) {
+        if (timeoutError != null) {
             result = FSharpResult<T, Timeout.TimeoutErrorResult>.NewError(Timeout.TimeoutErrorResult.Timeout);
             return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.ResultReturner<T>(result));
         }
@@ -112,7 +112,7 @@ public static class Timeout {
         [DebuggerNonUserCode]
         public int GetHashCode(System.Collections.IEqualityComparer comp) => this != null ?
                 this is OtherException ?
-                    -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, ((OtherException) (object)this).item) + ((1 << 6) + (1 >> 2))) :
+                    -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic(comp, ((OtherException)this).item) + ((1 << 6) + (1 >> 2))) :
                     (this is OtherException ?
                         1 :
                         0) :
@@ -131,7 +131,7 @@ public static class Timeout {
                             1 :
                             0) &&
                         (this is OtherException ?
-                            LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, ((OtherException) (object)this).item, ((OtherException) (object)(TimeoutErrorResult) obj).item) :
+                            LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic(comp, ((OtherException)this).item, ((OtherException)obj).item) :
                             true) :
                     false :
                 !(obj != null);
@@ -146,7 +146,7 @@ public static class Timeout {
                             1 :
                             0) &&
                         (this is OtherException ?
-                            LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(((OtherException) (object)this).item, ((OtherException) (object)obj).item) :
+                            LanguagePrimitives.HashCompare.GenericEqualityERIntrinsic(((OtherException)this).item, ((OtherException)obj).item) :
                             true) :
                     false :
                 !(obj != null);
