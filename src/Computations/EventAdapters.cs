@@ -17,11 +17,11 @@ internal static class EventAdapters
         /// Passes sender and argument as a curried F# handler call, bridging a two-argument .NET
         /// event delegate to an F# function.
         /// </summary>
-        internal void Invoke(object delegateArg0, a delegateArg1) {
+        internal void Invoke(object sender, a args) {
             FSharpFunc<object, a>.InvokeFast<Unit>(
         handler,
-        delegateArg0,
-        delegateArg1);
+        sender,
+        args);
         }
 
         /// <summary>
