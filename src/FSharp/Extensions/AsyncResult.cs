@@ -325,19 +325,19 @@ return new IterSyncRunner<a, b>(maker);
 
 [Serializable]
 internal sealed class ResultIterSync<a, b> : FSharpFunc<FSharpResult<b, a>, Unit> {
-public FSharpFunc<a, Unit> Mapper;
+public FSharpFunc<a, Unit> ErrorAction;
 
 public FSharpFunc<b, Unit> Action;
 
 internal ResultIterSync(FSharpFunc<a, Unit> fE, FSharpFunc<b, Unit> f)
 {
-this.Mapper = fE;
+this.ErrorAction = fE;
 this.Action = f;
 }
 
 public override Unit Invoke(FSharpResult<b, a> r)
 {
-Result.iter<a, b>(Mapper, Action, r);
+Result.iter<a, b>(ErrorAction, Action, r);
 // Unit is represented as null in compiled F#, so returning null is the unit result.
 return null;
 }
@@ -449,19 +449,19 @@ return new IterAsyncStarter<a, b>(maker);
 
 [Serializable]
 internal sealed class ResultIterAsync<a, b> : FSharpFunc<FSharpResult<b, a>, Unit> {
-public FSharpFunc<a, Unit> Mapper;
+public FSharpFunc<a, Unit> ErrorAction;
 
 public FSharpFunc<b, Unit> Action;
 
 internal ResultIterAsync(FSharpFunc<a, Unit> fE, FSharpFunc<b, Unit> f)
 {
-this.Mapper = fE;
+this.ErrorAction = fE;
 this.Action = f;
 }
 
 public override Unit Invoke(FSharpResult<b, a> r)
 {
-Result.iter<a, b>(Mapper, Action, r);
+Result.iter<a, b>(ErrorAction, Action, r);
 // Unit is represented as null in compiled F#, so returning null is the unit result.
 return null;
 }
