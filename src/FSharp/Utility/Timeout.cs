@@ -20,10 +20,10 @@ public static class Timeout {
         // TimeoutException on its own.
         if (timeoutError != null) {
             result = FSharpResult<T, Timeout.TimeoutErrorResult>.NewError(Timeout.TimeoutErrorResult.Timeout);
-            return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.ResultReturner<T>(result));
+            return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.TimeoutReturner<T>(result));
         }
         result = FSharpResult<T, Timeout.TimeoutErrorResult>.NewError(Timeout.TimeoutErrorResult.NewOtherException(error));
-        return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.ResultCopier<T>(result));
+        return AsyncPrimitives.MakeAsync<FSharpResult<T, Timeout.TimeoutErrorResult>>(new Timeout.OtherExceptionReturner<T>(result));
     }
 
     /// <summary>
@@ -326,12 +326,12 @@ public static class Timeout {
     }
 
     [Serializable]
-    internal sealed class ResultReturner<T> : FSharpFunc<AsyncActivation<FSharpResult<T, Timeout.TimeoutErrorResult>>, AsyncReturn> {
+    internal sealed class TimeoutReturner<T> : FSharpFunc<AsyncActivation<FSharpResult<T, Timeout.TimeoutErrorResult>>, AsyncReturn> {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public FSharpResult<T, Timeout.TimeoutErrorResult> value;
 
         [DebuggerNonUserCode]
-        internal ResultReturner(FSharpResult<T, Timeout.TimeoutErrorResult> value) => this.value = value;
+        internal TimeoutReturner(FSharpResult<T, Timeout.TimeoutErrorResult> value) => this.value = value;
 
         /// <summary>
         /// Completes the continuation with the stored Error Timeout result.
@@ -341,12 +341,12 @@ public static class Timeout {
     }
 
     [Serializable]
-    internal sealed class ResultCopier<T> : FSharpFunc<AsyncActivation<FSharpResult<T, Timeout.TimeoutErrorResult>>, AsyncReturn> {
+    internal sealed class OtherExceptionReturner<T> : FSharpFunc<AsyncActivation<FSharpResult<T, Timeout.TimeoutErrorResult>>, AsyncReturn> {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public FSharpResult<T, Timeout.TimeoutErrorResult> value;
 
         [DebuggerNonUserCode]
-        internal ResultCopier(FSharpResult<T, Timeout.TimeoutErrorResult> value) => this.value = value;
+        internal OtherExceptionReturner(FSharpResult<T, Timeout.TimeoutErrorResult> value) => this.value = value;
 
         /// <summary>
         /// Completes the continuation with the stored OtherException result.
