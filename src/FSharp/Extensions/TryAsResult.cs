@@ -148,17 +148,17 @@ public static partial class TryAsResult
             }
             else
             {
-                TryAsResult.ErrorInfo<TContext> tmp;
+                TryAsResult.ErrorInfo<TContext> other;
 
-                if ((tmp = obj as TryAsResult.ErrorInfo<TContext>) != null)
+                if ((other = obj as TryAsResult.ErrorInfo<TContext>) != null)
                 {
                     // The context is compared first, and the exception is compared only when the
                     // contexts match. Both use the supplied comparer, so this agrees with
                     // GetHashCode(comp) given the same comparer.
                     return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare
-                        .GenericEqualityWithComparerIntrinsic<TContext>(comp, this.contextValue, tmp.contextValue)
+                        .GenericEqualityWithComparerIntrinsic<TContext>(comp, this.contextValue, other.contextValue)
                         ? Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic
-                            <Exception>(comp, this.exceptionValue, tmp.exceptionValue)
+                            <Exception>(comp, this.exceptionValue, other.exceptionValue)
                         : false;
                 }
                 else
