@@ -12,8 +12,8 @@ namespace FUtilLib {
         public static FSharpAsync<FSharpResult<b, c>> bind<a, b, c> (FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> binder, FSharpAsync<FSharpResult<a, c>> asyncFun) {
             FSharpAsyncBuilder ab = ExtraTopLevelOperators.DefaultAsyncBuilder;
             Converter<Unit, FSharpAsync<FSharpResult<b, c>>> returnFunc = (unitvar) => {
-                FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> newBindFun = (FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>>)new _bind1<a, b, c>(binder);
-                return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>((FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn>)new _bind2<a, b, c>(asyncFun, newBindFun));
+                FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> newBindFun = (FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>>)new ResultBinder<a, b, c>(binder);
+                return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>((FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn>)new BindContinuation<a, b, c>(asyncFun, newBindFun));
             };
             FSharpFunc<Unit, FSharpAsync<FSharpResult<b, c>>> ffunc = FSharpFunc<Unit, FSharpAsync<FSharpResult<b, c>>>.FromConverter(returnFunc);
             // Delay means asyncFun is not started when bind is called. It starts only each time
@@ -25,14 +25,14 @@ namespace FUtilLib {
         /// must be the same for both steps.
         /// </summary>
         public static FSharpFunc<a, FSharpAsync<FSharpResult<d, c>>> op_GreaterEqualsGreater<a, b, c, d>(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f, FSharpFunc<b, FSharpAsync<FSharpResult<d, c>>> g) {
-            return new _operator1<a, b, c, d>(f, g);
+            return new ComposedBinder<a, b, c, d>(f, g);
         }
 
         [Serializable]
-        private sealed class _bind1<a, b, c> : FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> {
+        private sealed class ResultBinder<a, b, c> : FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> {
             public FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> binder;
 
-            internal _bind1 (FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> binder) {
+            internal ResultBinder (FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> binder) {
                 this.binder = binder;
             }
             /// <summary>
@@ -45,18 +45,18 @@ namespace FUtilLib {
                     FSharpResult<b, c> newError = FSharpResult<b, c>.NewError(x);
                     // The error is returned as an already completed async, so no further work is
                     // scheduled for the failed branch.
-                    return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>((FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn>)new _bind1_Invoke1_res1<b, c>(newError));
+                    return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>((FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn>)new ResultReturn<b, c>(newError));
                 }
                 return this.binder.Invoke(result.ResultValue);
             }
         }
 
         [Serializable]
-        private sealed class _bind1_Invoke1_res1<b, c> : FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn> {
+        private sealed class ResultReturn<b, c> : FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn> {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpResult<b, c> value;
 
-            internal _bind1_Invoke1_res1 (FSharpResult<b, c> value) {
+            internal ResultReturn (FSharpResult<b, c> value) {
                 this.value = value;
             }
             /// <summary>
@@ -69,13 +69,13 @@ namespace FUtilLib {
         }
 
         [Serializable]
-        private sealed class _bind2<a, b, c> : FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn> {
+        private sealed class BindContinuation<a, b, c> : FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn> {
             public FSharpAsync<FSharpResult<a, c>> asyncFun;
 
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> binder;
 
-            internal _bind2 (FSharpAsync<FSharpResult<a, c>> asyncFun, FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> binder) {
+            internal BindContinuation (FSharpAsync<FSharpResult<a, c>> asyncFun, FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> binder) {
                 this.asyncFun = asyncFun;
                 this.binder = binder;
             }
@@ -88,12 +88,12 @@ namespace FUtilLib {
             }
         }
         [Serializable]
-        private sealed partial class _operator1<a, b, c, d> : FSharpFunc<a, FSharpAsync<FSharpResult<d, c>>> {
+        private sealed partial class ComposedBinder<a, b, c, d> : FSharpFunc<a, FSharpAsync<FSharpResult<d, c>>> {
             public FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f;
 
             public FSharpFunc<b, FSharpAsync<FSharpResult<d, c>>> g;
 
-            internal _operator1(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f, FSharpFunc<b, FSharpAsync<FSharpResult<d, c>>> g) {
+            internal ComposedBinder(FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> f, FSharpFunc<b, FSharpAsync<FSharpResult<d, c>>> g) {
                 this.f = f;
                 this.g = g;
             }
