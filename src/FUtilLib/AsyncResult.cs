@@ -12,13 +12,13 @@ namespace FUtilLib {
         public static FSharpAsync<FSharpResult<b, c>> bind<a, b, c> (FSharpFunc<a, FSharpAsync<FSharpResult<b, c>>> binder, FSharpAsync<FSharpResult<a, c>> asyncFun) {
             FSharpAsyncBuilder ab = ExtraTopLevelOperators.DefaultAsyncBuilder;
             Converter<Unit, FSharpAsync<FSharpResult<b, c>>> returnFunc = (unitvar) => {
-                FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> newBindFun = (FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>>)new ResultBinder<a, b, c>(binder);
-                return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>((FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn>)new BindContinuation<a, b, c>(asyncFun, newBindFun));
+                FSharpFunc<FSharpResult<a, c>, FSharpAsync<FSharpResult<b, c>>> newBindFun = new ResultBinder<a, b, c>(binder);
+                return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>(new BindContinuation<a, b, c>(asyncFun, newBindFun));
             };
             FSharpFunc<Unit, FSharpAsync<FSharpResult<b, c>>> ffunc = FSharpFunc<Unit, FSharpAsync<FSharpResult<b, c>>>.FromConverter(returnFunc);
             // Delay means asyncFun is not started when bind is called. It starts only each time
             // the returned async is run.
-            return ab.Delay<FSharpResult<b, c>>((FSharpFunc<Unit, FSharpAsync<FSharpResult<b, c>>>)ffunc);
+            return ab.Delay<FSharpResult<b, c>>(ffunc);
         }
         /// <summary>
         /// Composes two failing async steps so that g receives the Ok output of f. The error type c
@@ -45,7 +45,7 @@ namespace FUtilLib {
                     FSharpResult<b, c> newError = FSharpResult<b, c>.NewError(x);
                     // The error is returned as an already completed async, so no further work is
                     // scheduled for the failed branch.
-                    return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>((FSharpFunc<AsyncActivation<FSharpResult<b, c>>, AsyncReturn>)new ResultReturn<b, c>(newError));
+                    return AsyncPrimitives.MakeAsync<FSharpResult<b, c>>(new ResultReturn<b, c>(newError));
                 }
                 return this.binder.Invoke(result.ResultValue);
             }

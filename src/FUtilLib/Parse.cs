@@ -36,7 +36,7 @@ namespace FUtilLib {
         /// sequence gives "".
         /// </summary>
         public static string bytesToHexStringFmt(IEnumerable<byte> b, PrintfFormat<FSharpFunc<byte, String>, Unit, String, String> fmt) {
-            return SeqModule.Fold<byte, String>((FSharpFunc<String, FSharpFunc<byte, String>>)(new _bytesToHexStringFmt1(fmt)), "", b);
+            return SeqModule.Fold<byte, String>(new _bytesToHexStringFmt1(fmt), "", b);
         }
         /// <summary>
         /// Tokens are split on single spaces, so "0A 1f " gives [0x0A; 0x1F]. A token that does not
@@ -61,7 +61,7 @@ namespace FUtilLib {
             // ToByteArray is little-endian two's complement, which is why the array is reversed
             // below.
             byte[] b = bi.ToByteArray();
-            byte[] a = ArrayModule.Replicate<byte>(16, (byte)0);
+            byte[] a = ArrayModule.Replicate<byte>(16, 0);
             // If the value needs more than 16 bytes, Array.Copy throws because the target is too
             // short.
             Array.Copy(b, a, b.Length);
