@@ -36,7 +36,7 @@ namespace FUtilLib {
         /// sequence gives "".
         /// </summary>
         public static string bytesToHexStringFmt(IEnumerable<byte> b, PrintfFormat<FSharpFunc<byte, String>, Unit, String, String> fmt) {
-            return SeqModule.Fold<byte, String>(new _bytesToHexStringFmt1(fmt), "", b);
+            return SeqModule.Fold<byte, String>(new HexByteAppender(fmt), "", b);
         }
         /// <summary>
         /// Tokens are split on single spaces, so "0A 1f " gives [0x0A; 0x1F]. A token that does not
@@ -69,10 +69,10 @@ namespace FUtilLib {
         }
 
         [Serializable]
-        private sealed class _bytesToHexStringFmt1 : OptimizedClosures.FSharpFunc<String, byte, String> {
+        private sealed class HexByteAppender : OptimizedClosures.FSharpFunc<String, byte, String> {
             public PrintfFormat<FSharpFunc<byte, String>, Unit, String, String> fmt;
 
-            internal _bytesToHexStringFmt1(PrintfFormat<FSharpFunc<byte, String>, Unit, String, String> fmt) {
+            internal HexByteAppender(PrintfFormat<FSharpFunc<byte, String>, Unit, String, String> fmt) {
                 this.fmt = fmt;
             }
             public override String Invoke(String acc, byte elem) {
