@@ -25,7 +25,7 @@ public static class ResultConverter
 
         public override FSharpAsync<FSharpResult<a, Unit>> Invoke(Unit unitVar)
         {
-            FSharpFunc<FSharpResult<a, b>, FSharpAsync<FSharpResult<a, Unit>>> binder = mapError<a, b>.ar;
+            FSharpFunc<FSharpResult<a, b>, FSharpAsync<FSharpResult<a, Unit>>> binder = mapError<a, b>.Instance;
             // Binding r to mapError here rather than at construction keeps the work inside the
             // Delay, so nothing touches r before the caller runs the result.
             return AsyncPrimitives.MakeAsync<FSharpResult<a, Unit>>(new bindResult<a, b>(r, binder));
@@ -61,7 +61,7 @@ public static class ResultConverter
         /// <summary>
         /// One shared instance per closed generic type is enough because the binder holds no state.
         /// </summary>
-        internal static readonly mapError<a, b> ar = new mapError<a, b>();
+        internal static readonly mapError<a, b> Instance = new mapError<a, b>();
 
         [DebuggerNonUserCode]
         internal mapError()
