@@ -68,11 +68,11 @@ public static class ResultConverter
         {
         }
 
-        public override FSharpAsync<FSharpResult<a, Unit>> Invoke(FSharpResult<a, b> _arg1)
+        public override FSharpAsync<FSharpResult<a, Unit>> Invoke(FSharpResult<a, b> result)
         {
             FSharpResult<a, Unit> res;
             
-            if (_arg1.IsError)
+            if (result.IsError)
             {
                 // Unit in F# is represented as null at runtime, so passing null here builds the
                 // same Error () value an F# caller would get; the original error payload is
@@ -82,7 +82,7 @@ public static class ResultConverter
             }
             else
             {
-                var okValue = _arg1.ResultValue;
+                var okValue = result.ResultValue;
                 res = FSharpResult<a, Unit>.NewOk(okValue);
                 return AsyncPrimitives.MakeAsync<FSharpResult<a, Unit>>(new continuation<a>(res));
             }
@@ -98,9 +98,9 @@ public static class ResultConverter
         public FSharpResult<a, Unit> value;
 
         [DebuggerNonUserCode]
-        internal continuation(FSharpResult<a, Unit> value1)
+        internal continuation(FSharpResult<a, Unit> value)
         {
-            value = value1;
+            this.value = value;
         }
 
         public override AsyncReturn Invoke(AsyncActivation<FSharpResult<a, Unit>> ctxt)
