@@ -27,8 +27,8 @@ public static class Retry
                     {
                         // Unit is passed as null. An exception thrown by f leaves this method
                         // directly and does not use up an attempt.
-                        var pat = f.Invoke(null);
-                        if (pat is RetryState<T>.RS_Complete complete)
+                        var state = f.Invoke(null);
+                        if (state is RetryState<T>.RS_Complete complete)
                         {
                             return RetryResult<T>.NewRetryComplete(complete.item);
                         }
@@ -332,9 +332,9 @@ public static class Retry
         /// a fresh delayed attempt with one fewer left. For example, ct = 2 with two retry answers
         /// goes 2 → 1 → 0 and then yields RetryFailed.
         /// </summary>
-        public override FSharpAsync<RetryResult<T>> Invoke(RetryState<T> _arg1)
+        public override FSharpAsync<RetryResult<T>> Invoke(RetryState<T> state)
         {
-            if (_arg1 is RetryState<T>.RS_Complete complete)
+            if (state is RetryState<T>.RS_Complete complete)
             {
                 T item = complete.item;
                 var result = RetryResult<T>.NewRetryComplete(item);
