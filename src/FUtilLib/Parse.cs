@@ -14,14 +14,12 @@ namespace FUtilLib {
         public static FSharpOption<byte> tryParseHexToByte(String s) {
             byte r;
             var testPassed = byte.TryParse(s, System.Globalization.NumberStyles.HexNumber | System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite, System.Globalization.CultureInfo.InvariantCulture, out r);
-            var parsed = new Tuple<bool, byte>(testPassed, r);
-            return tryParseHexTo<byte>(parsed.Item1, parsed.Item2);
+            return tryParseHexTo<byte>(testPassed, r);
         }
         public static FSharpOption<uint> tryParseHexToUInt32(String s) {
             uint r;
             var testPassed = uint.TryParse(s, System.Globalization.NumberStyles.HexNumber | System.Globalization.NumberStyles.AllowLeadingWhite | System.Globalization.NumberStyles.AllowTrailingWhite, System.Globalization.CultureInfo.InvariantCulture, out r);
-            var parsed = new Tuple<bool, uint>(testPassed, r);
-            return tryParseHexTo<uint>(parsed.Item1, parsed.Item2);
+            return tryParseHexTo<uint>(testPassed, r);
         }
 
         /// <summary>
