@@ -114,7 +114,7 @@ public class AdapterCommandsTests : IDisposable
     {
         using var adapter = new StandInAdapter();
         var cf = Open(adapter, new List<string>());
-        FSharpResult<ELMStatus, ELMStatus> Read(FSharpAsync<FSharpResult<FSharpList<string>, Exception>> a) => Run(CYREZA.SendAndReceive2(a));
+        FSharpResult<ELMStatus, ELMStatus> Read(FSharpAsync<FSharpResult<FSharpList<string>, Exception>> a) => Run(CYREZA.SendAndReceive(a));
         FSharpAsync<FSharpResult<FSharpList<string>, Exception>> Give(FSharpResult<FSharpList<string>, Exception> r) => ExtraTopLevelOperators.DefaultAsyncBuilder.Return(r);
         Assert.True(Read(cf.Invoke("ate0")).ResultValue.IsOK);
         Assert.Same(ELMStatus.BadCommand, Read(cf.Invoke("atzz")).ErrorValue);

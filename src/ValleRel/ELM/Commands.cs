@@ -458,7 +458,7 @@ namespace ValleRel
           {
             return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnResultValue(r));
           }
-          // Only the Ok branch reaches here. The IO error from SendAndReceive2 has already been passed
+          // Only the Ok branch reaches here. The IO error from SendAndReceive has already been passed
           // through unchanged above, so transport failures keep their own message instead of "No
           // OK received".
           ELMStatus resp = r.ResultValue;
@@ -528,7 +528,7 @@ namespace ValleRel
         public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(Unit unitVar) => 
               AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(
                         new BindSendResult(
-                            PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive2(
+                            PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive(
                                 this.cf.Invoke(this.cmd)),
                             Commands.ExpectOkStatus.Instance));
       }
@@ -640,7 +640,7 @@ namespace ValleRel
         {
           // A reset reply is not expected to be OK. It is checked for the banner on its last line
           // instead, so hardReset uses ExpectElmResponse rather than ExpectOkStatus.
-          return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new BindResponseResult(PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive2(this.cf.Invoke("atz")), Commands.ExpectElmResponse.Instance));
+          return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new BindResponseResult(PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive(this.cf.Invoke("atz")), Commands.ExpectElmResponse.Instance));
         }
       }
 

@@ -11,7 +11,7 @@ namespace PELVALIN.Communications.CYREZA
         /// are the only two responses that indicate success or failure. If a "?" is returned, the adapter failed to parse
         /// the command entirely. If "OK" is returned the adapter parsed the command and processed it. Any other reply
         /// is passed on as a response, and a cancelled read is reported as a timeout.
-        internal static FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> SendAndReceive2(FSharpAsync<FSharpResult<FSharpList<string>, Exception>> myTask)
+        internal static FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> SendAndReceive(FSharpAsync<FSharpResult<FSharpList<string>, Exception>> myTask)
         {
             FSharpAsyncBuilder builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             // Delay means myTask does not start until the returned async is run, and each run

@@ -6,7 +6,7 @@ namespace PELVALIN.Communications.CYREZA
     using Microsoft.FSharp.Core;
 
     /// <summary>
-    /// An adapter reply read as a status by CYREZA.SendAndReceive2 (OK, "?" as BadCommand, a
+    /// An adapter reply read as a status by CYREZA.SendAndReceive (OK, "?" as BadCommand, a
     /// cancelled read as Timeout, no lines, other lines), or a failure the library finds itself
     /// (CommandError) or catches (Exception).
     /// </summary>

@@ -119,7 +119,7 @@ namespace ValleRel.ELM.CYREZA
             ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(
                 FuncConvert.FromFunc(new Func<Unit, FSharpAsync<FSharpOption<StringPair<string, string>>>>(u =>
                     ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(
-                        PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive2(cf.Invoke(getVersionCmdString)),
+                        PELVALIN.Communications.CYREZA.CYREZA.SendAndReceive(cf.Invoke(getVersionCmdString)),
                         FuncConvert.FromFunc(new Func<FSharpResult<ELMStatus, ELMStatus>, FSharpAsync<FSharpOption<StringPair<string, string>>>>(result =>
                             ExtraTopLevelOperators.DefaultAsyncBuilder.Return(toSTIStatus(result))
                         ))
