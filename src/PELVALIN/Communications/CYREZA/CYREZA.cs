@@ -29,24 +29,24 @@ namespace PELVALIN.Communications.CYREZA
                         }
                         return builder.Return(FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.NewException(a.ErrorValue)));
                     }
-                    FSharpList<string> fsharpList = a.ResultValue;
+                    FSharpList<string> lines = a.ResultValue;
                     // An empty F# list has a null tail, so an empty reply is Ok EmptyResponse
                     // rather than an error, and Last never sees an empty sequence.
-                    if (fsharpList.TailOrNull == null)
+                    if (lines.TailOrNull == null)
                     {
                         return builder.Return(FSharpResult<ELMStatus, ELMStatus>.NewOk(ELMStatus.EmptyResponse));
                     }
                     // Only the final line decides. The match is exact and case-sensitive, so "ok"
                     // falls through to Response.
-                    if (string.Equals("OK", SeqModule.Last<string>(Operators.CreateSequence<string>(fsharpList))))
+                    if (string.Equals("OK", SeqModule.Last<string>(Operators.CreateSequence<string>(lines))))
                     {
                         return builder.Return(FSharpResult<ELMStatus, ELMStatus>.NewOk(ELMStatus.OK));
                     }
-                    if (string.Equals("?", SeqModule.Last<string>(Operators.CreateSequence<string>(fsharpList))))
+                    if (string.Equals("?", SeqModule.Last<string>(Operators.CreateSequence<string>(lines))))
                     {
                         return builder.Return(FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.BadCommand));
                     }
-                    return builder.Return(FSharpResult<ELMStatus, ELMStatus>.NewOk(ELMStatus.NewResponse(Operators.CreateSequence<string>(fsharpList))));
+                    return builder.Return(FSharpResult<ELMStatus, ELMStatus>.NewOk(ELMStatus.NewResponse(Operators.CreateSequence<string>(lines))));
                 }))));
         }
     }
