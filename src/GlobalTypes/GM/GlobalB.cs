@@ -73,10 +73,10 @@ namespace GlobalTypes.GM
         /// </summary>
         [DebuggerNonUserCode]
         internal static int CompareEcuIdInfoWith(
-            IComparer comp, PELVALIN.GM.GlobalB.ECUIDInfo @this, PELVALIN.GM.GlobalB.ECUIDInfo objTemp, Unit unitVar) {
+            IComparer comp, PELVALIN.GM.GlobalB.ECUIDInfo @this, PELVALIN.GM.GlobalB.ECUIDInfo obj, Unit unitVar) {
             int num;
             uint leftId = @this.bj;
-            uint rightId = objTemp.bj;
+            uint rightId = obj.bj;
             int idResult;
             if (leftId < rightId) {
                 idResult = -1;
@@ -94,7 +94,7 @@ namespace GlobalTypes.GM
             }
 
             int valuesResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<uint[]>(comp, @this.bk,
-                objTemp.bk);
+                obj.bk);
             if (valuesResult < 0) {
                 return valuesResult;
             }
@@ -103,7 +103,7 @@ namespace GlobalTypes.GM
                 return valuesResult;
             }
 
-            int firstTextResult = string.CompareOrdinal(@this.bl, objTemp.bl);
+            int firstTextResult = string.CompareOrdinal(@this.bl, obj.bl);
             if (firstTextResult < 0) {
                 return firstTextResult;
             }
@@ -112,7 +112,7 @@ namespace GlobalTypes.GM
                 return firstTextResult;
             }
 
-            int secondTextResult = string.CompareOrdinal(@this.bm, objTemp.bm);
+            int secondTextResult = string.CompareOrdinal(@this.bm, obj.bm);
             if (secondTextResult < 0) {
                 return secondTextResult;
             }
@@ -122,7 +122,7 @@ namespace GlobalTypes.GM
             }
 
             return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<byte[]>(comp, @this.bn,
-                objTemp.bn);
+                obj.bn);
         }
     }
 }
