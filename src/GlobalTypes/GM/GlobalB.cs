@@ -12,7 +12,6 @@ namespace GlobalTypes.GM
     {
         [DebuggerNonUserCode]
         internal static int CompareEcuIdInfo(PELVALIN.GM.GlobalB.ECUIDInfo @this, PELVALIN.GM.GlobalB.ECUIDInfo obj, Unit unitVar) {
-            int num;
             uint leftId = @this.bj;
             uint rightId = obj.bj;
             int idResult;
@@ -24,13 +23,12 @@ namespace GlobalTypes.GM
                 idResult = leftId > rightId ? 1 : 0;
             }
 
-            num = idResult;
-            if (num < 0) {
-                return num;
+            if (idResult < 0) {
+                return idResult;
             }
 
-            if (num > 0) {
-                return num;
+            if (idResult > 0) {
+                return idResult;
             }
 
             int valuesResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<uint[]>(
@@ -74,7 +72,6 @@ namespace GlobalTypes.GM
         [DebuggerNonUserCode]
         internal static int CompareEcuIdInfoWith(
             IComparer comp, PELVALIN.GM.GlobalB.ECUIDInfo @this, PELVALIN.GM.GlobalB.ECUIDInfo obj, Unit unitVar) {
-            int num;
             uint leftId = @this.bj;
             uint rightId = obj.bj;
             int idResult;
@@ -84,13 +81,12 @@ namespace GlobalTypes.GM
                 idResult = leftId > rightId ? 1 : 0;
             }
 
-            num = idResult;
-            if (num < 0) {
-                return num;
+            if (idResult < 0) {
+                return idResult;
             }
 
-            if (num > 0) {
-                return num;
+            if (idResult > 0) {
+                return idResult;
             }
 
             int valuesResult = LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<uint[]>(comp, @this.bk,
