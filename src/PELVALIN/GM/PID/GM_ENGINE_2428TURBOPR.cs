@@ -18,7 +18,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromValue(float universalvalue, out long value)
 		{
 			// The cast truncates toward zero, so float error can leave the result one count low.
-			value = (long)(((float)universalvalue) / 0.0045777066f);
+			value = (long)(universalvalue / 0.0045777066f);
 			return true;
 		}
 
@@ -26,7 +26,7 @@ namespace PELVALIN.GM.PID
 		{
 			float dvalue = (float)value;
 			// Raw 218 gives about 1.0.
-			singlevalue = (float)(((float)dvalue) * 0.0045777066f);
+			singlevalue = dvalue * 0.0045777066f;
 			return true;
 		}
 	}

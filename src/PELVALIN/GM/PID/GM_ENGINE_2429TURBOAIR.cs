@@ -19,7 +19,7 @@ namespace PELVALIN.GM.PID
 		{
 			// The cast truncates toward zero, so a round trip can come back one count lower
 			// because of float rounding.
-			value = (long)(((float)universalvalue) / 0.0045777066f);
+			value = (long)(universalvalue / 0.0045777066f);
 			return true;
 		}
 
@@ -27,7 +27,7 @@ namespace PELVALIN.GM.PID
 		{
 			float dvalue = (float)value;
 			// Raw 65535 gives about 300.
-			singlevalue = (float)(((float)dvalue) * 0.0045777066f);
+			singlevalue = dvalue * 0.0045777066f;
 			return true;
 		}
 	}

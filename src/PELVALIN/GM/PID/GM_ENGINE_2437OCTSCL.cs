@@ -18,13 +18,13 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromMetricValue(float metricvalue, out long value)
 		{
 			// 0.234375 is 15/64; for example, a display value of 3.75 gives 128 + 16 = 144.
-			value = (long)(128.0f + (float)metricvalue / 0.234375f);
+			value = (long)(128.0f + metricvalue / 0.234375f);
 			return true;
 		}
 
 		protected override bool OnConvertFromEnglishValue(float englishvalue, out long value)
 		{
-			value = (long)(128.0f + (float)englishvalue / 0.234375f);
+			value = (long)(128.0f + englishvalue / 0.234375f);
 			return true;
 		}
 
@@ -32,8 +32,8 @@ namespace PELVALIN.GM.PID
 		{
 			float dvalue = (float)value;
 			// Both outputs use the same formula; raw 0 gives -30 and raw 255 gives about 29.77.
-			englishvalue = (float)((dvalue - 128.0f) * 0.234375f);
-			metricvalue = (float)((dvalue - 128.0f) * 0.234375f);
+			englishvalue = (dvalue - 128.0f) * 0.234375f;
+			metricvalue = (dvalue - 128.0f) * 0.234375f;
 			return true;
 		}
 	}

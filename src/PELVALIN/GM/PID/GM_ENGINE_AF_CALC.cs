@@ -27,17 +27,17 @@ namespace PELVALIN.GM.PID
 		{
 			// 0.13227735 converts g/s to lb/min; for example, 1.3227735 lb/min is 10 g/s, stored
 			// as 1280.
-			value = (long)(((float)englishvalue) / 0.13227735f * 128.0f);
+			value = (long)(englishvalue / 0.13227735f * 128.0f);
 			return true;
 		}
 
 		protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
 		{
 			float dvalue = (float)value;
-			metricvalue = (float)(((float)dvalue) / 128.0f);
+			metricvalue = dvalue / 128.0f;
 			// The English value is derived from the metric value, so the metric value must be
 			// computed first.
-			englishvalue = (float)(((float)metricvalue) * 0.13227735f);
+			englishvalue = metricvalue * 0.13227735f;
 			return true;
 		}
 	}

@@ -18,7 +18,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromMetricValue(float metricvalue, out long value)
 		{
 			// For example, 100 kPa gives 243.
-			value = (long)(((float)metricvalue) * 2.71f - 28.0f);
+			value = (long)(metricvalue * 2.71f - 28.0f);
 			return true;
 		}
 
@@ -26,17 +26,17 @@ namespace PELVALIN.GM.PID
 		{
 			// 3.386389 converts inHg to kPa; for example, 29.92 inHg is about 101.3 kPa, stored as
 			// 246.
-			value = (long)(((float)englishvalue) * 3.386389f * 2.71f - 28.0f);
+			value = (long)(englishvalue * 3.386389f * 2.71f - 28.0f);
 			return true;
 		}
 
 		protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
 		{
 			float dvalue = (float)value;
-			metricvalue = (float)((dvalue + 28.0f) / 2.71f);
+			metricvalue = (dvalue + 28.0f) / 2.71f;
 			// The English value is derived from the metric value, so the metric value must be
 			// computed first.
-			englishvalue = (float)(((float)metricvalue) / 3.386389f);
+			englishvalue = metricvalue / 3.386389f;
 			return true;
 		}
 	}

@@ -8,7 +8,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromMetricValue(float metricvalue, out long value)
 		{
 			// For example, 0 Nm gives 106 and 160 Nm gives 126.
-			value = (long)((float)metricvalue / 8.0f + 106.0f);
+			value = (long)(metricvalue / 8.0f + 106.0f);
 			return true;
 		}
 
@@ -16,17 +16,17 @@ namespace PELVALIN.GM.PID
 		{
 			// Divides by 0.7375621 (lb-ft per Nm) to get Nm, then applies the same scale and
 			// offset.
-			value = (long)(((float)englishvalue) / 0.7375621f / 8.0f + 106.0f);
+			value = (long)(englishvalue / 0.7375621f / 8.0f + 106.0f);
 			return true;
 		}
 
 		protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
 		{
 			float dvalue = (float)value;
-			metricvalue = (float)((dvalue - 106.0f) * 8.0f);
+			metricvalue = (dvalue - 106.0f) * 8.0f;
 			// The English value is derived from the metric value, so the metric value must be
 			// computed first.
-			englishvalue = (float)(((float)metricvalue) * 0.7375621f);
+			englishvalue = metricvalue * 0.7375621f;
 			return true;
 		}
 	}

@@ -17,7 +17,7 @@ namespace PELVALIN.GM.PID
 
 		protected override bool OnConvertFromMetricValue(float metricvalue, out long value)
 		{
-			value = (long)(((float)metricvalue) * 4.0f);
+			value = (long)(metricvalue * 4.0f);
 			return true;
 		}
 
@@ -25,17 +25,17 @@ namespace PELVALIN.GM.PID
 		{
 			// Divides by 0.14503774 (psi per kPa) to get kPa; for example, 10 psi is about 68.9
 			// kPa, stored as 275.
-			value = (long)(((float)englishvalue) / 0.14503774f * 4.0f);
+			value = (long)(englishvalue / 0.14503774f * 4.0f);
 			return true;
 		}
 
 		protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
 		{
 			float dvalue = (float)value;
-			metricvalue = (float)(((float)dvalue) / 4.0f);
+			metricvalue = dvalue / 4.0f;
 			// The English value is derived from the metric value, so the metric value must be
 			// computed first.
-			englishvalue = (float)(((float)metricvalue) * 0.14503774f);
+			englishvalue = metricvalue * 0.14503774f;
 			return true;
 		}
 	}

@@ -18,7 +18,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromMetricValue(float metricvalue, out long value)
 		{
 			// The cast truncates, so anything below 10 kPa stores as 0.
-			value = (long)(((float)metricvalue) / 10.0f);
+			value = (long)(metricvalue / 10.0f);
 			return true;
 		}
 
@@ -26,17 +26,17 @@ namespace PELVALIN.GM.PID
 		{
 			// Divides by 0.14503774 (psi per kPa) to get kPa; for example, 2000 psi is about 13790
 			// kPa, stored as 1378.
-			value = (long)(((float)englishvalue) / 0.14503774f / 10.0f);
+			value = (long)(englishvalue / 0.14503774f / 10.0f);
 			return true;
 		}
 
 		protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
 		{
 			float dvalue = (float)value;
-			metricvalue = (float)(((float)dvalue) * 10.0f);
+			metricvalue = dvalue * 10.0f;
 			// The English value is derived from the metric value, so the metric value must be
 			// computed first.
-			englishvalue = (float)(((float)metricvalue) * 0.14503774f);
+			englishvalue = metricvalue * 0.14503774f;
 			return true;
 		}
 	}

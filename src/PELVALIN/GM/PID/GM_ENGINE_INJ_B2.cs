@@ -18,7 +18,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromValue(float universalvalue, out long value)
 		{
 			// For example, 2 ms becomes 131, since 131.07 is truncated.
-			value = (long)(((float)universalvalue) * 65.535f);
+			value = (long)(universalvalue * 65.535f);
 			return true;
 		}
 
@@ -26,7 +26,7 @@ namespace PELVALIN.GM.PID
 		{
 			float dvalue = (float)value;
 			// Raw 655 gives about 9.99 ms.
-			singlevalue = (float)(((float)dvalue) / 65.535f);
+			singlevalue = dvalue / 65.535f;
 			return true;
 		}
 	}

@@ -15,17 +15,17 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromEnglishValue(float englishvalue, out long value)
 		{
 			// For example, 212 °F becomes 100 °C, which is stored as 140.
-			value = (long)((float)(englishvalue - 32.0f) * 5.0f / 9.0f + 40.0f);
+			value = (long)((englishvalue - 32.0f) * 5.0f / 9.0f + 40.0f);
 			return true;
 		}
 
 		protected override bool OnConvertToValue(uint value, out float englishvalue, out float metricvalue)
 		{
 			float dvalue = (float)value;
-			metricvalue = (float)(dvalue - 40.0f);
+			metricvalue = dvalue - 40.0f;
 			// The English value is derived from the metric value, so the metric value must be
 			// computed first.
-			englishvalue = (float)(metricvalue * 9.0f / 5.0f + 32.0f);
+			englishvalue = metricvalue * 9.0f / 5.0f + 32.0f;
 			return true;
 		}
 	}

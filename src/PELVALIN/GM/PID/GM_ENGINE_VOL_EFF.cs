@@ -18,7 +18,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromValue(float universalvalue, out long value)
 		{
 			// For example, 100 % gives 4273 after truncation.
-			value = (long)(((float)universalvalue) / 0.0234f);
+			value = (long)(universalvalue / 0.0234f);
 			return true;
 		}
 
@@ -26,7 +26,7 @@ namespace PELVALIN.GM.PID
 		{
 			float dvalue = (float)value;
 			// Raw 65535 gives about 1533.5.
-			singlevalue = (float)(((float)dvalue) * 0.0234f);
+			singlevalue = dvalue * 0.0234f;
 			return true;
 		}
 	}

@@ -18,7 +18,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertFromValue(float universalvalue, out long value)
 		{
 			// For example, lambda 0.85 gives 108, since 108.8 is truncated.
-			value = (long)(((float)universalvalue) / 0.0078125f);
+			value = (long)(universalvalue / 0.0078125f);
 			return true;
 		}
 
@@ -26,7 +26,7 @@ namespace PELVALIN.GM.PID
 		{
 			float dvalue = (float)value;
 			// Raw 128 gives lambda 1.0.
-			singlevalue = (float)(((float)dvalue) * 0.0078125f);
+			singlevalue = dvalue * 0.0078125f;
 			return true;
 		}
 	}
