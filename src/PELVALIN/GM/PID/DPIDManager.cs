@@ -247,10 +247,8 @@ namespace PELVALIN.GM.PID
                 if (l != null)
                 {
                     List<PIDEntry> pids = new List<PIDEntry>();
-                    foreach (var entry in l)
+                    foreach (var (p, len) in l)
                     {
-                        var p = entry.p;
-                        var len = entry.len;
                         pids.Add(new PIDEntry(p.PIDNum, len));
                     }
                     config.Add(new DPIDConfig() { DPID = j, PIDs = pids.ToArray() });

@@ -29,8 +29,7 @@ namespace PELVALIN.GM.PID
 		protected override bool OnConvertToValue(uint value, out float singlevalue)
 		{
 			// A raw byte of 255 displays as 255, not 100.
-			float dvalue = (float)value;
-			singlevalue = (float)dvalue;
+			singlevalue = (float)value;
 			return true;
 		}
 	}

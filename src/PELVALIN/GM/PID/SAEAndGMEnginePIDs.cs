@@ -1268,9 +1268,7 @@ namespace PELVALIN.GM.PID
 
             // The prefix is joined only after the subclass call returns, because the out value is
             // not assigned until then.
-            var gmpidIdentifier = "GM.ENGINE." + gmenginepidIdentifier;
-
-            pidIdentifier = gmpidIdentifier;
+            pidIdentifier = "GM.ENGINE." + gmenginepidIdentifier;
         }
 
         /// <summary>
