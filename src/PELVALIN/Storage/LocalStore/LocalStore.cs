@@ -151,9 +151,8 @@ public static class SQLiteFunctions
         // of putValue.
         if (csp != null)
         {
-            var aes = csp;
             byte[]? enc = Convert.FromBase64String(json);
-            var bytesDec = enc.AesDecrypt(aes);
+            var bytesDec = enc.AesDecrypt(csp);
 
             json = Encoding.UTF8.GetString(bytesDec,0,bytesDec.Length);
         }
@@ -176,9 +175,8 @@ public static class SQLiteFunctions
         }
         else
         {
-            var aes = csp;
             var bytes = JsonSerializer.SerializeToUtf8Bytes(item);
-            var bytesEnc = bytes.AesEncrypt(aes);
+            var bytesEnc = bytes.AesEncrypt(csp);
 
 
             data = Convert.ToBase64String(bytesEnc);
