@@ -157,9 +157,7 @@ public static class SQLiteFunctions
             json = Encoding.UTF8.GetString(bytesDec,0,bytesDec.Length);
         }
 
-        var item = JsonSerializer.Deserialize<T>(json);
-
-        return item;
+        return JsonSerializer.Deserialize<T>(json);
     }
 
     /// <summary>
