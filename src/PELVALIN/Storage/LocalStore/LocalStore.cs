@@ -105,7 +105,7 @@ public partial class SQLiteLocalStore : ILocalStore
             this.openAndAct(
                 db =>
                 {
-                    var count = db.Table<LocalStoreTableEntry>().Count();
+                    db.Table<LocalStoreTableEntry>().Count();
                 });
         }
         catch (Exception exc)
@@ -181,7 +181,7 @@ public static class SQLiteFunctions
         }
 
         var entry = LocalStoreTableEntry.Create(key, tableId, false, data);
-        var nid = db.Insert(entry);
+        db.Insert(entry);
     }
 
     /// <summary>
@@ -198,7 +198,7 @@ public static class SQLiteFunctions
             .Select(entry => { entry.IsDeleted = true; return entry; });
 
         // The query is lazy, so the flags are set only while UpdateAll enumerates it.
-        var count = db.UpdateAll(entries);
+        db.UpdateAll(entries);
     }
 
 }
