@@ -151,7 +151,7 @@ namespace CanStatusHelpers
         }
 
         /// <summary>
-        /// Reads from xq under the token of Cancellation, so the time limit that governs the write
+        /// Reads from readChar under the token of Cancellation, so the time limit that governs the write
         /// also ends the read.
         /// </summary>
         [Serializable]
@@ -178,7 +178,7 @@ namespace CanStatusHelpers
             {
                 // Reading starts from an empty accumulated list; the last three arguments are the
                 // starting state passed to readToReadyiabortable.
-                return ValleRel.IO.readToReadyiabortable(this.Predicate, this.Callback, this.@this.xq, this.Cancellation.Token, Microsoft.FSharp.Collections.FSharpList<string>.Empty, "", false);
+                return ValleRel.IO.readToReadyiabortable(this.Predicate, this.Callback, this.@this.readChar, this.Cancellation.Token, Microsoft.FSharp.Collections.FSharpList<string>.Empty, "", false);
             }
         }
 
@@ -204,10 +204,10 @@ namespace CanStatusHelpers
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>> Invoke(global::System.Threading.CancellationTokenSource t)
             {
-                // The nested binds run innermost first: writeLn to xr, then the read, then
+                // The nested binds run innermost first: writeLn through writeLine, then the read, then
                 // stripCmd, then stripStopped. The echo is removed before the stopped markers. The
                 // write and the read share t, so one time limit covers both.
-                return Tools.AsyncResult.Bind<Microsoft.FSharp.Collections.FSharpList<string>, Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>(CommandHelpers.StripStoppedResponse.Instance, Tools.AsyncResult.Bind<Microsoft.FSharp.Collections.FSharpList<string>, Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>(new CommandHelpers.StripCommandEcho(this.cmd), Tools.AsyncResult.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>(new CommandHelpers.ReadUntilReadyAbortable(this.@this, this.Predicate, this.Callback, t), ValleRel.IO.writeLn(this.@this.xr, this.cmd, t.Token))));
+                return Tools.AsyncResult.Bind<Microsoft.FSharp.Collections.FSharpList<string>, Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>(CommandHelpers.StripStoppedResponse.Instance, Tools.AsyncResult.Bind<Microsoft.FSharp.Collections.FSharpList<string>, Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>(new CommandHelpers.StripCommandEcho(this.cmd), Tools.AsyncResult.Bind<Microsoft.FSharp.Core.Unit, Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>(new CommandHelpers.ReadUntilReadyAbortable(this.@this, this.Predicate, this.Callback, t), ValleRel.IO.writeLn(this.@this.writeLine, this.cmd, t.Token))));
             }
         }
 
@@ -249,7 +249,7 @@ namespace CanStatusHelpers
         }
 
         /// <summary>
-        /// Calls xr with the given token.
+        /// Calls writeLine with the given token.
         /// </summary>
         [Serializable]
         internal sealed class AwaitReceiveToken : Microsoft.FSharp.Core.FSharpFunc<global::System.Threading.CancellationToken, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
@@ -264,8 +264,8 @@ namespace CanStatusHelpers
 
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit> Invoke(global::System.Threading.CancellationToken token)
             {
-                // InvokeFast applies both curried arguments to xr in a single call.
-                return Microsoft.FSharp.Core.FSharpFunc<global::System.Threading.CancellationToken, string>.InvokeFast<Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>(this.@this.xr, token, "");
+                // InvokeFast applies both curried arguments to writeLine in a single call.
+                return Microsoft.FSharp.Core.FSharpFunc<global::System.Threading.CancellationToken, string>.InvokeFast<Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>(this.@this.writeLine, token, "");
             }
         }
     }

@@ -277,7 +277,7 @@ namespace ValleRel
             ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new CommandHelpers.TimedCommand(this.dev, -1, predicate, abort, command));
 
         FSharpAsync<FSharpResult<Unit, Exception>> IBaseInterface.AbortCommand() =>
-            IO.abortReadToReady(this.dev.xq, new CommandHelpers.AwaitReceiveToken(this.dev));
+            IO.abortReadToReady(this.dev.readChar, new CommandHelpers.AwaitReceiveToken(this.dev));
 
         IBaseInterface ICANBusConfiguration.BaseInterface => this;
 

@@ -7,19 +7,19 @@ using Microsoft.FSharp.Core;
 namespace ValleRel
 {
     /// <summary>
-    /// The adapter seen through the two Devbus functions: xq reads a character, xr writes a line.
+    /// The adapter seen through the two Devbus functions that read a character and write a line.
     /// </summary>
     [Serializable]
     public class DevInterface
     {
-        internal FSharpFunc<CancellationToken, FSharpAsync<char>> xq;
+        internal FSharpFunc<CancellationToken, FSharpAsync<char>> readChar;
 
-        internal FSharpFunc<CancellationToken, FSharpFunc<string, FSharpAsync<Unit>>> xr;
+        internal FSharpFunc<CancellationToken, FSharpFunc<string, FSharpAsync<Unit>>> writeLine;
 
         public DevInterface(FSharpFunc<CancellationToken, FSharpAsync<char>> read, FSharpFunc<CancellationToken, FSharpFunc<string, FSharpAsync<Unit>>> write)
         {
-            this.xq = read;
-            this.xr = write;
+            this.readChar = read;
+            this.writeLine = write;
         }
 
         /// <summary>

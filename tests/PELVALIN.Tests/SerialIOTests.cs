@@ -58,7 +58,7 @@ public class SerialIOTests : IClassFixture<StandInAdapter>
             // The periodic stream never ends at a prompt by itself.
             var r = Run(new CommandFunction(dev).Std(300).Invoke("AA 04 FE"));
             Assert.IsAssignableFrom<OperationCanceledException>(r.ErrorValue);
-            Assert.True(Run(ValleRel.IO.abortReadToReady(dev.xq, new AwaitReceiveToken(dev))).IsOk);
+            Assert.True(Run(ValleRel.IO.abortReadToReady(dev.readChar, new AwaitReceiveToken(dev))).IsOk);
             // Read to the prompt: the next command gets its own reply.
             Assert.Equal(["OK"], Run(cf.Invoke("ath0")).ResultValue);
         });
