@@ -39,8 +39,8 @@ public class AdapterCommandsTests : IDisposable
         var r = Run(Config.ELM(cf));
         Assert.True(r.IsOk);
         var s = r.ResultValue;
-        Assert.All(new[] { s.xe, s.xf, s.xg, s.xh, s.xi, s.xj }, p => Assert.True(p.IsSent));
-        Assert.True(s.xk.IsSent && s.xl.IsSent);
+        Assert.All(new[] { s.header, s.fcHeader, s.filter, s.mask, s.ae, s.responseId }, p => Assert.True(p.IsSent));
+        Assert.True(s.displayHeader.IsSent && s.autoFormat.IsSent);
         // Header 7E0 reaches the engine controller alone (7DF would reach every controller);
         // headers off and auto format on leave the bare reply.
         Assert.StartsWith("41 00", Assert.Single(Run(cf.Invoke("0100")).ResultValue));
@@ -93,8 +93,8 @@ public class AdapterCommandsTests : IDisposable
         var cf = Open(adapter, sent);
         var s = Run(Config.ELM(cf)).ResultValue;
         sent.Clear();
-        s = Run(s.xn.Invoke(s));
-        s = Run(FSharpFunc<ELMCANState, ECUTarget>.InvokeFast(s.xm, s, new ECUTarget(CANID.Make11bitID(0x7E0).Value)));
+        s = Run(s.gmBroadcastState.Invoke(s));
+        s = Run(FSharpFunc<ELMCANState, ECUTarget>.InvokeFast(s.directState, s, new ECUTarget(CANID.Make11bitID(0x7E0).Value)));
         Assert.Equal(new[] { "atsh101", "atcaf0", "atsh7E0", "atcaf1" }, sent);
     }
 

@@ -85,38 +85,37 @@ namespace ValleRel.ELM.CAN
     }
 
     /// <summary>
-    /// The ELM's CAN settings as last sent: header (xe), flow-control header (xf), filter (xg),
-    /// mask (xh), AE (xi), receive id (xj), header display (xk), auto format (xl), and the two
-    /// state changes Sender.sendCANTarget runs before a request: to one ECU (xm) and to the GM
-    /// broadcast (xn).
+    /// The ELM's CAN settings as last sent: header, flow-control header, filter, mask, AE, receive
+    /// id, header display, auto format, and the two state changes Sender.sendCANTarget runs before a
+    /// request: to one ECU (directState) and to the GM broadcast (gmBroadcastState).
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
     public sealed class ELMCANState
     {
-        internal readonly Types.CacheableProp<FSharpOption<CANID>> xe;
-        internal readonly Types.CacheableProp<FSharpOption<CANID>> xf;
-        internal readonly Types.CacheableProp<FSharpOption<CANID>> xg;
-        internal readonly Types.CacheableProp<FSharpOption<CANID>> xh;
-        internal readonly Types.CacheableProp<FSharpOption<CANID>> xi;
-        internal readonly Types.CacheableProp<FSharpOption<CANID>> xj;
-        internal readonly Types.CacheableProp<Toggle> xk;
-        internal readonly Types.CacheableProp<Toggle> xl;
-        internal readonly FSharpFunc<ELMCANState, FSharpFunc<ECUTarget, FSharpAsync<ELMCANState>>> xm;
-        internal readonly FSharpFunc<ELMCANState, FSharpAsync<ELMCANState>> xn;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> header;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> fcHeader;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> filter;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> mask;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> ae;
+        internal readonly Types.CacheableProp<FSharpOption<CANID>> responseId;
+        internal readonly Types.CacheableProp<Toggle> displayHeader;
+        internal readonly Types.CacheableProp<Toggle> autoFormat;
+        internal readonly FSharpFunc<ELMCANState, FSharpFunc<ECUTarget, FSharpAsync<ELMCANState>>> directState;
+        internal readonly FSharpFunc<ELMCANState, FSharpAsync<ELMCANState>> gmBroadcastState;
 
-        public ELMCANState(Types.CacheableProp<FSharpOption<CANID>> xe, Types.CacheableProp<FSharpOption<CANID>> xf, Types.CacheableProp<FSharpOption<CANID>> xg, Types.CacheableProp<FSharpOption<CANID>> xh, Types.CacheableProp<FSharpOption<CANID>> xi, Types.CacheableProp<FSharpOption<CANID>> xj, Types.CacheableProp<Toggle> xk, Types.CacheableProp<Toggle> xl, FSharpFunc<ELMCANState, FSharpFunc<ECUTarget, FSharpAsync<ELMCANState>>> xm, FSharpFunc<ELMCANState, FSharpAsync<ELMCANState>> xn)
+        public ELMCANState(Types.CacheableProp<FSharpOption<CANID>> header, Types.CacheableProp<FSharpOption<CANID>> fcHeader, Types.CacheableProp<FSharpOption<CANID>> filter, Types.CacheableProp<FSharpOption<CANID>> mask, Types.CacheableProp<FSharpOption<CANID>> ae, Types.CacheableProp<FSharpOption<CANID>> responseId, Types.CacheableProp<Toggle> displayHeader, Types.CacheableProp<Toggle> autoFormat, FSharpFunc<ELMCANState, FSharpFunc<ECUTarget, FSharpAsync<ELMCANState>>> directState, FSharpFunc<ELMCANState, FSharpAsync<ELMCANState>> gmBroadcastState)
         {
-            this.xe = xe;
-            this.xf = xf;
-            this.xg = xg;
-            this.xh = xh;
-            this.xi = xi;
-            this.xj = xj;
-            this.xk = xk;
-            this.xl = xl;
-            this.xm = xm;
-            this.xn = xn;
+            this.header = header;
+            this.fcHeader = fcHeader;
+            this.filter = filter;
+            this.mask = mask;
+            this.ae = ae;
+            this.responseId = responseId;
+            this.displayHeader = displayHeader;
+            this.autoFormat = autoFormat;
+            this.directState = directState;
+            this.gmBroadcastState = gmBroadcastState;
         }
     }
 
@@ -133,11 +132,11 @@ namespace ValleRel.ELM.CAN
             var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             var id = FSharpOption<CANID>.Some(ecu.id);
             return builder.Delay(FuncConvert.FromFunc((Unit unitVar) =>
-                builder.Bind(state.xe.WithProp(new Commands.CanIdGetterHeader(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> hdr) =>
-                    builder.Bind(state.xf.WithProp(new Commands.CanIdGetterFCHeader(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> fchdr) =>
-                        builder.Bind(state.xg.WithProp(new Commands.CanIdGetterCANFilter(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> filt) =>
-                            builder.Bind(state.xl.WithProp(new Commands.ToggleGetterAutoFormat(Toggle.On)).Send, FuncConvert.FromFunc((Types.CacheableProp<Toggle> autocf) =>
-                                builder.Return(new ELMCANState(hdr, fchdr, filt, state.xh, state.xi, state.xj, state.xk, autocf, state.xm, state.xn))))))))))));
+                builder.Bind(state.header.WithProp(new Commands.CanIdGetterHeader(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> hdr) =>
+                    builder.Bind(state.fcHeader.WithProp(new Commands.CanIdGetterFCHeader(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> fchdr) =>
+                        builder.Bind(state.filter.WithProp(new Commands.CanIdGetterCANFilter(id)).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> filt) =>
+                            builder.Bind(state.autoFormat.WithProp(new Commands.ToggleGetterAutoFormat(Toggle.On)).Send, FuncConvert.FromFunc((Types.CacheableProp<Toggle> autocf) =>
+                                builder.Return(new ELMCANState(hdr, fchdr, filt, state.mask, state.ae, state.responseId, state.displayHeader, autocf, state.directState, state.gmBroadcastState))))))))))));
         }
 
         /// <summary>
@@ -148,9 +147,9 @@ namespace ValleRel.ELM.CAN
         {
             var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             return builder.Delay(FuncConvert.FromFunc((Unit unitVar) =>
-                builder.Bind(state.xe.WithProp(new Commands.CanIdGetterHeader(CANID.Make11bitID(0x101))).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> hdr) =>
-                    builder.Bind(state.xl.WithProp(new Commands.ToggleGetterAutoFormat(Toggle.Off)).Send, FuncConvert.FromFunc((Types.CacheableProp<Toggle> autocf) =>
-                        builder.Return(new ELMCANState(hdr, state.xf, state.xg, state.xh, state.xi, state.xj, state.xk, autocf, state.xm, state.xn))))))));
+                builder.Bind(state.header.WithProp(new Commands.CanIdGetterHeader(CANID.Make11bitID(0x101))).Send, FuncConvert.FromFunc((Types.CacheableProp<FSharpOption<CANID>> hdr) =>
+                    builder.Bind(state.autoFormat.WithProp(new Commands.ToggleGetterAutoFormat(Toggle.Off)).Send, FuncConvert.FromFunc((Types.CacheableProp<Toggle> autocf) =>
+                        builder.Return(new ELMCANState(hdr, state.fcHeader, state.filter, state.mask, state.ae, state.responseId, state.displayHeader, autocf, state.directState, state.gmBroadcastState))))))));
         }
     }
 }

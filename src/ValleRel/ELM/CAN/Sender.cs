@@ -129,13 +129,13 @@ public static partial class Sender {
       {
         CANTarget.TGT_Direct direct = (CANTarget.TGT_Direct)tgt;
         ECUTarget item = direct.item;
-        // The state transition for one control unit comes from the state's own xm function. Its
+        // The state transition for one control unit comes from the state's own directState function. Its
         // result is awaited before anything is sent.
-        return sendCANTargeti0(FSharpFunc<ELMCANState, ECUTarget>.InvokeFast(state.xm, state, item), cf, cmd);
+        return sendCANTargeti0(FSharpFunc<ELMCANState, ECUTarget>.InvokeFast(state.directState, state, item), cf, cmd);
       }
-    // The broadcast state comes from the state's xn function, and the request is rewritten as raw
+    // The broadcast state comes from the state's gmBroadcastState function, and the request is rewritten as raw
     // CAN first.
-    return sendCANTargeti0(state.xn.Invoke(state), cf, treatAsRAWCAN(cmd));
+    return sendCANTargeti0(state.gmBroadcastState.Invoke(state), cf, treatAsRAWCAN(cmd));
   }
 
   [Serializable]
