@@ -87,13 +87,13 @@ public class CANSendLineTests
     public void MapResponseToReq_FailsOnNegativeOrMisformed()
     {
         FSharpList<IEnumerable<byte>> Frames(params string[] fs) => ListModule.OfSeq(fs.Select(f => (IEnumerable<byte>)Hex(f)));
-        Assert.True(ISOSender.mapResponseToReq(Req(0x28), Frames("68", "7F 28 78")).xb);
-        Assert.False(ISOSender.mapResponseToReq(Req(0x28), Frames("68", "7F 28 22")).xb);
-        Assert.False(ISOSender.mapResponseToReq(Req(0x28), Frames("68", "99")).xb);
+        Assert.True(ISOSender.mapResponseToReq(Req(0x28), Frames("68", "7F 28 78")).isSuccess);
+        Assert.False(ISOSender.mapResponseToReq(Req(0x28), Frames("68", "7F 28 22")).isSuccess);
+        Assert.False(ISOSender.mapResponseToReq(Req(0x28), Frames("68", "99")).isSuccess);
         // A broadcast answer is one raw frame with its length first; a full single frame holds 7.
         var full = ISOSender.responseBroadcastHdlr(Req(0x1A), CANStatus.NewCAN_ResponseOK(Frames("07 5A B0 01 02 03 04 05")));
-        Assert.Equal(Hex("B0 01 02 03 04 05"), ((CANISOResponse.Affirmative)full.xa.Single()).Item.ToArray());
-        Assert.False(ISOSender.responseBroadcastHdlr(Req(0x1A).WithIsSuccess(true), CANStatus.CAN_NoData).xb);
+        Assert.Equal(Hex("B0 01 02 03 04 05"), ((CANISOResponse.Affirmative)full.responses.Single()).Item.ToArray());
+        Assert.False(ISOSender.responseBroadcastHdlr(Req(0x1A).WithIsSuccess(true), CANStatus.CAN_NoData).isSuccess);
     }
 
     [Fact]
@@ -179,21 +179,21 @@ public class CANSendAdapterTests : IClassFixture<StandInAdapter>
         Assert.Equal(new[] { Vin }, CANSendLineTests.Payloads(ecm));
     });
 
-    static string[] Affirmatives(CANISORequest r) => r.xa.Select(x => string.Join(" ", ((CANISOResponse.Affirmative)x).Item.Select(b => b.ToString("X2")))).Order().ToArray();
+    static string[] Affirmatives(CANISORequest r) => r.responses.Select(x => string.Join(" ", ((CANISOResponse.Affirmative)x).Item.Select(b => b.ToString("X2")))).Order().ToArray();
 
     [Fact]
     public void SendCANISO_BroadcastsAndNegativeResponse() => WithAdapter(adapter, (_, cf, state) =>
     {
         var (b0, s1) = Run(ISOSender.sendCANISO(cf, state, CANRequest.NewCANR_ISO(CanStatusHelpers.BroadcastRequests.BroadcastPayloadRequest))).ResultValue;
-        Assert.True(b0.xb);
+        Assert.True(b0.isSuccess);
         Assert.Equal(new[] { "B0 11", "B0 18" }, Affirmatives(b0));
         var (c28, s2) = Run(ISOSender.sendCANISO(cf, s1, CANRequest.NewCANR_ISO(CanStatusHelpers.BroadcastRequests.BroadcastEmptyRequest))).ResultValue;
-        Assert.True(c28.xb);
+        Assert.True(c28.isSuccess);
         Assert.Equal(new[] { "", "" }, Affirmatives(c28));
         var generic = FuncConvert.FromFunc<CANISORequest, CANStatus, CANISORequest>(ISOSender.responseGenericHdlr);
         var (neg, _) = Run(ISOSender.sendCANISO(cf, s2, CANRequest.NewCANR_ISO(CANISORequest.defaultTarget(Ecu(0x7E0), 0x3B, ListModule.OfArray(new byte[] { 0x01 }), generic)))).ResultValue;
-        Assert.False(neg.xb);
-        Assert.Equal(0x11, ((CANISOResponse.NotAffirmative)Assert.Single(neg.xa)).Item.Item);
+        Assert.False(neg.isSuccess);
+        Assert.Equal(0x11, ((CANISOResponse.NotAffirmative)Assert.Single(neg.responses)).Item.Item);
     });
 
     [Fact]

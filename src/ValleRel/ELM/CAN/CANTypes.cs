@@ -184,41 +184,41 @@ public abstract class CANTarget {
 }
 
 /// <summary>
-/// A service request: target wx, service byte wy, data bytes wz, the responses xa, success flag xb,
-/// the response handler xc (given the request and the send status) and the last status xd.
+/// A service request: its target, service byte sid, data bytes, the responses, success flag, the
+/// response handler (given the request and the send status) and the last status.
 /// </summary>
 [Serializable]
 [CompilationMapping(SourceConstructFlags.RecordType)]
 public sealed class CANISORequest {
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly CANTarget wxValue;
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly byte wyValue;
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly IEnumerable<byte> wzValue;
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly IEnumerable<CANISOResponse> xaValue;
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly bool xbValue;
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> xcValue;
-  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly CANStatus xdValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly CANTarget targetValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly byte sidValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly IEnumerable<byte> dataValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly IEnumerable<CANISOResponse> responsesValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly bool isSuccessValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> handlerValue;
+  [DebuggerBrowsable(DebuggerBrowsableState.Never)] internal readonly CANStatus statusValue;
 
-  public CANISORequest(CANTarget wx, byte wy, IEnumerable<byte> wz, IEnumerable<CANISOResponse> xa, bool xb, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> xc, CANStatus xd) {
-    wxValue = wx;
-    wyValue = wy;
-    wzValue = wz;
-    xaValue = xa;
-    xbValue = xb;
-    xcValue = xc;
-    xdValue = xd;
+  public CANISORequest(CANTarget target, byte sid, IEnumerable<byte> data, IEnumerable<CANISOResponse> responses, bool isSuccess, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> handler, CANStatus status) {
+    targetValue = target;
+    sidValue = sid;
+    dataValue = data;
+    responsesValue = responses;
+    isSuccessValue = isSuccess;
+    handlerValue = handler;
+    statusValue = status;
   }
 
-  [CompilationMapping(SourceConstructFlags.Field, 0)] public CANTarget wx => wxValue;
-  [CompilationMapping(SourceConstructFlags.Field, 1)] public byte wy => wyValue;
-  [CompilationMapping(SourceConstructFlags.Field, 2)] public IEnumerable<byte> wz => wzValue;
-  [CompilationMapping(SourceConstructFlags.Field, 3)] public IEnumerable<CANISOResponse> xa => xaValue;
-  [CompilationMapping(SourceConstructFlags.Field, 4)] public bool xb => xbValue;
-  [CompilationMapping(SourceConstructFlags.Field, 5)] public FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> xc => xcValue;
-  [CompilationMapping(SourceConstructFlags.Field, 6)] public CANStatus xd => xdValue;
+  [CompilationMapping(SourceConstructFlags.Field, 0)] public CANTarget target => targetValue;
+  [CompilationMapping(SourceConstructFlags.Field, 1)] public byte sid => sidValue;
+  [CompilationMapping(SourceConstructFlags.Field, 2)] public IEnumerable<byte> data => dataValue;
+  [CompilationMapping(SourceConstructFlags.Field, 3)] public IEnumerable<CANISOResponse> responses => responsesValue;
+  [CompilationMapping(SourceConstructFlags.Field, 4)] public bool isSuccess => isSuccessValue;
+  [CompilationMapping(SourceConstructFlags.Field, 5)] public FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> handler => handlerValue;
+  [CompilationMapping(SourceConstructFlags.Field, 6)] public CANStatus status => statusValue;
 
-  public CANISORequest WithCANStatus(CANStatus st) => new(wxValue, wyValue, wzValue, xaValue, xbValue, xcValue, st);
-  public CANISORequest WithResponses(IEnumerable<CANISOResponse> rs) => new(wxValue, wyValue, wzValue, rs, xbValue, xcValue, xdValue);
-  public CANISORequest WithIsSuccess(bool ok) => new(wxValue, wyValue, wzValue, xaValue, ok, xcValue, xdValue);
+  public CANISORequest WithCANStatus(CANStatus st) => new(targetValue, sidValue, dataValue, responsesValue, isSuccessValue, handlerValue, st);
+  public CANISORequest WithResponses(IEnumerable<CANISOResponse> rs) => new(targetValue, sidValue, dataValue, rs, isSuccessValue, handlerValue, statusValue);
+  public CANISORequest WithIsSuccess(bool ok) => new(targetValue, sidValue, dataValue, responsesValue, ok, handlerValue, statusValue);
 
   /// <summary>
   /// A fresh request to tgt: no responses yet, not successful, status CAN_Unknown.

@@ -46,7 +46,7 @@ namespace ValleRel.ELM.CAN
     public static class ISOSender
     {
         /// <summary>
-        /// Closure over the request, so every frame in one answer is judged against the same req.wy
+        /// Closure over the request, so every frame in one answer is judged against the same req.sid
         /// byte.
         /// </summary>
         [Serializable]
@@ -146,9 +146,9 @@ namespace ValleRel.ELM.CAN
                 else
                 {
                     CANStatus arg1_2 = arg1_.ResultValue;
-                    // req.xc gets the request and the status, and its result then also gets the
+                    // req.handler gets the request and the status, and its result then also gets the
                     // status stamped on it.
-                    CANISORequest b = FSharpFunc<CANISORequest, CANStatus>.InvokeFast<CANISORequest>(req.xc, req, arg1_2);
+                    CANISORequest b = FSharpFunc<CANISORequest, CANStatus>.InvokeFast<CANISORequest>(req.handler, req, arg1_2);
                     reqC = b.WithCANStatus(arg1_2);
                 }
                 FSharpResult<Tuple<CANISORequest, ELMCANState>, a> value = FSharpResult<Tuple<CANISORequest, ELMCANState>, a>.NewOk(Tuple.Create(reqC, state));
@@ -193,11 +193,11 @@ namespace ValleRel.ELM.CAN
             }
             public override FSharpAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>> Invoke(Unit unitVar)
             {
-                // Header req.wy followed by the req.wz bytes, each as two uppercase hex digits.
+                // Header req.sid followed by the req.data bytes, each as two uppercase hex digits.
                 // Example: 0x1A then [0xB0] gives "1AB0".
-                string arg10_ = FUtilLib.Parse.bytesToHexStringFmt(FSharpCollectionsModule.Append(Operators.CreateSequence<byte>(FSharpList<byte>.Cons(req.wy, FSharpList<byte>.Empty)), req.wz), new PrintfFormat<FSharpFunc<byte, string>, Unit, string, string, byte>("%02X"));
+                string arg10_ = FUtilLib.Parse.bytesToHexStringFmt(FSharpCollectionsModule.Append(Operators.CreateSequence<byte>(FSharpList<byte>.Cons(req.sid, FSharpList<byte>.Empty)), req.data), new PrintfFormat<FSharpFunc<byte, string>, Unit, string, string, byte>("%02X"));
 
-                var pipeline = Sender.sendCANTarget(SendFunc, State, req.wx, CANRequest.NewCANR_String(arg10_));
+                var pipeline = Sender.sendCANTarget(SendFunc, State, req.target, CANRequest.NewCANR_String(arg10_));
                 FSharpFunc<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>, FSharpAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>>> binder = new ApplyStatusBinder<a>(req);
                 return AsyncPrimitives.MakeAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>>(new BindStatusComputation<a>(pipeline, binder));
             }
@@ -240,7 +240,7 @@ namespace ValleRel.ELM.CAN
         {
             FSharpList<byte> frame = FSharpCollectionsModule.ToList(resp);
             // A positive answer echoes the header with bit 0x40 set. Example: 0x1A expects 0x5A.
-            byte positiveId = (byte)(req.wy | 64);
+            byte positiveId = (byte)(req.sid | 64);
             if (frame.IsEmpty)
             {
                 return CANISOResponse.NoResponse;
