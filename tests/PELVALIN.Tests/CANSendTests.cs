@@ -67,7 +67,7 @@ public class CANSendLineTests
         Assert.Equal(1, runs);
     }
 
-    static CANISORequest Req(byte sid) => CANISORequest.defaultTarget(CANTarget.TGT_GM_Broadcast, sid, FSharpList<byte>.Empty, ValleRel.ELM.CAN.GMLAN.Base.mr.aax);
+    static CANISORequest Req(byte sid) => CANISORequest.defaultTarget(CANTarget.TGT_GM_Broadcast, sid, FSharpList<byte>.Empty, ValleRel.ELM.CAN.GMLAN.Base.ReadDataByIdentifier.responseHdlr);
 
     [Theory]
     [InlineData("5A B0 01 02", 3, "B0 01 02")]

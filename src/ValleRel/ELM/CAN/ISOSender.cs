@@ -27,14 +27,14 @@ namespace CanStatusHelpers
                 Operators.CreateSequence<byte>(FSharpList<byte>.Cons((byte)176, FSharpList<byte>.Empty)),
                 FSharpCollectionsModule.Empty<CANISOResponse>(),
                 false,
-            mr.aax, CANStatus.CAN_Unknown);
+            ReadDataByIdentifier.responseHdlr, CANStatus.CAN_Unknown);
 
             // Header byte 40 with no data bytes, so only "28" is sent.
             BroadcastEmptyRequest = new CANISORequest(CANTarget.TGT_GM_Broadcast, (byte)40,
                 FSharpCollectionsModule.Empty<byte>(),
                 FSharpCollectionsModule.Empty<CANISOResponse>(),
                 false,
-            ms.aay, CANStatus.CAN_Unknown);
+            DisableNormalCommunication.responseHdlr, CANStatus.CAN_Unknown);
             RequestCount = 0;
         }
     }

@@ -8,18 +8,18 @@ namespace ValleRel.ELM.CAN.GMLAN.Base
     /// Response handler of the broadcast $1A B0 request (CanStatusHelpers.BroadcastRequests).
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class mr
+    public static class ReadDataByIdentifier
     {
-        public static FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> aax => BroadcastHandler.Instance;
+        public static FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> responseHdlr => BroadcastHandler.Instance;
     }
 
     /// <summary>
     /// Response handler of the broadcast $28 request (CanStatusHelpers.BroadcastRequests).
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class ms
+    public static class DisableNormalCommunication
     {
-        public static FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> aay => BroadcastHandler.Instance;
+        public static FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> responseHdlr => BroadcastHandler.Instance;
     }
 
     /// <summary>
