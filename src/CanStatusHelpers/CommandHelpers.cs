@@ -177,8 +177,8 @@ namespace CanStatusHelpers
             public override Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>> Invoke(Microsoft.FSharp.Core.Unit unit)
             {
                 // Reading starts from an empty accumulated list; the last three arguments are the
-                // starting state passed to readToReadyiabortable.
-                return ValleRel.IO.readToReadyiabortable(this.Predicate, this.Callback, this.@this.readChar, this.Cancellation.Token, Microsoft.FSharp.Collections.FSharpList<string>.Empty, "", false);
+                // starting state passed to readToReadyAbortable.
+                return ValleRel.IO.readToReadyAbortable(this.Predicate, this.Callback, this.@this.readChar, this.Cancellation.Token, Microsoft.FSharp.Collections.FSharpList<string>.Empty, "", false);
             }
         }
 

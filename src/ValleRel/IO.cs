@@ -9,7 +9,7 @@ namespace ValleRel
     public static partial class IO
     {
         /// <summary>
-        /// The handlers of writeLn, readToReadyiabortable and ReadUntilPrompt: the exception comes
+        /// The handlers of writeLn, readToReadyAbortable and ReadUntilPrompt: the exception comes
         /// back as Error, unchanged, so a time-out stays an OperationCanceledException.
         /// </summary>
         internal static FSharpAsync<FSharpResult<Unit, Exception>> WriteErrorResult(Exception exn) =>
@@ -56,7 +56,7 @@ namespace ValleRel
             }
         }
 
-        internal static FSharpAsync<FSharpResult<FSharpList<string>, Exception>> readToReadyiabortable(FSharpFunc<string, bool> ReadyPredicate, FSharpFunc<Unit, Unit> AbortAction, FSharpFunc<CancellationToken, FSharpAsync<char>> readCharFunction, CancellationToken token, FSharpList<string> resps, string resp, bool isAbortCalled)
+        internal static FSharpAsync<FSharpResult<FSharpList<string>, Exception>> readToReadyAbortable(FSharpFunc<string, bool> ReadyPredicate, FSharpFunc<Unit, Unit> AbortAction, FSharpFunc<CancellationToken, FSharpAsync<char>> readCharFunction, CancellationToken token, FSharpList<string> resps, string resp, bool isAbortCalled)
         {
             var builder = ExtraTopLevelOperators.DefaultAsyncBuilder;
             return builder.Delay(FuncConvert.FromFunc((Unit unitVar) =>
@@ -76,7 +76,7 @@ namespace ValleRel
                             {
                                 case '\n':
                                     // '\n' is skipped; only '\r' ends a response line.
-                                    return readToReadyiabortable(ReadyPredicate, AbortAction, readCharFunction, token, resps, resp, isAbortCalled);
+                                    return readToReadyAbortable(ReadyPredicate, AbortAction, readCharFunction, token, resps, resp, isAbortCalled);
                                 case '\r':
                                     if (ReadyPredicate.Invoke(resp))
                                     {
@@ -86,11 +86,11 @@ namespace ValleRel
                                         if (isAbortCalled == false)
                                         {
                                             AbortAction.Invoke(null);
-                                            return readToReadyiabortable(ReadyPredicate, AbortAction, readCharFunction, token, ValleRel.ELM.Util.stripEmptyEntries(resps, resp), "", true);
+                                            return readToReadyAbortable(ReadyPredicate, AbortAction, readCharFunction, token, ValleRel.ELM.Util.stripEmptyEntries(resps, resp), "", true);
                                         }
-                                        return readToReadyiabortable(ReadyPredicate, AbortAction, readCharFunction, token, ValleRel.ELM.Util.stripEmptyEntries(resps, resp), "", isAbortCalled);
+                                        return readToReadyAbortable(ReadyPredicate, AbortAction, readCharFunction, token, ValleRel.ELM.Util.stripEmptyEntries(resps, resp), "", isAbortCalled);
                                     }
-                                    return readToReadyiabortable(ReadyPredicate, AbortAction, readCharFunction, token, ValleRel.ELM.Util.stripEmptyEntries(resps, resp), "", isAbortCalled);
+                                    return readToReadyAbortable(ReadyPredicate, AbortAction, readCharFunction, token, ValleRel.ELM.Util.stripEmptyEntries(resps, resp), "", isAbortCalled);
                                 case '>':
                                     // Text after the last '\r' is not added to resps, so it is
                                     // lost when the prompt arrives. A trailing "DATA" is the only
@@ -106,9 +106,9 @@ namespace ValleRel
                                     // they never reach the predicate or the result.
                                     if (Contains(cha, ELM.Util.validELMChars))
                                     {
-                                        return readToReadyiabortable(ReadyPredicate, AbortAction, readCharFunction, token, resps, string.Concat(resp, cha.ToString()), isAbortCalled);
+                                        return readToReadyAbortable(ReadyPredicate, AbortAction, readCharFunction, token, resps, string.Concat(resp, cha.ToString()), isAbortCalled);
                                     }
-                                    return readToReadyiabortable(ReadyPredicate, AbortAction, readCharFunction, token, resps, resp, isAbortCalled);
+                                    return readToReadyAbortable(ReadyPredicate, AbortAction, readCharFunction, token, resps, resp, isAbortCalled);
                             }
                         }));
                     })),

@@ -39,7 +39,7 @@ namespace ValleRel.ELM.CAN
         /// hex ("014"), then the frame lines, six bytes in the first and seven in each later one.
         /// Shorter lines, and lines that are not bytes at all ("NO DATA"), stay as they are.
         /// </summary>
-        public static FSharpList<string> convertSTPXResponse0(string item)
+        public static FSharpList<string> convertSTPXLine(string item)
         {
             string[] bytes = item.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             int n = bytes.Length;
@@ -115,7 +115,7 @@ namespace ValleRel.ELM.CAN
             }
 
             public override FSharpList<string> Invoke(string item) =>
-                CanFrameFormatter.convertSTPXResponse0(item);
+                CanFrameFormatter.convertSTPXLine(item);
 
             internal static readonly ResponseSplitter Splitter = new ResponseSplitter();
         }

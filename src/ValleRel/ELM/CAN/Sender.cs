@@ -100,7 +100,7 @@ public static partial class Sender {
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> sendCAN(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, CANRequest cmd) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new SendCanRequestDelay(cf, cmd));
 
   // FUNCTION
-  internal static FSharpAsync<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>> sendCANTargeti0(FSharpAsync<ELMCANState> statetype, FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, CANRequest cmd) => DefaultAsyncBuilder.Delay<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>>(new SendCanTargetDelay(statetype, cf, cmd));
+  internal static FSharpAsync<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>> sendCANTargeti(FSharpAsync<ELMCANState> statetype, FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, CANRequest cmd) => DefaultAsyncBuilder.Delay<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>>(new SendCanTargetDelay(statetype, cf, cmd));
 
   // FUNCTION
   internal static CANRequest treatAsRAWCAN(CANRequest cmd) {
@@ -131,11 +131,11 @@ public static partial class Sender {
         ECUTarget item = direct.item;
         // The state transition for one control unit comes from the state's own directState function. Its
         // result is awaited before anything is sent.
-        return sendCANTargeti0(FSharpFunc<ELMCANState, ECUTarget>.InvokeFast(state.directState, state, item), cf, cmd);
+        return sendCANTargeti(FSharpFunc<ELMCANState, ECUTarget>.InvokeFast(state.directState, state, item), cf, cmd);
       }
     // The broadcast state comes from the state's gmBroadcastState function, and the request is rewritten as raw
     // CAN first.
-    return sendCANTargeti0(state.gmBroadcastState.Invoke(state), cf, treatAsRAWCAN(cmd));
+    return sendCANTargeti(state.gmBroadcastState.Invoke(state), cf, treatAsRAWCAN(cmd));
   }
 
   [Serializable]
