@@ -10,7 +10,7 @@ namespace CanStatusHelpers
     {
         /// <summary>
         /// Binds a device and a timeout so callers supply only the command text. Each Invoke builds
-        /// a separate write-and-read on objectArg.
+        /// a separate write-and-read on dev.
         /// </summary>
         [Serializable]
         internal sealed class ReadReadyCommand : Microsoft.FSharp.Core.FSharpFunc<string, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>>>
@@ -21,19 +21,19 @@ namespace CanStatusHelpers
             public int timeout;
 
             [System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-            public ValleRel.DevInterface objectArg;
+            public ValleRel.DevInterface dev;
 
             [global::System.Diagnostics.DebuggerNonUserCode]
-            internal ReadReadyCommand(int timeout, ValleRel.DevInterface objectArg)
+            internal ReadReadyCommand(int timeout, ValleRel.DevInterface dev)
             {
                 this.timeout = timeout;
-                this.objectArg = objectArg;
+                this.dev = dev;
 
             }
 
             public override global::Microsoft.FSharp.Control.FSharpAsync<global::Microsoft.FSharp.Core.FSharpResult<global::Microsoft.FSharp.Collections.FSharpList<string>, global::System.Exception>> Invoke(string command)
             {
-                return this.objectArg.writeCmdReadToReady(this.timeout, command);
+                return this.dev.writeCmdReadToReady(this.timeout, command);
             }
         }
 

@@ -127,30 +127,30 @@ namespace CanStatusHelpers {
     /// </summary>
     [Serializable]
     internal sealed class IsoRequestFactoryA : OptimizedClosures.FSharpFunc<byte, FSharpList<byte>, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>>, CANISORequest> {
-      public CANTarget arg00;
-      internal IsoRequestFactoryA(CANTarget arg00) { this.arg00 = arg00; }
-      public override CANISORequest Invoke(byte arg10, FSharpList<byte> arg20, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> arg30) { return CANISORequest.defaultTarget(this.arg00, arg10, arg20, arg30); }
+      public CANTarget tgt;
+      internal IsoRequestFactoryA(CANTarget tgt) { this.tgt = tgt; }
+      public override CANISORequest Invoke(byte sid, FSharpList<byte> data, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> hdlr) { return CANISORequest.defaultTarget(this.tgt, sid, data, hdlr); }
     }
 
     [Serializable]
     internal sealed class IsoRequestFactoryB : OptimizedClosures.FSharpFunc<byte, FSharpList<byte>, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>>, CANISORequest> {
-      public CANTarget arg00;
-      internal IsoRequestFactoryB(CANTarget arg00) { this.arg00 = arg00; }
-      public override CANISORequest Invoke(byte arg10, FSharpList<byte> arg20, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> arg30) { return CANISORequest.defaultTarget(this.arg00, arg10, arg20, arg30); }
+      public CANTarget tgt;
+      internal IsoRequestFactoryB(CANTarget tgt) { this.tgt = tgt; }
+      public override CANISORequest Invoke(byte sid, FSharpList<byte> data, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> hdlr) { return CANISORequest.defaultTarget(this.tgt, sid, data, hdlr); }
     }
 
     [Serializable]
     internal sealed class IsoRequestFactoryC : OptimizedClosures.FSharpFunc<byte, FSharpList<byte>, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>>, CANISORequest> {
-      public CANTarget arg00;
-      internal IsoRequestFactoryC(CANTarget arg00) { this.arg00 = arg00; }
-      public override CANISORequest Invoke(byte arg10, FSharpList<byte> arg20, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> arg30) { return CANISORequest.defaultTarget(this.arg00, arg10, arg20, arg30); }
+      public CANTarget tgt;
+      internal IsoRequestFactoryC(CANTarget tgt) { this.tgt = tgt; }
+      public override CANISORequest Invoke(byte sid, FSharpList<byte> data, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> hdlr) { return CANISORequest.defaultTarget(this.tgt, sid, data, hdlr); }
     }
 
     [Serializable]
     internal sealed class IsoRequestFactoryD : OptimizedClosures.FSharpFunc<byte, FSharpList<byte>, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>>, CANISORequest> {
-      public CANTarget arg00;
-      internal IsoRequestFactoryD(CANTarget arg00) { this.arg00 = arg00; }
-      public override CANISORequest Invoke(byte arg10, FSharpList<byte> arg20, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> arg30) { return CANISORequest.defaultTarget(this.arg00, arg10, arg20, arg30); }
+      public CANTarget tgt;
+      internal IsoRequestFactoryD(CANTarget tgt) { this.tgt = tgt; }
+      public override CANISORequest Invoke(byte sid, FSharpList<byte> data, FSharpFunc<CANISORequest, FSharpFunc<CANStatus, CANISORequest>> hdlr) { return CANISORequest.defaultTarget(this.tgt, sid, data, hdlr); }
     }
   }
 }

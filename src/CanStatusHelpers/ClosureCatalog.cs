@@ -43,81 +43,81 @@ namespace CanStatusHelpers
       /// instance.
       /// </summary>
       [DebuggerNonUserCode]
-      internal WriteCommandPrefixFunc(IInterfaceConfiguration objectArg)
+      internal WriteCommandPrefixFunc(IInterfaceConfiguration interfaceConfiguration)
       {
-        this.objectArg = objectArg;
+        this.interfaceConfiguration = interfaceConfiguration;
       }
-      public override FSharpAsync<FSharpResult<Unit, Exception>> Invoke(string arg00)
+      public override FSharpAsync<FSharpResult<Unit, Exception>> Invoke(string command)
       {
-        return this.objectArg.WriteCommandPrefix(arg00);
+        return this.interfaceConfiguration.WriteCommandPrefix(command);
       }
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      public IInterfaceConfiguration objectArg;
+      public IInterfaceConfiguration interfaceConfiguration;
     }
     [Serializable]
     internal sealed class WriteAbortableCommandFunc : OptimizedClosures.FSharpFunc<FSharpFunc<string, bool>, FSharpFunc<Unit, Unit>, string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>>
     {
       [DebuggerNonUserCode]
-      internal WriteAbortableCommandFunc(IBaseInterface objectArg)
+      internal WriteAbortableCommandFunc(IBaseInterface baseInterface)
       {
-        this.objectArg = objectArg;
+        this.baseInterface = baseInterface;
       }
       /// <summary>
       /// The three arguments are forwarded to WriteCommandAbortable in the same order.
       /// </summary>
-      public override FSharpAsync<FSharpResult<FSharpList<string>, Exception>> Invoke(FSharpFunc<string, bool> arg00, FSharpFunc<Unit, Unit> arg10, string arg20)
+      public override FSharpAsync<FSharpResult<FSharpList<string>, Exception>> Invoke(FSharpFunc<string, bool> predicate, FSharpFunc<Unit, Unit> abort, string command)
       {
-        return this.objectArg.WriteCommandAbortable(arg00, arg10, arg20);
+        return this.baseInterface.WriteCommandAbortable(predicate, abort, command);
       }
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      public IBaseInterface objectArg;
+      public IBaseInterface baseInterface;
     }
     [Serializable]
     internal sealed class AbortBusCommandFunc : FSharpFunc<Unit, Unit>
     {
       [DebuggerNonUserCode]
-      internal AbortBusCommandFunc(ICANBusConfiguration objectArg)
+      internal AbortBusCommandFunc(ICANBusConfiguration canBusConfiguration)
       {
-        this.objectArg = objectArg;
+        this.canBusConfiguration = canBusConfiguration;
       }
       public override Unit Invoke(Unit unitVar)
       {
         // The bus abort call returns nothing; null is the F# unit value.
-        this.objectArg.AbortBusCommand();
+        this.canBusConfiguration.AbortBusCommand();
         return null;
       }
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      public ICANBusConfiguration objectArg;
+      public ICANBusConfiguration canBusConfiguration;
     }
     [Serializable]
     internal sealed class AbortCommandFunc : FSharpFunc<Unit, FSharpAsync<FSharpResult<Unit, Exception>>>
     {
       [DebuggerNonUserCode]
-      internal AbortCommandFunc(IBaseInterface objectArg)
+      internal AbortCommandFunc(IBaseInterface baseInterface)
       {
-        this.objectArg = objectArg;
+        this.baseInterface = baseInterface;
       }
       public override FSharpAsync<FSharpResult<Unit, Exception>> Invoke(Unit unitVar)
       {
-        return this.objectArg.AbortCommand();
+        return this.baseInterface.AbortCommand();
       }
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      public IBaseInterface objectArg;
+      public IBaseInterface baseInterface;
     }
     [Serializable]
     internal sealed class ResponseParserFunc : FSharpFunc<FSharpList<string>, FSharpList<string>>
     {
       [DebuggerNonUserCode]
-      internal ResponseParserFunc(IInterfaceConfiguration objectArg)
+      internal ResponseParserFunc(IInterfaceConfiguration interfaceConfiguration)
       {
-        this.objectArg = objectArg;
+        this.interfaceConfiguration = interfaceConfiguration;
       }
-      public override FSharpList<string> Invoke(FSharpList<string> arg00)
+      public override FSharpList<string> Invoke(FSharpList<string> responses)
       {
-        return this.objectArg.ResponseParser(arg00);
+        return this.interfaceConfiguration.ResponseParser(responses);
       }
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-      public IInterfaceConfiguration objectArg;
+      public IInterfaceConfiguration interfaceConfiguration;
     }
     [Serializable]
     internal sealed class TestStandardSingleResponseFunc : OptimizedClosures.FSharpFunc<string, string, bool>
