@@ -134,24 +134,24 @@ namespace ValleRel.ELM.CAN
             /// Always returns Ok, so the error type a is never produced here. A send failure shows
             /// up only as the CAN status stored on the request.
             /// </summary>
-            public override FSharpAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>> Invoke(Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState> _arg1)
+            public override FSharpAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>> Invoke(Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState> sent)
             {
-                ELMCANState state = _arg1.Item2;
-                FSharpResult<CANStatus, CANStatus> arg1_ = _arg1.Item1;
-                CANISORequest reqC;
-                if (arg1_.IsError)
+                ELMCANState state = sent.Item2;
+                FSharpResult<CANStatus, CANStatus> result = sent.Item1;
+                CANISORequest updated;
+                if (result.IsError)
                 {
-                    reqC = req.WithCANStatus(arg1_.ErrorValue);
+                    updated = req.WithCANStatus(result.ErrorValue);
                 }
                 else
                 {
-                    CANStatus arg1_2 = arg1_.ResultValue;
+                    CANStatus status = result.ResultValue;
                     // req.handler gets the request and the status, and its result then also gets the
                     // status stamped on it.
-                    CANISORequest b = FSharpFunc<CANISORequest, CANStatus>.InvokeFast<CANISORequest>(req.handler, req, arg1_2);
-                    reqC = b.WithCANStatus(arg1_2);
+                    CANISORequest handled = FSharpFunc<CANISORequest, CANStatus>.InvokeFast<CANISORequest>(req.handler, req, status);
+                    updated = handled.WithCANStatus(status);
                 }
-                FSharpResult<Tuple<CANISORequest, ELMCANState>, a> value = FSharpResult<Tuple<CANISORequest, ELMCANState>, a>.NewOk(Tuple.Create(reqC, state));
+                FSharpResult<Tuple<CANISORequest, ELMCANState>, a> value = FSharpResult<Tuple<CANISORequest, ELMCANState>, a>.NewOk(Tuple.Create(updated, state));
 
                 return AsyncPrimitives.MakeAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>>(new AsyncResultReturn<a>(value));
             }
@@ -195,9 +195,9 @@ namespace ValleRel.ELM.CAN
             {
                 // Header req.sid followed by the req.data bytes, each as two uppercase hex digits.
                 // Example: 0x1A then [0xB0] gives "1AB0".
-                string arg10_ = FUtilLib.Parse.bytesToHexStringFmt(FSharpCollectionsModule.Append(Operators.CreateSequence<byte>(FSharpList<byte>.Cons(req.sid, FSharpList<byte>.Empty)), req.data), new PrintfFormat<FSharpFunc<byte, string>, Unit, string, string, byte>("%02X"));
+                string cmd = FUtilLib.Parse.bytesToHexStringFmt(FSharpCollectionsModule.Append(Operators.CreateSequence<byte>(FSharpList<byte>.Cons(req.sid, FSharpList<byte>.Empty)), req.data), new PrintfFormat<FSharpFunc<byte, string>, Unit, string, string, byte>("%02X"));
 
-                var pipeline = Sender.sendCANTarget(SendFunc, State, req.target, CANRequest.NewCANR_String(arg10_));
+                var pipeline = Sender.sendCANTarget(SendFunc, State, req.target, CANRequest.NewCANR_String(cmd));
                 FSharpFunc<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>, FSharpAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>>> binder = new ApplyStatusBinder<a>(req);
                 return AsyncPrimitives.MakeAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, a>>(new BindStatusComputation<a>(pipeline, binder));
             }
@@ -300,8 +300,8 @@ namespace ValleRel.ELM.CAN
             if (status is CANStatus.CAN_ResponseOK cAN_ResponseOK)
             {
                 FSharpList<IEnumerable<byte>> item = cAN_ResponseOK.item;
-                FSharpList<IEnumerable<byte>> eqC = FSharpListModule.Map<IEnumerable<byte>, IEnumerable<byte>>(TakeDataPayload.Instance, item);
-                return mapResponseToReq(req, eqC);
+                FSharpList<IEnumerable<byte>> payloads = FSharpListModule.Map<IEnumerable<byte>, IEnumerable<byte>>(TakeDataPayload.Instance, item);
+                return mapResponseToReq(req, payloads);
             }
             return req.WithIsSuccess(false);
         }
