@@ -289,9 +289,9 @@ namespace ValleRel
         FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
         FSharpOption<CAN.CANID> id)
       {
-        // The getter returns the id captured here, and HeaderFetcher holds the command function
-        // that sends a new value. Which command it sends is defined by HeaderFetcher's Invoke.
-        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterHeader(id), new Commands.HeaderFetcher(cf));
+        // The getter returns the id captured here, and HeaderSetter holds the command function
+        // that sends a new value. Which command it sends is defined by HeaderSetter's Invoke.
+        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterHeader(id), new Commands.HeaderSetter(cf));
       }
 
       /// @brief
@@ -307,7 +307,7 @@ namespace ValleRel
         FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
         FSharpOption<CAN.CANID> id)
       {
-        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterFCHeader(id), new Commands.FCHeaderFetcher(cf));
+        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterFCHeader(id), new Commands.FCHeaderSetter(cf));
       }
 
       /// @brief
@@ -323,7 +323,7 @@ namespace ValleRel
         FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
         FSharpOption<CAN.CANID> id)
       {
-        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterCANFilter(id), new Commands.CANFilterFetcher(cf));
+        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterCANFilter(id), new Commands.CANFilterSetter(cf));
       }
 
       /// @brief
@@ -339,7 +339,7 @@ namespace ValleRel
         FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
         FSharpOption<CAN.CANID> id)
       {
-        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterCANMask(id), new Commands.CANMaskFetcher(cf));
+        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterCANMask(id), new Commands.CANMaskSetter(cf));
       }
 
       /// @brief
@@ -355,7 +355,7 @@ namespace ValleRel
         FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
         FSharpOption<CAN.CANID> id)
       {
-        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterResponseId(id), new Commands.CANResponseIdFetcher(cf));
+        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterResponseId(id), new Commands.CANResponseIdSetter(cf));
       }
 
       /// @brief
@@ -371,7 +371,7 @@ namespace ValleRel
         FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf,
         FSharpOption<CAN.CANID> id)
       {
-        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterAEAddress(id), new Commands.CANAEAddressFetcher(cf));
+        return new Types.CacheableProp<FSharpOption<CAN.CANID>>(new Commands.CanIdGetterAEAddress(id), new Commands.CANAEAddressSetter(cf));
       }
 
       /// @brief
@@ -780,12 +780,12 @@ namespace ValleRel
       }
 
       [Serializable]
-      internal sealed partial class HeaderFetcher : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
+      internal sealed partial class HeaderSetter : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
       {
           public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
           [DebuggerNonUserCode]
-          internal HeaderFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+          internal HeaderSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
           public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setIdCommand(this.cf, id, "atsh");
       }
@@ -802,12 +802,12 @@ namespace ValleRel
       }
 
       [Serializable]
-      internal sealed partial class FCHeaderFetcher : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
+      internal sealed partial class FCHeaderSetter : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
       {
           public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
           [DebuggerNonUserCode]
-          internal FCHeaderFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+          internal FCHeaderSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
           public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setIdCommand(this.cf, id, "atfcsh");
       }
@@ -824,12 +824,12 @@ namespace ValleRel
       }
 
       [Serializable]
-      internal sealed partial class CANFilterFetcher : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
+      internal sealed partial class CANFilterSetter : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
       {
           public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
           [DebuggerNonUserCode]
-          internal CANFilterFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+          internal CANFilterSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
           public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setIdCommand(this.cf, id, "atcf");
       }
@@ -846,12 +846,12 @@ namespace ValleRel
       }
 
       [Serializable]
-      internal sealed partial class CANMaskFetcher : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
+      internal sealed partial class CANMaskSetter : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
       {
           public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
           [DebuggerNonUserCode]
-          internal CANMaskFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+          internal CANMaskSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
           public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setCANMask(this.cf, id);
       }
@@ -868,12 +868,12 @@ namespace ValleRel
       }
 
       [Serializable]
-      internal sealed partial class CANResponseIdFetcher : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
+      internal sealed partial class CANResponseIdSetter : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
       {
           public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
           [DebuggerNonUserCode]
-          internal CANResponseIdFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+          internal CANResponseIdSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
           /// <summary>
           /// With no id, the bare "atcra" is sent, which resets the ELM's receive address so that
@@ -894,12 +894,12 @@ namespace ValleRel
       }
 
       [Serializable]
-      internal sealed partial class CANAEAddressFetcher : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
+      internal sealed partial class CANAEAddressSetter : FSharpFunc<FSharpOption<CAN.CANID>, FSharpAsync<FSharpResult<ELMStatus, ELMStatus>>>
       {
        public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
         [DebuggerNonUserCode]
-        internal CANAEAddressFetcher(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
+        internal CANAEAddressSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf) => this.cf = cf;
 
         public override FSharpAsync<FSharpResult<ELMStatus, ELMStatus>> Invoke(FSharpOption<CAN.CANID> id) => Commands.setCANAEAddress(this.cf, id);
       }
