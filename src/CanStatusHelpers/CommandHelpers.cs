@@ -252,12 +252,12 @@ namespace CanStatusHelpers
         /// Calls writeLine with the given token.
         /// </summary>
         [Serializable]
-        internal sealed class AwaitReceiveToken : Microsoft.FSharp.Core.FSharpFunc<global::System.Threading.CancellationToken, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
+        internal sealed class WriteInterrupt : Microsoft.FSharp.Core.FSharpFunc<global::System.Threading.CancellationToken, Microsoft.FSharp.Control.FSharpAsync<Microsoft.FSharp.Core.Unit>>
         {
             public ValleRel.DevInterface @this;
 
             [global::System.Diagnostics.DebuggerNonUserCode]
-            internal AwaitReceiveToken(ValleRel.DevInterface @this)
+            internal WriteInterrupt(ValleRel.DevInterface @this)
             {
                 this.@this = @this;
             }

@@ -277,7 +277,7 @@ namespace ValleRel
             ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(new CommandHelpers.TimedCommand(this.dev, -1, predicate, abort, command));
 
         FSharpAsync<FSharpResult<Unit, Exception>> IBaseInterface.AbortCommand() =>
-            IO.abortReadToReady(this.dev.readChar, new CommandHelpers.AwaitReceiveToken(this.dev));
+            IO.abortReadToReady(this.dev.readChar, new CommandHelpers.WriteInterrupt(this.dev));
 
         IBaseInterface ICANBusConfiguration.BaseInterface => this;
 
@@ -286,6 +286,6 @@ namespace ValleRel
         /// it still answers; the running read then sees STOPPED and the prompt.
         /// </summary>
         void ICANBusConfiguration.AbortBusCommand() =>
-            FSharpAsync.RunSynchronously(new CommandHelpers.AwaitReceiveToken(this.dev).Invoke(CancellationToken.None), null, null);
+            FSharpAsync.RunSynchronously(new CommandHelpers.WriteInterrupt(this.dev).Invoke(CancellationToken.None), null, null);
     }
 }

@@ -58,7 +58,7 @@ public class SerialIOTests : IClassFixture<StandInAdapter>
             // The periodic stream never ends at a prompt by itself.
             var r = Run(new CommandFunction(dev).Std(300).Invoke("AA 04 FE"));
             Assert.IsAssignableFrom<OperationCanceledException>(r.ErrorValue);
-            Assert.True(Run(ValleRel.IO.abortReadToReady(dev.readChar, new AwaitReceiveToken(dev))).IsOk);
+            Assert.True(Run(ValleRel.IO.abortReadToReady(dev.readChar, new WriteInterrupt(dev))).IsOk);
             // Read to the prompt: the next command gets its own reply.
             Assert.Equal(["OK"], Run(cf.Invoke("ath0")).ResultValue);
         });
@@ -73,7 +73,7 @@ public class SerialIOTests : IClassFixture<StandInAdapter>
             Run(cf.Invoke("atz"));
             Run(cf.Invoke("2C FE 00 0C"));
             int aborts = 0;
-            var abort = FuncConvert.FromAction(() => { aborts++; Run(new AwaitReceiveToken(dev).Invoke(CancellationToken.None)); });
+            var abort = FuncConvert.FromAction(() => { aborts++; Run(new WriteInterrupt(dev).Invoke(CancellationToken.None)); });
             var read = new TimedCommand(dev, 3000, FuncConvert.FromFunc((string l) => l.StartsWith("FE")), abort, "AA 04 FE");
             var lines = Run(ExtraTopLevelOperators.DefaultAsyncBuilder.Delay(read)).ResultValue;
             Assert.Equal(1, aborts);
