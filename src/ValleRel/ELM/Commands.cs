@@ -147,8 +147,7 @@ namespace ValleRel
         FSharpOption<string> fsharpOption1 = CAN.CANID.IdToStr(id);
         if (fsharpOption1 != null)
         {
-          FSharpOption<string> fsharpOption2 = fsharpOption1;
-          string str = (string) fsharpOption2.Value;
+          string str = fsharpOption1.Value;
           // The formatted id is appended directly to the command prefix with no separator. For
           // example, cmd "ath" with id text "7E0" sends "ath7E0".
           return Commands.isCommandOk<string>(cf, cmd + str);
@@ -175,15 +174,14 @@ namespace ValleRel
         // "send the bare command".
         if (mask == null)
           return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<ELMStatus, ELMStatus>>(Commands.InvalidMaskError.Instance);
-        FSharpOption<CAN.CANID> fsharpOption = mask;
-        CAN.CANID canid = (CAN.CANID) fsharpOption.Value;
+        CAN.CANID canid = mask.Value;
         // A CANID that exists but is not a Mask is rejected here with the mask error.
         if (canid.IsMask)
         {
           uint num = ((CAN.CANID.Mask) canid).Item;
           // The mask is always written as 8 upper-case hex digits with leading zeros. For example,
           // a mask of 0x7FF sends "atcm000007FF".
-          return Commands.isCommandOk<string>(cf, "atcm" + string.Format("{0:X8}", (object) num));
+          return Commands.isCommandOk<string>(cf, "atcm" + string.Format("{0:X8}", num));
         }
         else
           return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<ELMStatus, ELMStatus>>(Commands.InvalidMaskError.Instance);
@@ -206,13 +204,12 @@ namespace ValleRel
         // With no AE value, the bare "atcea" is sent instead of failing.
         if (ae == null)
           return Commands.isCommandOk<string>(cf, "atcea");
-        FSharpOption<CAN.CANID> fsharpOption = ae;
-        CAN.CANID canid = (CAN.CANID) fsharpOption.Value;
+        CAN.CANID canid = ae.Value;
         if (canid.IsAE)
         {
           byte num = ((CAN.CANID.AE) canid).Item;
           // The AE byte is padded to 2 upper-case hex digits. For example, 0x0A sends "atcea0A".
-          return Commands.isCommandOk<string>(cf, "atcea" + string.Format("{0:X2}", (object) num));
+          return Commands.isCommandOk<string>(cf, "atcea" + string.Format("{0:X2}", num));
         }
         else
           return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<ELMStatus, ELMStatus>>(Commands.InvalidAeErrorAlt.Instance);

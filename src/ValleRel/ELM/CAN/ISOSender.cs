@@ -23,14 +23,14 @@ namespace CanStatusHelpers
         {
             // Payload request: header byte 26 with one data byte 176, so it goes on the wire as
             // "1AB0".
-            BroadcastPayloadRequest = new CANISORequest(CANTarget.TGT_GM_Broadcast, (byte)26,
-                Operators.CreateSequence<byte>(FSharpList<byte>.Cons((byte)176, FSharpList<byte>.Empty)),
+            BroadcastPayloadRequest = new CANISORequest(CANTarget.TGT_GM_Broadcast, 26,
+                Operators.CreateSequence<byte>(FSharpList<byte>.Cons(176, FSharpList<byte>.Empty)),
                 FSharpCollectionsModule.Empty<CANISOResponse>(),
                 false,
             ReadDataByIdentifier.responseHdlr, CANStatus.CAN_Unknown);
 
             // Header byte 40 with no data bytes, so only "28" is sent.
-            BroadcastEmptyRequest = new CANISORequest(CANTarget.TGT_GM_Broadcast, (byte)40,
+            BroadcastEmptyRequest = new CANISORequest(CANTarget.TGT_GM_Broadcast, 40,
                 FSharpCollectionsModule.Empty<byte>(),
                 FSharpCollectionsModule.Empty<CANISOResponse>(),
                 false,
@@ -97,7 +97,7 @@ namespace ValleRel.ELM.CAN
                 byte num = FSharpCollectionsModule.Head(frame);
                 if (num <= 7)
                 {
-                    return FSharpCollectionsModule.Take((int)num, FSharpCollectionsModule.Skip(1, frame));
+                    return FSharpCollectionsModule.Take(num, FSharpCollectionsModule.Skip(1, frame));
                 }
                 return FSharpCollectionsModule.Empty<byte>();
             }

@@ -81,8 +81,7 @@ public static partial class Sender {
                 // return. Payloads already gathered are dropped, not returned partially.
                 break;
               }
-            FSharpOption<IEnumerable<byte>> option3 = bytes;
-            IEnumerable<byte> value2 = option3.Value;
+            IEnumerable<byte> value2 = bytes.Value;
             FSharpList<IEnumerable<byte>> resp3 = Operators.op_Append(resp, FSharpList<IEnumerable<byte>>.Cons(value2, FSharpList<IEnumerable<byte>>.Empty));
             // The leftover lines are wrapped as raw OK so that unwrapRawResponse accepts them on
             // the next pass.
@@ -586,8 +585,7 @@ public static partial class Sender {
         {
           return DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(InvalidCommandDelay.Instance);
         }
-      FSharpOption<string> option2 = option;
-      string value = option2.Value;
+      string value = option.Value;
       return Sender.sendCANChain(SendFunction, value);
     }
   }
