@@ -37,19 +37,19 @@ namespace ValleRel
                     FuncConvert.FromFunc((Exception exn) => WriteErrorResult(exn)))));
         }
 
-        internal static bool Contains<T>(T e, FSharpList<T> xs1)
+        internal static bool Contains<T>(T e, FSharpList<T> xs)
         {
             while (true)
             {
                 // The empty list is the node whose tail is null, so an empty list returns false.
-                if (xs1.TailOrNull != null)
+                if (xs.TailOrNull != null)
                 {
-                    var head = xs1.HeadOrDefault;
+                    var head = xs.HeadOrDefault;
                     // GenericEqualityIntrinsic gives F# structural equality rather than reference
                     // equality.
                     if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(e, head))
                         return true;
-                    xs1 = xs1.TailOrNull;
+                    xs = xs.TailOrNull;
                 }
                 else
                     return false;

@@ -89,21 +89,21 @@ namespace ValleRel
             /// this instance is kept and a sent flag stays set. If not, a copy marked unsent is
             /// returned.
             /// </summary>
-            public CacheableProp<a> WithProp(FSharpFunc<Unit, a> val0)
+            public CacheableProp<a> WithProp(FSharpFunc<Unit, a> newGetter)
             {
 
-                FSharpFunc<Unit, a> tupledArg = this.PropGetterFunction;
+                FSharpFunc<Unit, a> oldGetter = this.PropGetterFunction;
 
-                a item = tupledArg.Invoke(null);
+                a item = oldGetter.Invoke(null);
 
                 if (LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<a>(item,
 
-                    val0.Invoke(null)))
+                    newGetter.Invoke(null)))
                 {
                     return this;
                 }
 
-                return new CacheableProp<a>(false, val0, this.CommandFunction);
+                return new CacheableProp<a>(false, newGetter, this.CommandFunction);
             }
         }
     }
