@@ -156,10 +156,10 @@ namespace CanStatusHelpers
     /// ApplyTargetIdResult and the other the success branch.
     /// </summary>
     [Serializable]
-    internal sealed class ReturnUnitOkResultAlt : FSharpFunc<AsyncActivation<FSharpResult<Unit, Unit>>, AsyncReturn>
+    internal sealed class ReturnUnitErrorResult : FSharpFunc<AsyncActivation<FSharpResult<Unit, Unit>>, AsyncReturn>
     {
       [DebuggerNonUserCode]
-      internal ReturnUnitOkResultAlt(FSharpResult<Unit, Unit> value)
+      internal ReturnUnitErrorResult(FSharpResult<Unit, Unit> value)
       {
         this.value = value;
       }
@@ -185,7 +185,7 @@ namespace CanStatusHelpers
           // Only Error(unit) is returned here, so the caller learns that the change failed but not
           // the ELMStatus detail.
           FSharpResult<Unit, Unit> value = FSharpResult<Unit, Unit>.NewError(null);
-          return AsyncPrimitives.MakeAsync<FSharpResult<Unit, Unit>>(new ReturnUnitOkResultAlt(value));
+          return AsyncPrimitives.MakeAsync<FSharpResult<Unit, Unit>>(new ReturnUnitErrorResult(value));
         }
         else
         {
