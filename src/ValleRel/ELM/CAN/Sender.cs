@@ -14,28 +14,20 @@ namespace ValleRel.ELM.CAN;
 
 [AutoOpen]
 public static partial class Sender {
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> sendCANi(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, string cmd) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new SendCommandDelay(cf, cmd));
 
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> checkErrorResponse(FSharpFunc<IEnumerable<string>, FSharpResult<CANStatus, CANStatus>> eft, CANStatus res) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new CheckResponseErrors(eft, res));
 
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> checkBusExn(FSharpAsync<FSharpResult<CANStatus, CANStatus>> rawres) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new ApplyTimeoutMapping(rawres));
 
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, TError>> stripStoppedSearchingResponse<TError>(FSharpAsync<FSharpResult<CANStatus, TError>> rawres) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, TError>>(new BindStrippedResponse<TError>(rawres));
 
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> testEmptyResponse(CANStatus res) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new TestEmptyResponseStep(res));
 
-  // FUNCTION
   public static FSharpResult<CANStatus, CANStatus> checkNoDataError(IEnumerable<string> inp) => SeqModule.Exists(new IsLine("NO DATA"), inp) ? FSharpResult<CANStatus, CANStatus>.NewError(CANStatus.CAN_NoData) : FSharpResult<CANStatus, CANStatus>.NewOk(CANStatus.NewCAN_ResponseRAWOK(inp));
 
-  // FUNCTION
   public static FSharpResult<CANStatus, CANStatus> checkCANError(IEnumerable<string> inp) => SeqModule.Exists(new IsLine("CAN ERROR"), inp) ? FSharpResult<CANStatus, CANStatus>.NewError(CANStatus.CAN_Error) : FSharpResult<CANStatus, CANStatus>.NewOk(CANStatus.NewCAN_ResponseRAWOK(inp));
 
-  // FUNCTION
   public static FSharpResult<CANStatus, CANStatus> processResponses(FSharpList<IEnumerable<byte>> resp, CANStatus res) {
     // Each pass takes one transfer off the front of res and appends its bytes to resp, so payloads
     // stay in reply order. The loop ends only through one of the returns below.
@@ -92,16 +84,12 @@ public static partial class Sender {
     return FSharpResult<CANStatus, CANStatus>.NewError(CANStatus.CAN_InvalidResponse);
   }
 
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> sendCANChain(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, string cmd) => AsyncResult.Bind<CANStatus, CANStatus, CANStatus>(ProcessResponseAsync.Instance, AsyncResult.Bind<CANStatus, CANStatus, CANStatus>(EmptyResponseCheck.Instance, AsyncResult.Bind<CANStatus, CANStatus, CANStatus>(new CheckErrorResponseFunc(CheckNoDataErrorFunc.Instance), AsyncResult.Bind<CANStatus, CANStatus, CANStatus>(new CheckErrorResponseWith(CheckCanErrorFunc.Instance), stripStoppedSearchingResponse<CANStatus>(checkBusExn(sendCANi(cf, cmd)))))));
 
-  // FUNCTION
   public static FSharpAsync<FSharpResult<CANStatus, CANStatus>> sendCAN(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, CANRequest cmd) => DefaultAsyncBuilder.Delay<FSharpResult<CANStatus, CANStatus>>(new SendCanRequestDelay(cf, cmd));
 
-  // FUNCTION
   internal static FSharpAsync<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>> sendCANTargeti(FSharpAsync<ELMCANState> statetype, FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, CANRequest cmd) => DefaultAsyncBuilder.Delay<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>>(new SendCanTargetDelay(statetype, cf, cmd));
 
-  // FUNCTION
   internal static CANRequest treatAsRAWCAN(CANRequest cmd) {
     // Only string requests get the prefix. Any other request kind goes through unchanged.
     if (cmd is CANRequest.CANR_String)
@@ -117,7 +105,6 @@ public static partial class Sender {
     return cmd;
   }
 
-  // FUNCTION
   public static FSharpAsync<Tuple<FSharpResult<CANStatus, CANStatus>, ELMCANState>> sendCANTarget(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, ELMCANState state, CANTarget tgt, CANRequest cmd) {
     // The broadcast case falls through to the final return. Only that path goes through
     // treatAsRAWCAN; direct requests are sent as given.
