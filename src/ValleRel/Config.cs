@@ -554,7 +554,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg3)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         // This step runs last in the setup chain, after the protocol has been set.
         return ValleRel.ELM.Commands.isCommandOk<string>(cf, "atfcsd300000");
@@ -572,7 +572,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg5)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         // Selects ISO 15765 CAN with 11-bit identifiers. The 11-bit IDs and the mask sent later
         // assume this protocol.
@@ -591,7 +591,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg7)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         return ValleRel.ELM.Commands.isCommandOkToggle(cf, "atr", PELVALIN.Communications.CYREZA.Toggle.On);
       }
@@ -608,7 +608,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg9)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         return ValleRel.ELM.Commands.setMessageLength(cf, PELVALIN.Communications.CYREZA.MessageLength.Long);
       }
@@ -625,7 +625,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg11)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         return ValleRel.ELM.Commands.isCommandOkToggle(cf, "ate", PELVALIN.Communications.CYREZA.Toggle.Off);
       }
@@ -642,7 +642,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg13)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         return ValleRel.ELM.Commands.isCommandOkToggle(cf, "atl", PELVALIN.Communications.CYREZA.Toggle.Off);
       }
@@ -659,7 +659,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg15)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         return ValleRel.ELM.Commands.isCommandOkToggle(cf, "atcfc", PELVALIN.Communications.CYREZA.Toggle.On);
       }
@@ -676,7 +676,7 @@ namespace ValleRel
         this.cf = cf;
       }
 
-      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus _arg17)
+      public override FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> Invoke(PELVALIN.Communications.CYREZA.ELMStatus previous)
       {
         // This step runs first after the hard reset.
         return ValleRel.ELM.Commands.setAdaptiveTimingMode(cf, PELVALIN.Communications.CYREZA.AdaptiveMode.Disabled);

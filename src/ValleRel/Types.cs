@@ -78,8 +78,8 @@ namespace ValleRel
 
                         // On an error status this unsent instance comes back, so a later Send
                         // tries again. On success a copy marked sent comes back.
-                        return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(asyncResult, FuncConvert.FromFunc<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>, FSharpAsync<CacheableProp<a>>>(_arg1 =>
-                        _arg1.IsError ? ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CacheableProp<a>>(this) : ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CacheableProp<a>>(new CacheableProp<a>(true, this.PropGetterFunction, this.CommandFunction))));
+                        return ExtraTopLevelOperators.DefaultAsyncBuilder.Bind(asyncResult, FuncConvert.FromFunc<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>, FSharpAsync<CacheableProp<a>>>(result =>
+                        result.IsError ? ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CacheableProp<a>>(this) : ExtraTopLevelOperators.DefaultAsyncBuilder.Return<CacheableProp<a>>(new CacheableProp<a>(true, this.PropGetterFunction, this.CommandFunction))));
                     }));
                 }
 

@@ -171,7 +171,7 @@ namespace ValleRel.ELM.CAN
             }
 
             public override FSharpAsync<FSharpResult<Unit, a>> Invoke(
-                FSharpList<string> _arg1) => 
+                FSharpList<string> lines) => 
                 DefaultAsyncBuilder.Delay<FSharpResult<Unit, a>>(OkUnitAsync<a>.OkUnit);
 
             internal static readonly DelayedOkUnit<a> Sender = new DelayedOkUnit<a>();
@@ -215,7 +215,7 @@ namespace ValleRel.ELM.CAN
             }
 
             public override FSharpAsync<
-                FSharpResult<FSharpList<string>, a>> Invoke(FSharpList<string> _arg1) =>
+                FSharpResult<FSharpList<string>, a>> Invoke(FSharpList<string> lines) =>
                 cf.Invoke(this.cmd);
         }
 
