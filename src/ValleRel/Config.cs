@@ -544,12 +544,12 @@ namespace ValleRel
     }
 
     [Serializable]
-    internal sealed class FlowControlSendCheck : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
+    internal sealed class FlowControlDataSetter : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
     {
       public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
       [System.Diagnostics.DebuggerNonUserCode]
-      internal FlowControlSendCheck(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
+      internal FlowControlDataSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
       {
         this.cf = cf;
       }
@@ -581,12 +581,12 @@ namespace ValleRel
     }
 
     [Serializable]
-    internal sealed class ResponseOnToggleCheck : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
+    internal sealed class ResponsesOnSetter : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
     {
       public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
       [System.Diagnostics.DebuggerNonUserCode]
-      internal ResponseOnToggleCheck(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
+      internal ResponsesOnSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
       {
         this.cf = cf;
       }
@@ -615,12 +615,12 @@ namespace ValleRel
     }
 
     [Serializable]
-    internal sealed class EchoOffCheck : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
+    internal sealed class EchoOffSetter : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
     {
       public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
       [System.Diagnostics.DebuggerNonUserCode]
-      internal EchoOffCheck(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
+      internal EchoOffSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
       {
         this.cf = cf;
       }
@@ -632,12 +632,12 @@ namespace ValleRel
     }
 
     [Serializable]
-    internal sealed class LinefeedOffCheck : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
+    internal sealed class LinefeedOffSetter : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
     {
       public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
       [System.Diagnostics.DebuggerNonUserCode]
-      internal LinefeedOffCheck(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
+      internal LinefeedOffSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
       {
         this.cf = cf;
       }
@@ -649,12 +649,12 @@ namespace ValleRel
     }
 
     [Serializable]
-    internal sealed class CanFlowControlOnCheck : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
+    internal sealed class CanFlowControlOnSetter : FSharpFunc<PELVALIN.Communications.CYREZA.ELMStatus, FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>>>
     {
       public FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf;
 
       [System.Diagnostics.DebuggerNonUserCode]
-      internal CanFlowControlOnCheck(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
+      internal CanFlowControlOnSetter(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf)
       {
         this.cf = cf;
       }
@@ -920,7 +920,7 @@ namespace ValleRel
         // send command. Each outer binder receives the status of the step before it. Moving a
         // setter into a different nesting level changes the order in which the adapter sees the
         // commands, and everything after the reset depends on that reset having happened first.
-        FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> computation = Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new FlowControlSendCheck(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new CanProtocolSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new ResponseOnToggleCheck(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new MessageLengthLongSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new EchoOffCheck(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new LinefeedOffCheck(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new CanFlowControlOnCheck(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new AdaptiveTimingDisabledSetter(cf), ValleRel.ELM.Commands.hardReset(cf)))))))));
+        FSharpAsync<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>> computation = Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new FlowControlDataSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new CanProtocolSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new ResponsesOnSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new MessageLengthLongSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new EchoOffSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new LinefeedOffSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new CanFlowControlOnSetter(cf), Tools.AsyncResult.Bind<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>(new AdaptiveTimingDisabledSetter(cf), ValleRel.ELM.Commands.hardReset(cf)))))))));
         FSharpFunc<FSharpResult<PELVALIN.Communications.CYREZA.ELMStatus, PELVALIN.Communications.CYREZA.ELMStatus>, FSharpAsync<FSharpResult<ValleRel.ELM.CAN.ELMCANState, PELVALIN.Communications.CYREZA.ELMStatus>>> binder = new InitResultChooser(cf);
         return AsyncPrimitives.MakeAsync<FSharpResult<ValleRel.ELM.CAN.ELMCANState, PELVALIN.Communications.CYREZA.ELMStatus>>(new InitResultBindStep(computation, binder));
       }
