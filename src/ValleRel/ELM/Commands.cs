@@ -144,10 +144,10 @@ namespace ValleRel
       {
         // IdToStr yields None when the id is missing or cannot be formatted. In that case nothing
         // is sent and the result is "Invalid ID or unable to parse".
-        FSharpOption<string> fsharpOption1 = CAN.CANID.IdToStr(id);
-        if (fsharpOption1 != null)
+        FSharpOption<string> idText = CAN.CANID.IdToStr(id);
+        if (idText != null)
         {
-          string str = fsharpOption1.Value;
+          string str = idText.Value;
           // The formatted id is appended directly to the command prefix with no separator. For
           // example, cmd "ath" with id text "7E0" sends "ath7E0".
           return Commands.isCommandOk<string>(cf, cmd + str);
@@ -459,17 +459,17 @@ namespace ValleRel
           // through unchanged above, so transport failures keep their own message instead of "No
           // OK received".
           ELMStatus resp = r.ResultValue;
-          FSharpResult<ELMStatus, ELMStatus> result1;
+          FSharpResult<ELMStatus, ELMStatus> result;
           
           // Any status other than OK, including a Response carrying text, is turned into a
           // CommandError. Commands sent through isCommandOk must therefore answer with a plain OK.
           if (resp.IsOK)
           {
-            result1 = FSharpResult<ELMStatus, ELMStatus>.NewOk(resp);
-            return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnOkStatus(result1));
+            result = FSharpResult<ELMStatus, ELMStatus>.NewOk(resp);
+            return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnOkStatus(result));
           } else {
-            result1 = FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.NewCommandError("No OK received"));
-            return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnErrorStatus(result1));
+            result = FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.NewCommandError("No OK received"));
+            return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnErrorStatus(result));
           }
         }
 
@@ -582,7 +582,7 @@ namespace ValleRel
             return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnResponseResult(r));
           }
           ELMStatus resp = r.ResultValue;
-          FSharpResult<ELMStatus, ELMStatus> result1;
+          FSharpResult<ELMStatus, ELMStatus> result;
           
           // Only a Response status can carry the reply lines. An OK or any other status falls
           // through to the same error as a Response whose last line lacks the banner.
@@ -590,13 +590,13 @@ namespace ValleRel
               ELMStatus.Response rs = (ELMStatus.Response) resp;
               if (Commands.isELMResp(rs.Item))
               {
-                  result1 = FSharpResult<ELMStatus, ELMStatus>.NewOk(resp);
+                  result = FSharpResult<ELMStatus, ELMStatus>.NewOk(resp);
                   return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(
-                              new Commands.ReturnResponseOk(result1));
+                              new Commands.ReturnResponseOk(result));
               }
           }
-          result1 = FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.NewCommandError("No ELM response received"));
-          return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnResponseError(result1));
+          result = FSharpResult<ELMStatus, ELMStatus>.NewError(ELMStatus.NewCommandError("No ELM response received"));
+          return AsyncPrimitives.MakeAsync<FSharpResult<ELMStatus, ELMStatus>>(new Commands.ReturnResponseError(result));
         }
 
         internal static readonly Commands.ExpectElmResponse Instance = new Commands.ExpectElmResponse();
