@@ -10,7 +10,7 @@ namespace ValleRel
   public static class Config
   {
     /// <summary>
-    /// Adapts F#'s directState to the two-argument closure type that ELMCANState expects. One
+    /// Adapts ELMCANStates.directState to the two-argument closure type that ELMCANState expects. One
     /// shared instance serves every state built here.
     /// </summary>
     [Serializable]
@@ -23,7 +23,7 @@ namespace ValleRel
 
       public override FSharpAsync<ValleRel.ELM.CAN.ELMCANState> Invoke(ValleRel.ELM.CAN.ELMCANState x, ValleRel.ELM.CAN.ECUTarget tgt)
       {
-        return ValleRel.ELM.CAN.F.directState(x, tgt);
+        return ValleRel.ELM.CAN.ELMCANStates.directState(x, tgt);
       }
 
       internal static readonly DirectStateInvoker DirectStateInstance = new DirectStateInvoker();
@@ -39,7 +39,7 @@ namespace ValleRel
 
       public override FSharpAsync<ValleRel.ELM.CAN.ELMCANState> Invoke(ValleRel.ELM.CAN.ELMCANState x)
       {
-        return ValleRel.ELM.CAN.F.gmBroadcastState(x);
+        return ValleRel.ELM.CAN.ELMCANStates.gmBroadcastState(x);
       }
 
       /// <summary>

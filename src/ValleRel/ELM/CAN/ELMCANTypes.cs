@@ -120,7 +120,7 @@ namespace ValleRel.ELM.CAN
     }
 
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class F
+    public static class ELMCANStates
     {
         /// <summary>
         /// Points the ELM at one ECU: header, flow-control header and filter take the ECU's id (as
