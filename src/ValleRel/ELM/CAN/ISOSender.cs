@@ -272,12 +272,12 @@ namespace ValleRel.ELM.CAN
                 return req.WithResponses(FSharpCollectionsModule.Empty<CANISOResponse>());
             }
             FSharpList<CANISOResponse> list = FSharpListModule.Map<IEnumerable<byte>, CANISOResponse>(new ResponseMapper(req), resp);
-            CANISORequest cANISORequest = req.WithResponses(list);
+            CANISORequest answered = req.WithResponses(list);
             if (FSharpListModule.Filter(AffirmativeResponseTest.Instance, list).TailOrNull == null)
             {
-                return cANISORequest.WithIsSuccess(true);
+                return answered.WithIsSuccess(true);
             }
-            return cANISORequest.WithIsSuccess(false);
+            return answered.WithIsSuccess(false);
         }
         /// <summary>
         /// Any status other than CAN_ResponseOK marks the request as failed and keeps its earlier
@@ -285,9 +285,9 @@ namespace ValleRel.ELM.CAN
         /// </summary>
         public static CANISORequest responseGenericHdlr(CANISORequest req, CANStatus status)
         {
-            if (status is CANStatus.CAN_ResponseOK cAN_ResponseOK)
+            if (status is CANStatus.CAN_ResponseOK ok)
             {
-                return mapResponseToReq(req, cAN_ResponseOK.item);
+                return mapResponseToReq(req, ok.item);
             }
             return req.WithIsSuccess(false);
         }
@@ -297,9 +297,9 @@ namespace ValleRel.ELM.CAN
         /// </summary>
         public static CANISORequest responseBroadcastHdlr(CANISORequest req, CANStatus status)
         {
-            if (status is CANStatus.CAN_ResponseOK cAN_ResponseOK)
+            if (status is CANStatus.CAN_ResponseOK ok)
             {
-                FSharpList<IEnumerable<byte>> item = cAN_ResponseOK.item;
+                FSharpList<IEnumerable<byte>> item = ok.item;
                 FSharpList<IEnumerable<byte>> payloads = FSharpListModule.Map<IEnumerable<byte>, IEnumerable<byte>>(TakeDataPayload.Instance, item);
                 return mapResponseToReq(req, payloads);
             }
@@ -318,9 +318,9 @@ namespace ValleRel.ELM.CAN
         /// </summary>
         public static FSharpAsync<FSharpResult<Tuple<CANISORequest, ELMCANState>, Tuple<CANStatus, ELMCANState>>> sendCANISO(FSharpFunc<string, FSharpAsync<FSharpResult<FSharpList<string>, Exception>>> cf, ELMCANState cs, CANRequest cmdiso)
         {
-            if (cmdiso is CANRequest.CANR_ISO cANR_ISO)
+            if (cmdiso is CANRequest.CANR_ISO iso)
             {
-                return sendCANISOi<Tuple<CANStatus, ELMCANState>>(cf, cs, cANR_ISO.item);
+                return sendCANISOi<Tuple<CANStatus, ELMCANState>>(cf, cs, iso.item);
             }
             return ExtraTopLevelOperators.DefaultAsyncBuilder.Delay<FSharpResult<Tuple<CANISORequest, ELMCANState>, Tuple<CANStatus, ELMCANState>>>(new InvalidCommandAsync(cs));
         }
