@@ -10,12 +10,12 @@ namespace ValleRel.ELM.CAN
     public static partial class CanFrameFormatter
     {
         [DebuggerNonUserCode]
-        internal static void WriteHexByte(FSharpList<byte[]> na, FSharpRef<int> x, FSharpRef<int> y, string b)
+        internal static void WriteHexByte(FSharpList<byte[]> frameList, FSharpRef<int> x, FSharpRef<int> y, string b)
         {
             // A hex pair that fails to parse is stored as zero rather than rejected, so malformed
             // input yields a zero byte in the frame.
             FSharpOption<byte> parsed = FUtilLib.Parse.tryParseHexToByte(b);
-            na[y.contents][x.contents] = parsed != null ? parsed.Value : (byte)0;
+            frameList[y.contents][x.contents] = parsed != null ? parsed.Value : (byte)0;
 
             // The first frame holds six bytes (x 0 to 5) and every later frame seven (x 0 to 6);
             // e.g. after x reaches 5 in frame 0, the next byte goes to frame 1 at x 0.
@@ -23,7 +23,7 @@ namespace ValleRel.ELM.CAN
             if (x.contents == lastIndex)
             {
                 // Moving past the last slot advances to the next frame; the caller must supply
-                // enough frames in na or the next write indexes past the list.
+                // enough frames in frameList or the next write indexes past the list.
                 y.contents = y.contents + 1;
                 x.contents = 0;
             }
@@ -52,14 +52,14 @@ namespace ValleRel.ELM.CAN
             {
                 frames.Add(new byte[Math.Min(7, left)]);
             }
-            FSharpList<byte[]> na = ListModule.OfSeq(frames);
+            FSharpList<byte[]> frameList = ListModule.OfSeq(frames);
             FSharpRef<int> x = new FSharpRef<int>(0);
             FSharpRef<int> y = new FSharpRef<int>(0);
             foreach (string b in bytes)
             {
-                WriteHexByte(na, x, y, b);
+                WriteHexByte(frameList, x, y, b);
             }
-            return FSharpList<string>.Cons(n.ToString("X3"), ListModule.Map(HexLineFormatter.Formatter, na));
+            return FSharpList<string>.Cons(n.ToString("X3"), ListModule.Map(HexLineFormatter.Formatter, frameList));
         }
 
         /// <summary>
